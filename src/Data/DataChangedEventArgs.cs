@@ -1,0 +1,16 @@
+/*
+ * Carries the document and the key-level changes of one data update, plus an optional tracking id.
+ */
+using System;
+using Autodesk.Revit.DB;
+
+namespace ElraLor.LiveSync.Revit.Data;
+
+public class DataChangedEventArgs : EventArgs
+{
+    public required Document Document { get; init; }
+
+    public required UserDataChange[] Changes { get; init; }
+
+    public Guid? TrackingId { get; init; }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+
+namespace ElraLor.LiveSync.Revit.Data
+{
+    public interface IDataStorageProvider
+    {
+        byte[] ReadData(Document document, Guid key);
+
+        Dictionary<Guid, byte[]> ReadAllData(Document document);
+
+        void WriteData(Document document, UserDataChange[] changes, Guid? trackingId);
+
+        event EventHandler<DataChangedEventArgs> DataChanged;
+    }
+}

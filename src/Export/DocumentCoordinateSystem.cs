@@ -1,0 +1,10 @@
+namespace ElraLor.LiveSync.Revit.Export
+{
+    public enum DocumentCoordinateSystem
+    {
+        Origin,
+        OriginWithNorthAngle,
+        BasePoint,
+        SurveyPoint
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElraLor.LiveSync.Revit.Export
+{
+    public interface ITextureFileFinder
+    {
+        string FixTexturePath(string inputPath);
+    }
+}

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ElraLor.Abstractions.Files;
+using Microsoft.Extensions.Logging;
+using Microsoft.Win32;
+using Autodesk.Revit.DB.Visual;
+
+namespace ElraLor.LiveSync.Revit.Export.Materials
+{
+    public class AssetPropertyNameConstantsGenerator
+    {
+        private readonly ILogger<AssetPropertyNameConstantsGenerator> _logger;
+        private readonly IFileProvider _fileProvider;
+
+        public AssetPropertyNameConstantsGenerator(ILogger<AssetPropertyNameConstantsGenerator> logger, IFileProvider fileProvider)
+        {
+            _logger = logger;
+            _fileProvider = fileProvider;
+        }
+        
+        public void Update()
+        {
+            var targetFile = GetTargetFile();
+            if (targetFile == null)
+            {
+                return;
+            }
+
+            var fileInfo = _fileProvider.GetFileInfo(targetFile);
+            
+            var sourceCode = GenerateSourceCode(GetRelevantTypes());
+            if (fileInfo.Exists && fileInfo.ReadAllText() == sourceCode)
+            {
+                _logger.LogInformation("No changes to AssetPropertyNameConstants.cs needed");
+            }
+            else
+            {
+                _logger.LogInformation("Writing new AssetPropertyNameConstants.cs source file ...");
+                fileInfo.WriteAllText(sourceCode);
+            }
+        }
+
+        private string GetTargetFile()
+        {
+            for (var dir = Path.GetDirectoryName(GetType().Assembly.Location); dir != null; dir = Path.GetDirectoryName(dir))
+            {
+                var file = Path.Combine(dir, "src", "plugins", "Revit", "RevitApiMock", "RevitAPI", "DB", "Visual", "AssetPropertyNameConstants.cs");
+                if (_fileProvider.GetFileInfo(file).Exists)
+                {
+                    return file;
+                }
+            }
+
+            var saveFileDialog = new SaveFileDialog
+            {
+                FileName = "AssetPropertyNameConstants.cs",
+                CheckFileExists = false,
+                OverwritePrompt = true,
+                Title = "Select source file AssetPropertyNameConstants.cs"
+            };
+
+            var result = saveFileDialog.ShowDialog();
+            if (result != true)
+            {
+                return null;
+            }
+
+            var fileName = saveFileDialog.FileName;
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return null;
+            }
+
+            return fileName;
+        }
+        
+        private static Type[] GetRelevantTypes()
+        {
+            var typesList = new List<Type>();
+
+            var assetType = typeof(Asset);
+            var @namespace = assetType.Namespace;
+            var prefixes = new HashSet<string> { "Surface" };
+
+            foreach (var type in assetType.Assembly.ExportedTypes)
+            {
+                if (type.Namespace != @namespace || !IsStringConstantType(type))
+                {
+                    // we're only interested in constant type in the same namespace as Asset
+                    continue;
+                }
+
+                typesList.Add(type);
+                prefixes.Add(GetPrefix(type.Name));
+            }
+            
+            foreach (var type in assetType.Assembly.ExportedTypes)
+            {
+                if (!type.IsEnum || type.Namespace != @namespace || !prefixes.Any(type.Name.StartsWith))
+                {
+                    // we're only interested in enums in the same namespace as Asset
+                    continue;
+                }
+
+                typesList.Add(type);
+            }
+
+            return typesList.OrderBy(x => x.Name).ToArray();
+        }
+
+        private static bool IsStringConstantType(Type type)
+        {
+            if (!type.IsClass || !type.IsAbstract || !type.IsSealed)
+            {
+                return false;
+            }
+
+            var properties = type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+            if (properties.Length == 0)
+            {
+                return false;
+            }
+            
+            foreach (var propertyInfo in properties)
+            {
+                if (propertyInfo.PropertyType != typeof(string))
+                {
+                    return false;
+                }
+            }
+            
+            return true;
+        }
+        
+        private static string GetPrefix(string name)
+        {
+            if (name.StartsWith("Advanced"))
+            {
+                return name.Substring("Advanced".Length);
+            }
+
+            if (name == "MasonryCMU")
+            {
+                return name;
+            }
+            
+            return name[0] + name.Substring(1).ToLowerInvariant();
+        }
+        
+        private static string GenerateSourceCode(Type[] types)
+        {
+            using var sw = new StringWriter();
+            sw.WriteLine("// <auto-generated/>");
+            sw.WriteLine("#pragma warning disable");
+            sw.WriteLine();
+            sw.Write($"namespace {typeof(Asset).Namespace};");
+            
+            foreach (var type in types)
+            {
+                sw.WriteLine();
+                
+                if (type.IsEnum)
+                {
+                    sw.WriteLine("public enum " + type.Name + " : global::" + type.GetEnumUnderlyingType().FullName);
+                    sw.WriteLine("{");
+                    foreach (var field  in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                    {
+                        var value = field.GetRawConstantValue(); 
+                        sw.WriteLine($"    {field.Name} = {value},");
+                    }
+                    sw.WriteLine("}");
+                }
+                else
+                {
+                    sw.WriteLine("public static class " + type.Name);
+                    sw.WriteLine("{");
+                    foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(x => x.PropertyType == typeof(string)))
+                    {
+                        var value = (string)property.GetValue(null);
+                        if (value == null)
+                        {
+                            continue;
+                        }
+                        sw.WriteLine($"    public static string {property.Name} => \"{value}\";");
+                    }
+                    sw.WriteLine("}");
+                }                
+            }
+
+            return sw.ToString();
+        }
+    }
+}

@@ -1,0 +1,318 @@
+using ElraLor.LiveSync.Revit.Common;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Visual;
+using LiveSyncNET;
+using System.Drawing;
+using System.IO;
+using System.Numerics;
+using RA = Autodesk.Revit.DB.Visual.Asset;
+
+
+
+namespace ElraLor.LiveSync.Revit.Export.Materials
+{
+    public partial class MaterialExporter
+    {
+        private MaterialData ImportFromAssetHardwood(RA appearance)
+        {
+            var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
+            var materialAppearance = materialData.Appearance;
+
+            var hardwoodColor = GetTexture(appearance.Get(Hardwood.HardwoodColor));
+            var tintColor = appearance.Get(Hardwood.HardwoodTintColor)?.AsColor() ?? Vector3.One;
+            var tintEnabled = (int)(appearance.Get(Hardwood.HardwoodTintEnabled)?.AsEnum<HardwoodTintEnabledType>() ?? HardwoodTintEnabledType.UnTinted);
+            var finishType = appearance.Get(Hardwood.HardwoodFinish)?.AsEnum<HardwoodFinishType>() ?? HardwoodFinishType.Satin;
+            var application = appearance.Get(Hardwood.HardwoodApplication)?.AsEnum<HardwoodApplicationType>() ?? HardwoodApplicationType.Flooring;
+            var imperf = appearance.Get(Hardwood.HardwoodImperfections)?.AsEnum<HardwoodImperfectionsType>() ?? HardwoodImperfectionsType.ConstantHeight;
+            var imperfAmount = appearance.Get(Hardwood.HardwoodImperfectionsAmount)?.AsDouble() ?? 0.3;
+            var imperfHeight = GetHeightTexture(appearance.Get(Hardwood.HardwoodImperfectionsShader), imperfAmount / 10);
+
+            materialAppearance.SurfaceType = MaterialAsset.TypeWood;
+            if (hardwoodColor != null)
+            {
+                materialAppearance.AlbedoMap = ToTextureDeclaration(hardwoodColor);
+            }
+            if (tintEnabled == 1)
+            {
+                materialAppearance.AlbedoMap = AddImageProcessor(materialAppearance.AlbedoMap, new ImageProcessor.ImageFadeImageProcessor
+                {
+                    Color = tintColor,
+                    ImageFade = 0.5
+                });
+            }
+            ApplyTintToAlbedo(materialAppearance, appearanceTint);
+
+            if (HardwoodProperties.TryGetValue(finishType, out var properties))
+            {
+                materialAppearance.Roughness = 1 - properties.Item3;
+                SetReflectivity(materialAppearance, properties.Item1, properties.Item2);
+            }
+            switch (imperf)
+            {
+                case HardwoodImperfectionsType.ConstantHeight:
+                    if (hardwoodColor != null)
+                    {
+                        SetNormalMap(materialAppearance, new NormalTextureData
+                        {
+                            Path = hardwoodColor.Path,
+                            Transformation = hardwoodColor.Transformation,
+                            Brightness = hardwoodColor.Brightness,
+                            Invert = hardwoodColor.Invert,
+                            IsHeightMap = true,
+                            Amount = imperfAmount / 10,
+                        });
+                    }
+                    break;
+                case HardwoodImperfectionsType.TextureHeight:
+                    SetNormalMap(materialAppearance, imperfHeight);
+                    break;
+            }
+
+            switch (finishType)
+            {
+                case HardwoodFinishType.Glossy:
+                    materialData.AddKeyword("glossy");
+                    break;
+                case HardwoodFinishType.SemiGloss:
+                    materialData.AddKeyword("semi-gloss");
+                    break;
+                case HardwoodFinishType.Unfinished:
+                    materialData.AddKeyword("unfinished");
+                    break;
+            }
+
+            switch (application)
+            {
+                case HardwoodApplicationType.Flooring:
+                    materialData.AddKeyword("application-flooring");
+                    break;
+                case HardwoodApplicationType.Furniture:
+                    materialData.AddKeyword("application-furniture");
+                    break;
+            }
+
+            return materialData;
+        }
+
+        private MaterialData ImportFromAssetMasonry(RA appearance)
+        {
+            var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
+            var materialAppearance = materialData.Appearance;
+
+            var type = appearance.Get(MasonryCMU.MasonryCMUType)?.AsEnum<MasonryCMUType>() ?? MasonryCMUType.CeCustom;
+            var colorByObject = appearance.Get(MasonryCMU.MasonryCMUColorByObject)?.AsBoolean();
+            var (masonryColor, colorTexture) = GetColorOrTexture(appearance.Get(MasonryCMU.MasonryCMUColor)) ?? (new Vector3(0.471f), null);
+            var application = appearance.Get(MasonryCMU.MasonryCMUApplication)?.AsEnum<MasonryCMUApplicationType>() ?? MasonryCMUApplicationType.Unfinished;
+            var pattern = appearance.Get(MasonryCMU.MasonryCMUPattern)?.AsEnum<MasonryCMUPatternType>() ?? MasonryCMUPatternType.None;
+            var patternHeight = appearance.Get(MasonryCMU.MasonryCMUPatternHeight)?.AsDouble() ?? 0.15;
+            var patternHeightTexture =
+                GetHeightTexture(appearance.Get(MasonryCMU.MasonryCMUPatternMap), patternHeight / 2);
+
+            materialAppearance.SurfaceType = MaterialAsset.TypeMasonry;
+            if (colorTexture != null)
+            {
+                materialAppearance.AlbedoMap = ToTextureDeclaration(colorTexture);
+            }
+            else
+            {
+                materialAppearance.AlbedoColor = masonryColor;
+            }
+            ApplyTintToAlbedo(materialAppearance, appearanceTint);
+
+            if (pattern == MasonryCMUPatternType.Bumpy)
+            {
+                SetNormalMap(materialAppearance, patternHeightTexture);
+            }
+
+            if (MasonryProperties.TryGetValue((type, application), out var properties))
+            {
+                materialAppearance.Roughness = 1 - properties.Item2;
+                SetReflectivity(materialAppearance, properties.Item1, 0.5);
+            }
+
+            if (type == MasonryCMUType.Standard)
+            {
+                materialData.AddKeyword("cmu");
+            }
+
+            switch (application)
+            {
+                case MasonryCMUApplicationType.Glossy:
+                    materialData.AddKeyword("glossy");
+                    break;
+                case MasonryCMUApplicationType.Mate:
+                    materialData.AddKeyword("mate");
+                    break;
+                case MasonryCMUApplicationType.Unfinished:
+                    materialData.AddKeyword("unfinished");
+                    break;
+            }
+
+            return materialData;
+        }
+            
+
+        private MaterialData ImportFromAssetMetal(RA appearance)
+        {
+            var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
+            var materialAppearance = materialData.Appearance;
+
+            var metalType = appearance.Get(Metal.MetalType)?.AsEnum<MetalType>() ?? MetalType.Aluminum;
+            var (metalColor, metalColorMap) = GetColorOrTexture(appearance.Get(Metal.MetalColor)) ?? (new Vector3(0.6f), null);
+            var metalPatina = appearance.Get(Metal.MetalPatina)?.AsDouble() ?? 0.0;
+            MetalFinishType? metalFinish = appearance.Get(Metal.MetalFinish)?.AsEnum<MetalFinishType>() ?? MetalFinishType.Polished;
+            var pattern = appearance.Get(Metal.MetalPattern)?.AsEnum<MetalPatternType>() ?? MetalPatternType.None;
+            var patternHeight = appearance.Get(Metal.MetalPatternHeight)?.AsDouble() ?? 0.3;
+            var patternScale = appearance.Get(Metal.MetalPatternScale)?.AsDouble() ?? 1.0;
+            var patternHeightTexture = GetHeightTexture(appearance.Get(Metal.MetalPatternShader), patternHeight / 2);
+            var perforations = appearance.Get(Metal.MetalPerforations)?.AsEnum<MetalPerforationsType>() ?? MetalPerforationsType.MetalPerf;
+            var perforationsScale = appearance.Get(Metal.MetalPerforationsSize)?.AsDouble();
+            var perforationsCenter = appearance.Get(Metal.MetalPerforationsCenter)?.AsDouble();
+            var perforationsSpace = appearance.Get("metal_perforations_space")?.AsDouble();
+            var perforationsShader = GetTexture(appearance.Get(Metal.MetalPerforationsShader));
+
+            materialAppearance.SurfaceType = MaterialAsset.TypeMetal;
+            materialAppearance.Alpha = 1.0f;
+            materialAppearance.Metalness = 1.0;
+
+            if (metalType == MetalType.AnodizedAluminum || metalType == MetalType.Zinc)
+            {
+                metalFinish = null;
+            }
+
+            if (MetalColors.TryGetValue(metalType, out var colors))
+            {
+                if (colors.Item2.HasValue)
+                {
+                    materialAppearance.AlbedoColor = colors.Item1 * (float)(1 - metalPatina) + colors.Item2.Value * (float)metalPatina;
+                }
+                else
+                {
+                    materialAppearance.AlbedoColor = colors.Item1;
+                }
+            }
+            else if (metalType == MetalType.AnodizedAluminum)
+            {
+                if (metalColorMap != null)
+                {
+                    materialAppearance.AlbedoMap = ToTextureDeclaration(metalColorMap);
+                }
+                else
+                {
+                    materialAppearance.AlbedoColor = metalColor;
+                }
+            }
+
+            ApplyTintToAlbedo(materialAppearance, appearanceTint);
+
+            if (MetalProperties.TryGetValue((metalType, metalFinish), out var props))
+            {
+                materialAppearance.Roughness = 1 - props.Item2;
+                SetReflectivity(materialAppearance, props.Item1, 1.0);
+            }
+
+            switch (pattern)
+            {
+                case MetalPatternType.Diamond:
+                    SetNormalMap(materialAppearance, patternHeightTexture with
+                    {
+                        Path = fileFinder.FixTexturePath(appearance.Get("bump_diamond_map")?.AsString())
+                    });
+                    break;
+                case MetalPatternType.Checker:
+                    SetNormalMap(materialAppearance, patternHeightTexture with
+                    {
+                        Path = fileFinder.FixTexturePath(appearance.Get("bump_checker_map")?.AsString())
+                    });
+                    break;
+                case MetalPatternType.Bumpy:
+                    SetNormalMap(materialAppearance, patternHeightTexture);
+                    break;
+                case MetalPatternType.None:
+                    break;
+                case MetalPatternType.OneSided:
+                    break;
+            }
+
+            if (metalFinish == MetalFinishType.Brushed)
+            {
+                materialAppearance.ReflectivityMap = ToTextureDeclaration(new TextureData { Path = fileFinder.FixTexturePath(appearance.Get("brush_def_map")?.AsString()), Transformation = TextureTransformation.Identity }, forceLinearRgb: true);
+            }
+
+            if (metalType == MetalType.Cooper || metalType == MetalType.Bronze)
+            {
+                materialAppearance.Roughness = metalPatina;
+            }
+
+            switch (perforations)
+            {
+                case MetalPerforationsType.Custom:
+                    materialAppearance.AlphaMap = ToTextureDeclaration(perforationsShader, forceLinearRgb: true);
+                    break;
+                case MetalPerforationsType.MetalPerf:
+                    break;
+                case MetalPerforationsType.RoundStaggered:
+                    break;
+                case MetalPerforationsType.RoundRhomboid:
+                    break;
+                case MetalPerforationsType.RoundSquare:
+                    break;
+                case MetalPerforationsType.SquareStaggered:
+                    break;
+                case MetalPerforationsType.SquareSquare:
+                    break;
+                case MetalPerforationsType.Shapes6:
+                    break;
+            }
+
+            switch (metalType)
+            {
+                case MetalType.Aluminum:
+                    materialData.AddKeyword("aluminum");
+                    break;
+                case MetalType.AnodizedAluminum:
+                    materialData.AddKeyword("anodized-aluminum");
+                    break;
+                case MetalType.Chrome:
+                    materialData.AddKeyword("chrome");
+                    break;
+                case MetalType.Cooper:
+                    materialData.AddKeyword("cooper");
+                    break;
+                case MetalType.Brass:
+                    materialData.AddKeyword("brass");
+                    break;
+                case MetalType.Bronze:
+                    materialData.AddKeyword("bronze");
+                    break;
+                case MetalType.StainlessSteel:
+                    materialData.AddKeyword("stainless-steel");
+                    break;
+                case MetalType.Zinc:
+                    materialData.AddKeyword("zinc");
+                    break;
+            }
+
+            if (metalFinish != null)
+            {
+                switch (metalFinish.Value)
+                {
+                    case MetalFinishType.Polished:
+                        materialData.AddKeyword("polished");
+                        break;
+                    case MetalFinishType.SemiPolished:
+                        materialData.AddKeyword("semi-polished");
+                        break;
+                    case MetalFinishType.Satin:
+                        materialData.AddKeyword("satin");
+                        break;
+                    case MetalFinishType.Brushed:
+                        materialData.AddKeyword("brushed");
+                        break;
+                }
+            }
+
+            return materialData;
+        }
+    }
+}

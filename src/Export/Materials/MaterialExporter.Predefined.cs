@@ -1,0 +1,312 @@
+using ElraLor.Interop;
+using ElraLor.LiveSync.Core;
+using ElraLor.LiveSync.Core.Models;
+using ElraLor.LiveSync.Core.Models.BIM;
+using ElraLor.LiveSync.Core.Models.Settings;
+using ElraLor.LiveSync.Core.Tasks;
+using ElraLor.LiveSync.Core.Threading;
+using ElraLor.LiveSync.Revit.Core.Entities;
+using ElraLor.LiveSync.Revit.Core.Extensions;
+using ElraLor.LiveSync.Revit.Export.Geometry;
+using ElraLor.LiveSync.Revit.Export.UV;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Visual;
+using LiveSyncNET;
+using Microsoft.Extensions.Logging;
+using System.Numerics;
+using static ElraLor.LiveSync.Revit.Export.UV.UVFunctions;
+
+namespace ElraLor.LiveSync.Revit.Export.Materials {
+    partial class MaterialExporter {
+        MaterialData ImportFromAssetMetallicPaint(Asset appearance) {
+
+            var data = ImportFromRenderMaterial(appearance, out var tint);
+            var m = data.Appearance;
+            var _ = appearance.Get(MetallicPaint.MetallicpaintBaseColorByObject)?.AsBoolean();
+            var baseColor = appearance.Get(MetallicPaint.MetallicpaintBaseColor).GetColorOrTexture() ?? (new Vector3(204f / 255), null);
+            var baseHighlightSpread = appearance.Get(MetallicPaint.MetallicpaintBaseHighlightspread)?.AsDouble();
+            var flecks = appearance.Get(MetallicPaint.MetallicpaintFlecks)?.AsEnum<MetallicpaintFlecksType>() ?? MetallicpaintFlecksType.On;
+            var flecksColorByObject = appearance.Get(MetallicPaint.MetallicpaintFlecksColorByObject)?.AsBoolean();
+            var flecksColor = appearance.Get(MetallicPaint.MetallicpaintFlecksColor).GetColorOrTexture() ?? (new Vector3(0.471f), null);
+            var flecksSize = appearance.Get(MetallicPaint.MetallicpaintFlecksSize)?.AsDouble();
+
+            var pearl = appearance.Get(MetallicPaint.MetallicpaintPearl)?.AsEnum<MetallicpaintPearlType>() ?? MetallicpaintPearlType.Chromatic;
+            var pearlAmount = appearance.Get(MetallicPaint.MetallicpaintPearlAmount)?.AsDouble();
+            var pearlColorByObject = appearance.Get(MetallicPaint.MetallicpaintPearlColorByObject)?.AsBoolean();
+            var pearlColor = appearance.Get(MetallicPaint.MetallicpaintPearlColor).GetColorOrTexture() ?? (new Vector3(0.8f, 0.118f, 0.0f), null);
+            var pearlIor = appearance.Get(MetallicPaint.MetallicpaintPearlIor)?.AsDouble();
+            var topcoat = appearance.Get(MetallicPaint.MetallicpaintTopcoat)?.AsEnum<MetallicpaintTopcoatType>() ?? MetallicpaintTopcoatType.CarPaint;
+            var topcoatGlossy = appearance.Get(MetallicPaint.MetallicpaintTopcoatGlossy)?.AsDouble() ?? 0.8;
+            var topcoatFalloff = appearance.Get(MetallicPaint.MetallicpaintTopcoatFalloff)?.AsDouble() ?? 0.2;
+            var finish = appearance.Get(MetallicPaint.MetallicpaintFinish)?.AsEnum<MetallicpaintFinishType>() ?? MetallicpaintFinishType.Smooth;
+            var finishPeelAmount = appearance.Get(MetallicPaint.MetallicpaintFinishPeelamount)?.AsDouble();
+
+            m.SurfaceType = MaterialAsset.TypeMetal;
+            if (baseColor.Texture is not null) {
+                m.AlbedoMap = ToTextureDeclaration(baseColor.Texture);
+            }
+            else {
+                m.AlbedoColor = baseColor.Color;
+            }
+            ApplyTintToAlbedo(m, tint);
+            const double defaultLightness = 0.5;
+            if (MetallicPaintProperties.TryGetValue(topcoat, out var c)) {
+                SetReflectivity(m, c.Ior, c.Color);
+                m.Roughness = 1 - c.Lightness;
+            }
+            else if (topcoat == MetallicpaintTopcoatType.Custom) {
+                m.Reflectiveness = 1 - topcoatFalloff;
+                m.Roughness = topcoatGlossy / 2;
+            }
+            m.Metalness = defaultLightness;
+            if (flecks == MetallicpaintFlecksType.On) {
+                data.AddKeyword("flecked");
+            }
+            switch (pearl) {
+            default:
+                break;
+            case MetallicpaintPearlType.Chromatic:
+                data.AddKeyword("chromatic");
+                data.AddKeyword("pearl");
+                break;
+            case MetallicpaintPearlType.Additional:
+                data.AddKeyword("pearl");
+                break;
+            }
+            switch (topcoat) {
+            default:
+                break;
+            case MetallicpaintTopcoatType.CarPaint:
+                data.AddKeyword("car-paint");
+                break;
+            case MetallicpaintTopcoatType.Chrome:
+                data.AddKeyword("chrome");
+                break;
+            case MetallicpaintTopcoatType.Matte:
+                data.AddKeyword("matte");
+                break;
+            }
+            if (finish == MetallicpaintFinishType.OrangePeel) {
+                data.AddKeyword("orange-peel");
+            }
+            return data;
+        }
+
+        MaterialData ImportFromAssetMirror(Asset appearance) {
+            var data = ImportFromRenderMaterial(appearance, out var tint);
+            var m = data.Appearance;
+            var _ = appearance.Get(Mirror.MirrorColorByObject)?.AsBoolean() ?? false;
+            var tintColor = appearance.Get(Mirror.MirrorTintcolor).GetColorOrTexture() ?? (Vector3.One, null);
+            m.SurfaceType = "Generic";
+            m.Alpha = 1;
+            m.Roughness = 0;
+            m.Reflectiveness = 1;
+            m.Metalness = 1;
+            if (tintColor.Texture is not null) {
+                m.AlbedoMap = ToTextureDeclaration(tintColor.Texture);
+            }
+            else {
+                m.AlbedoColor = tintColor.Color;
+            }
+            ApplyTintToAlbedo(m, tint);
+            data.AddKeyword("mirror");
+            return data;
+        }
+
+        MaterialData ImportFromAssetPlasticVinyl(Asset appearance) {
+            var data = ImportFromRenderMaterial(appearance, out var tint);
+            var m = data.Appearance;
+            var type = appearance.Get(PlasticVinyl.PlasticvinylType)?.AsEnum<PlasticvinylType>() ?? PlasticvinylType.PlasticSolid;
+            var _ = appearance.Get(PlasticVinyl.PlasticvinylColorByObject)?.AsBoolean() ?? false;
+            var baseColor = appearance.Get(PlasticVinyl.PlasticvinylColor).GetColorOrTexture() ?? (Vector3.One, null);
+            var application = appearance.Get(PlasticVinyl.PlasticvinylApplication)?.AsEnum<PlasticvinylApplicationType>() ?? PlasticvinylApplicationType.Polished;
+            var bumpType = appearance.Get(PlasticVinyl.PlasticvinylBump)?.AsEnum<PlasticvinylBumpType>() ?? PlasticvinylBumpType.Off;
+            var bumpAmount = appearance.Get(PlasticVinyl.PlasticvinylBumpAmount)?.AsDouble() ?? 0.05;
+            var reliefBumpTexture = appearance.Get(PlasticVinyl.PlasticvinylBumpMap).GetHeightTexture(bumpAmount);
+            var patternType = appearance.Get(PlasticVinyl.PlasticvinylPattern)?.AsEnum<PlasticvinylPatternType>() ?? PlasticvinylPatternType.Off;
+            var patternAmount = appearance.Get(PlasticVinyl.PlasticvinylPatternAmount)?.AsDouble() ?? 0.25;
+            var perlinPatternTexture = appearance.Get(PlasticVinyl.PlasticvinylPatternMap).GetHeightTexture(patternAmount / 2);
+            m.SurfaceType = MaterialAsset.TypePlastic;
+            if (baseColor.Texture is not null) {
+                m.AlbedoMap = ToTextureDeclaration(baseColor.Texture);
+            }
+            else {
+                m.AlbedoColor = baseColor.Color;
+            }
+            ApplyTintToAlbedo(m, tint);
+            if (PlasticVinylProperties.TryGetValue((type, application), out var refl)) {
+                m.Roughness = 1 - refl.Glossiness;
+                SetReflectivity(m, refl.Ior, 1.0);
+                m.Alpha = 1 - refl.Transparency;
+            }
+            if (patternType == PlasticvinylPatternType.Perlin) {
+                SetNormalMap(m, perlinPatternTexture);
+                var patternNormalAmount = perlinPatternTexture?.Amount ?? 0.0;
+                if (bumpType == PlasticvinylBumpType.On) {
+                    var reliefNormalAmount = reliefBumpTexture?.Amount ?? 0.0;
+                    if (reliefNormalAmount > patternNormalAmount) {
+                        SetNormalMap(m, reliefBumpTexture);
+                    }
+                }
+            }
+            else if (bumpType == PlasticvinylBumpType.On) {
+                SetNormalMap(m, reliefBumpTexture);
+                m.Bump = reliefBumpTexture?.Amount;
+            }
+            switch (type) {
+            default:
+                break;
+            case PlasticvinylType.PlasticSolid:
+                data.AddKeyword("solid");
+                break;
+            case PlasticvinylType.PlasticTransparent:
+                data.AddKeyword("transparent");
+                break;
+            case PlasticvinylType.Vinyl:
+                data.AddKeyword("vinyl");
+                break;
+            }
+            switch (application) {
+            default:
+                break;
+            case PlasticvinylApplicationType.Polished:
+                data.AddKeyword("polished");
+                break;
+            case PlasticvinylApplicationType.Glossy:
+                data.AddKeyword("glossy");
+                break;
+            case PlasticvinylApplicationType.Matte:
+                data.AddKeyword("matte");
+                break;
+            }
+            return data;
+        }
+
+        MaterialData ImportFromPrismCommon(Asset appearance) {
+            var normalTexture = (NormalTextureData)appearance.Get(AdvancedOpaque.SurfaceNormal).GetTexture();
+            var cutoutTexture = appearance.Get(AdvancedOpaque.SurfaceCutout).GetTexture();
+            var albedo = appearance.Get(AdvancedOpaque.SurfaceAlbedo).GetColorOrTexture() ?? (Vector3.One, null);
+            var ndf = appearance.Get(AdvancedOpaque.SurfaceNdfType)?.AsEnum<SurfaceNdfType>() ?? SurfaceNdfType.GGX;
+            var roughness = appearance.Get(AdvancedOpaque.SurfaceRoughness).GetDoubleOrTexture() ?? (0.2, null);
+            var anisotropy = appearance.Get(AdvancedOpaque.SurfaceAnisotropy).GetDoubleOrTexture() ?? (0.0, null);
+            var rotation = appearance.Get(AdvancedOpaque.SurfaceRotation).GetDoubleOrTexture() ?? (0.0, null);
+            var material = new MaterialAppearance();
+            var data = new MaterialData { Appearance = material };
+            if (albedo.Texture is not null) {
+                material.AlbedoMap = ToTextureDeclaration(albedo.Texture);
+            }
+            else {
+                material.AlbedoColor = albedo.Color;
+            }
+            material.AlphaMap = ToTextureDeclaration(cutoutTexture, true);
+            SetNormalMap(material, normalTexture);
+            if (roughness.Texture is not null) {
+                material.RoughnessMap = ToTextureDeclaration(roughness.Texture, true);
+            }
+            else {
+                material.Roughness = roughness.Value;
+            }
+            return data;
+        }
+
+        MaterialData ImportFromPrismGlazing(Asset appearance) {
+            var data = ImportFromPrismCommon(appearance);
+            var m = data.Appearance;
+            var trColor = appearance.Get(AdvancedGlazing.GlazingTransmissionColor).GetColorOrTexture() ?? (Vector3.One, null);
+            var trRoughness = appearance.Get(AdvancedGlazing.GlazingTransmissionRoughness).GetDoubleOrTexture() ?? (0.2, null);
+            var f0 = appearance.Get(AdvancedGlazing.GlazingF0).GetColorOrTexture() ?? (new Vector3(0.08f), null);
+            m.SurfaceType = MaterialAsset.TypeGlass;
+            if (trColor.Texture is not null) {
+                m.AlbedoMap = ToTextureDeclaration(trColor.Texture);
+                m.AlbedoColor = null;
+            }
+            else {
+                m.AlbedoMap = null;
+                m.AlbedoColor = trColor.Color;
+            }
+
+            if (trRoughness.Texture is not null) {
+                m.AlphaMap = ToTextureDeclaration(trRoughness.Texture, true);
+                m.Alpha = null;
+            }
+            else {
+                m.AlphaMap = null;
+                m.Alpha = trRoughness.Value;
+            }
+
+            if (f0.Texture is not null) {
+                m.ReflectivityMap = ToTextureDeclaration(f0.Texture, true);
+            }
+            else {
+                SetReflectivity(m, ColorTools.GetColorLuminance(f0.Color), 0.0);
+            }
+            return data;
+        }
+
+        MaterialData ImportFromPrismLayered(Asset appearance) {
+            var baseData = ImportFromPrismCommon(appearance);
+            var b_m = baseData.Appearance;
+            var f0 = appearance.Get(AdvancedLayered.LayeredF0).GetDoubleOrTexture() ?? (0.02, null);
+            var thickness = appearance.Get(AdvancedLayered.LayeredFraction).GetDoubleOrTexture() ?? (1.0, null);
+            var bottomF0 = appearance.Get(AdvancedLayered.LayeredBottomF0).GetColorOrTexture() ?? (Vector3.One, null);
+            var diffuse = appearance.Get(AdvancedLayered.LayeredDiffuse).GetColorOrTexture() ?? (Vector3.One, null);
+            var normalTexture = (NormalTextureData)appearance.Get(AdvancedLayered.LayeredNormal).GetTexture();
+            var bottomNdf = appearance.Get(AdvancedLayered.LayeredNdfType)?.AsEnum<LayeredNdfType>() ?? LayeredNdfType.GGX;
+            var bottomRoughness = appearance.Get(AdvancedLayered.LayeredRoughness).GetDoubleOrTexture() ?? (0.2, null);
+            var bottomAnisotropy = appearance.Get(AdvancedLayered.LayeredAnisotropy).GetDoubleOrTexture() ?? (0.0, null);
+            var bottomRotation = appearance.Get(AdvancedLayered.LayeredRotation)?.AsDouble() ?? 0.0;
+            var material = new MaterialAppearance();
+            var data = new MaterialData { Appearance = material };
+            material.AlphaMap = b_m.AlphaMap;
+            if (diffuse.Texture is not null) {
+                material.AlbedoMap = ToTextureDeclaration(diffuse.Texture);
+            }
+            else {
+                material.AlbedoColor = diffuse.Color;
+            }
+            if (bottomRoughness.Texture is not null) {
+                material.RoughnessMap = ToTextureDeclaration(bottomRoughness.Texture, true);
+            }
+            else {
+                material.Roughness = bottomRoughness.Value;
+            }
+            if (f0.Texture is not null) {
+                material.ReflectivityMap = ToTextureDeclaration(f0.Texture, true);
+            }
+            else if (bottomF0.Texture is not null) {
+                material.ReflectivityMap = ToTextureDeclaration(bottomF0.Texture, true);
+            }
+            else {
+                material.Reflectiveness = f0.Value;
+            }
+            if (normalTexture is not null) {
+                SetNormalMap(material, normalTexture);
+            }
+            else {
+                material.NormalMap = b_m.NormalMap;
+                material.Bump = b_m.Bump;
+            }
+
+            return data;
+        }
+
+
+        MaterialData ImportFromPrismMetal(Asset appearance) {
+            var data = ImportFromPrismCommon(appearance);
+            var m = data.Appearance;
+            var f0 = appearance.Get(AdvancedMetal.MetalF0).GetColorOrTexture() ?? (Vector3.One, null);
+            m.SurfaceType = MaterialAsset.TypeMetal;
+            m.Metalness = 1;
+            if (f0.Texture is not null) {
+                m.AlbedoMap = ToTextureDeclaration(f0.Texture);
+                m.AlbedoColor = null;
+            }
+            else {
+                m.AlbedoMap = null;
+                m.AlbedoColor = f0.Color;
+            }
+            m.Reflectiveness = 1.0;
+            return data;
+        }
+    }
+}

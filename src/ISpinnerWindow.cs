@@ -1,0 +1,9 @@
+using System;
+
+namespace ElraLor.LiveSync.Revit
+{
+    public interface ISpinnerWindow : IDisposable
+    {
+        void SetMessage(string message);
+    }
+}

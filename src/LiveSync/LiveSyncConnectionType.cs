@@ -1,0 +1,8 @@
+namespace ElraLor.LiveSync.Revit.LiveSync
+{
+    public enum LiveSyncConnectionType
+    {
+        LumionPro,
+        Axogram
+    }
+}

@@ -1,0 +1,8 @@
+namespace ElraLor.LiveSync.Revit.Model
+{
+    public enum RelevantCategory
+    {
+        Default,
+        Interior
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElraLor.LiveSync.Revit
+{
+    public class OptionsConfiguration
+    {
+        public required string RegistryPath { get; init; }
+    }
+}
