@@ -4,6 +4,7 @@
  */
 namespace ElraLor.LiveSync.Revit.Logging
 {
+	using LiveSyncEngine;
 	using Microsoft.Extensions.Logging;
 	using System;
 

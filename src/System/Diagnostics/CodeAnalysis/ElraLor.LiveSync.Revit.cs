@@ -17,7 +17,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Microsoft.Extensions.Logging;
-using static ElraLor.LiveSync.Revit.LiveSync;
+using ElraLor.LiveSync.Revit.LiveSync;
 
 namespace System.Diagnostics.CodeAnalysis
 {

@@ -166,4 +166,85 @@ namespace Windows.Win32.Foundation
 
         private string DebuggerDisplay => ToString();
     }
+
+    [global::System.Diagnostics.DebuggerDisplay("{" + nameof(Value) + "}")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
+    internal readonly struct BOOL : global::System.IEquatable<BOOL>
+    {
+        internal readonly int Value;
+
+        internal BOOL(int value) => this.Value = value;
+
+        internal BOOL(bool value) => this.Value = value ? 1 : 0;
+
+        /// <inheritdoc/>
+        public static implicit operator bool(BOOL value) => value.Value != 0;
+
+        /// <inheritdoc/>
+        public static implicit operator BOOL(bool value) => new BOOL(value);
+
+        /// <inheritdoc/>
+        public static explicit operator BOOL(int value) => new BOOL(value);
+
+        /// <inheritdoc/>
+        public static bool operator ==(BOOL left, BOOL right) => left.Value == right.Value;
+
+        /// <inheritdoc/>
+        public static bool operator !=(BOOL left, BOOL right) => !(left == right);
+
+        /// <inheritdoc/>
+        public bool Equals(BOOL other) => Value == other.Value;
+
+        /// <inheritdoc/>
+        public override bool Equals(object obj) => obj is BOOL other && Equals(other);
+
+        /// <inheritdoc/>
+        public override int GetHashCode() => Value;
+    }
+
+    [global::System.Diagnostics.DebuggerDisplay("{" + nameof(Value) + "}")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.269+368685089b.RR")]
+    internal readonly struct HRESULT : global::System.IEquatable<HRESULT>
+    {
+        internal readonly int Value;
+
+        internal HRESULT(int value) => this.Value = value;
+
+        internal static readonly HRESULT S_OK = (HRESULT)0;
+
+        /// <inheritdoc/>
+        public static implicit operator int(HRESULT value) => value.Value;
+
+        /// <inheritdoc/>
+        public static explicit operator HRESULT(int value) => new HRESULT(value);
+
+        /// <inheritdoc/>
+        public static bool operator ==(HRESULT left, HRESULT right) => left.Value == right.Value;
+
+        /// <inheritdoc/>
+        public static bool operator !=(HRESULT left, HRESULT right) => !(left == right);
+
+        /// <inheritdoc/>
+        public bool Equals(HRESULT other) => Value == other.Value;
+
+        /// <inheritdoc/>
+        public override bool Equals(object obj) => obj is HRESULT other && Equals(other);
+
+        /// <inheritdoc/>
+        public override int GetHashCode() => Value;
+
+        internal bool Succeeded => Value >= 0;
+
+        internal bool Failed => Value < 0;
+
+        /// <inheritdoc cref="global::System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(int, global::System.IntPtr)" />
+        internal HRESULT ThrowOnFailure(global::System.IntPtr errorInfo = default)
+        {
+            global::System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(this.Value, errorInfo);
+            return this;
+        }
+
+        /// <inheritdoc/>
+        public override string ToString() => string.Format(global::System.Globalization.CultureInfo.InvariantCulture, "0x{0:X8}", this.Value);
+    }
 }
