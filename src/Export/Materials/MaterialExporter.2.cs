@@ -149,7 +149,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                     Path = texture.Path,
                     ConvertToNormalMap = texture is NormalTextureData { IsHeightMap: true },
                     RelativeHeight = (texture as NormalTextureData)?.RelativeHeight,
-                    ProcessBeforeNormalMap = defaultProcessor != null ? new[] { defaultProcessor } : []
+                    ProcessBeforeNormalMap = defaultProcessor != null ? [defaultProcessor] : []
                 },
                 Transformation = texture.Transformation
             };
@@ -180,8 +180,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 imageProcessors.Add(imageProcessorBeforeNormal);
             }
             imageProcessors.Add(imageProcessor);
-            image.ProcessBeforeNormalMap = imageProcessors.ToArray();
-            result.Image = image;
+            image = image with { ProcessBeforeNormalMap = [.. imageProcessors] };
+            result = result with { Image = image };
             return result;
         }
 
@@ -359,7 +359,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             var reflectance = appearance.Get(Glazing.GlazingReflectance)?.AsDouble() ?? 0.15;
             materialAppearance.SurfaceType = MaterialAsset.TypeGlass;
             materialAppearance.Alpha = 0.3f;
-            if (transmittanceColor == GlazingTransmittanceColorType.UseCustomColor)
+            if (transmittanceColor == GlazingTransmittanceColorType.Custom)
             {
                 if (transmittanceMap.Texture != null)
                 {

@@ -1,4 +1,3 @@
-using ElraLor.LiveSync.Revit.Common;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using LiveSyncNET;
@@ -20,10 +19,10 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             var hardwoodColor = GetTexture(appearance.Get(Hardwood.HardwoodColor));
             var tintColor = appearance.Get(Hardwood.HardwoodTintColor)?.AsColor() ?? Vector3.One;
-            var tintEnabled = (int)(appearance.Get(Hardwood.HardwoodTintEnabled)?.AsEnum<HardwoodTintEnabledType>() ?? HardwoodTintEnabledType.UnTinted);
+            var tintEnabled = (int)(appearance.Get(Hardwood.HardwoodTintEnabled)?.AsEnum<HardwoodTintEnabledType>() ?? HardwoodTintEnabledType.NoColor);
             var finishType = appearance.Get(Hardwood.HardwoodFinish)?.AsEnum<HardwoodFinishType>() ?? HardwoodFinishType.Satin;
-            var application = appearance.Get(Hardwood.HardwoodApplication)?.AsEnum<HardwoodApplicationType>() ?? HardwoodApplicationType.Flooring;
-            var imperf = appearance.Get(Hardwood.HardwoodImperfections)?.AsEnum<HardwoodImperfectionsType>() ?? HardwoodImperfectionsType.ConstantHeight;
+            var application = appearance.Get(Hardwood.HardwoodApplication)?.AsEnum<HardwoodApplicationType>() ?? HardwoodApplicationType.looring;
+            var imperf = appearance.Get(Hardwood.HardwoodImperfections)?.AsEnum<HardwoodImperfectionsType>() ?? HardwoodImperfectionsType.Automatic;
             var imperfAmount = appearance.Get(Hardwood.HardwoodImperfectionsAmount)?.AsDouble() ?? 0.3;
             var imperfHeight = GetHeightTexture(appearance.Get(Hardwood.HardwoodImperfectionsShader), imperfAmount / 10);
 
@@ -49,7 +48,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             }
             switch (imperf)
             {
-                case HardwoodImperfectionsType.ConstantHeight:
+                case HardwoodImperfectionsType.Automatic:
                     if (hardwoodColor != null)
                     {
                         SetNormalMap(materialAppearance, new NormalTextureData
@@ -63,17 +62,17 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                         });
                     }
                     break;
-                case HardwoodImperfectionsType.TextureHeight:
+                case HardwoodImperfectionsType.Custom:
                     SetNormalMap(materialAppearance, imperfHeight);
                     break;
             }
 
             switch (finishType)
             {
-                case HardwoodFinishType.Glossy:
+                case HardwoodFinishType.Gloss:
                     materialData.AddKeyword("glossy");
                     break;
-                case HardwoodFinishType.SemiGloss:
+                case HardwoodFinishType.Semigloss:
                     materialData.AddKeyword("semi-gloss");
                     break;
                 case HardwoodFinishType.Unfinished:
@@ -83,10 +82,10 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             switch (application)
             {
-                case HardwoodApplicationType.Flooring:
+                case HardwoodApplicationType.looring:
                     materialData.AddKeyword("application-flooring");
                     break;
-                case HardwoodApplicationType.Furniture:
+                case HardwoodApplicationType.urniture:
                     materialData.AddKeyword("application-furniture");
                     break;
             }
@@ -99,7 +98,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
             var materialAppearance = materialData.Appearance;
 
-            var type = appearance.Get(MasonryCMU.MasonryCMUType)?.AsEnum<MasonryCMUType>() ?? MasonryCMUType.CeCustom;
+            var type = appearance.Get(MasonryCMU.MasonryCMUType)?.AsEnum<MasonryCMUType>() ?? MasonryCMUType.Masonry;
             var colorByObject = appearance.Get(MasonryCMU.MasonryCMUColorByObject)?.AsBoolean();
             var (masonryColor, colorTexture) = GetColorOrTexture(appearance.Get(MasonryCMU.MasonryCMUColor)) ?? (new Vector3(0.471f), null);
             var application = appearance.Get(MasonryCMU.MasonryCMUApplication)?.AsEnum<MasonryCMUApplicationType>() ?? MasonryCMUApplicationType.Unfinished;
@@ -119,7 +118,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             }
             ApplyTintToAlbedo(materialAppearance, appearanceTint);
 
-            if (pattern == MasonryCMUPatternType.Bumpy)
+            if (pattern == MasonryCMUPatternType.Custom)
             {
                 SetNormalMap(materialAppearance, patternHeightTexture);
             }
@@ -130,7 +129,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 SetReflectivity(materialAppearance, properties.Item1, 0.5);
             }
 
-            if (type == MasonryCMUType.Standard)
+            if (type == MasonryCMUType.Cmu)
             {
                 materialData.AddKeyword("cmu");
             }
@@ -140,7 +139,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 case MasonryCMUApplicationType.Glossy:
                     materialData.AddKeyword("glossy");
                     break;
-                case MasonryCMUApplicationType.Mate:
+                case MasonryCMUApplicationType.Matte:
                     materialData.AddKeyword("mate");
                     break;
                 case MasonryCMUApplicationType.Unfinished:
@@ -165,7 +164,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             var patternHeight = appearance.Get(Metal.MetalPatternHeight)?.AsDouble() ?? 0.3;
             var patternScale = appearance.Get(Metal.MetalPatternScale)?.AsDouble() ?? 1.0;
             var patternHeightTexture = GetHeightTexture(appearance.Get(Metal.MetalPatternShader), patternHeight / 2);
-            var perforations = appearance.Get(Metal.MetalPerforations)?.AsEnum<MetalPerforationsType>() ?? MetalPerforationsType.MetalPerf;
+            var perforations = appearance.Get(Metal.MetalPerforations)?.AsEnum<MetalPerforationsType>() ?? MetalPerforationsType.None;
             var perforationsScale = appearance.Get(Metal.MetalPerforationsSize)?.AsDouble();
             var perforationsCenter = appearance.Get(Metal.MetalPerforationsCenter)?.AsDouble();
             var perforationsSpace = appearance.Get("metal_perforations_space")?.AsDouble();
@@ -175,7 +174,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             materialAppearance.Alpha = 1.0f;
             materialAppearance.Metalness = 1.0;
 
-            if (metalType == MetalType.AnodizedAluminum || metalType == MetalType.Zinc)
+            if (metalType == MetalType.GalvanizedAlu || metalType == MetalType.Zinc)
             {
                 metalFinish = null;
             }
@@ -191,7 +190,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                     materialAppearance.AlbedoColor = colors.Item1;
                 }
             }
-            else if (metalType == MetalType.AnodizedAluminum)
+            else if (metalType == MetalType.GalvanizedAlu)
             {
                 if (metalColorMap != null)
                 {
@@ -213,33 +212,33 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             switch (pattern)
             {
-                case MetalPatternType.Diamond:
+                case MetalPatternType.DiamondPlate:
                     SetNormalMap(materialAppearance, patternHeightTexture with
                     {
                         Path = fileFinder.FixTexturePath(appearance.Get("bump_diamond_map")?.AsString())
                     });
                     break;
-                case MetalPatternType.Checker:
+                case MetalPatternType.CheckerPlate:
                     SetNormalMap(materialAppearance, patternHeightTexture with
                     {
                         Path = fileFinder.FixTexturePath(appearance.Get("bump_checker_map")?.AsString())
                     });
                     break;
-                case MetalPatternType.Bumpy:
+                case MetalPatternType.Custom:
                     SetNormalMap(materialAppearance, patternHeightTexture);
                     break;
                 case MetalPatternType.None:
                     break;
-                case MetalPatternType.OneSided:
+                case MetalPatternType.Knurl:
                     break;
             }
 
             if (metalFinish == MetalFinishType.Brushed)
             {
-                materialAppearance.ReflectivityMap = ToTextureDeclaration(new TextureData { Path = fileFinder.FixTexturePath(appearance.Get("brush_def_map")?.AsString()), Transformation = TextureTransformation.Identity }, forceLinearRgb: true);
+                materialAppearance.ReflectivityMap = ToTextureDeclaration(new TextureData { Path = fileFinder.FixTexturePath(appearance.Get("brush_def_map")?.AsString()), Transformation = TextureTransformation.Identity }, grayScale: true);
             }
 
-            if (metalType == MetalType.Cooper || metalType == MetalType.Bronze)
+            if (metalType == MetalType.Copper || metalType == MetalType.Bronze)
             {
                 materialAppearance.Roughness = metalPatina;
             }
@@ -247,21 +246,21 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             switch (perforations)
             {
                 case MetalPerforationsType.Custom:
-                    materialAppearance.AlphaMap = ToTextureDeclaration(perforationsShader, forceLinearRgb: true);
+                    materialAppearance.AlphaMap = ToTextureDeclaration(perforationsShader, grayScale: true);
                     break;
-                case MetalPerforationsType.MetalPerf:
+                case MetalPerforationsType.None:
                     break;
-                case MetalPerforationsType.RoundStaggered:
+                case MetalPerforationsType.CirclesStaggered:
                     break;
-                case MetalPerforationsType.RoundRhomboid:
+                case MetalPerforationsType.CirclesStraight:
                     break;
-                case MetalPerforationsType.RoundSquare:
+                case MetalPerforationsType.Squares:
                     break;
-                case MetalPerforationsType.SquareStaggered:
+                case MetalPerforationsType.Grecian:
                     break;
-                case MetalPerforationsType.SquareSquare:
+                case MetalPerforationsType.Cloverleaf:
                     break;
-                case MetalPerforationsType.Shapes6:
+                case MetalPerforationsType.Hexagon:
                     break;
             }
 
@@ -270,13 +269,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 case MetalType.Aluminum:
                     materialData.AddKeyword("aluminum");
                     break;
-                case MetalType.AnodizedAluminum:
+                case MetalType.GalvanizedAlu:
                     materialData.AddKeyword("anodized-aluminum");
                     break;
                 case MetalType.Chrome:
                     materialData.AddKeyword("chrome");
                     break;
-                case MetalType.Cooper:
+                case MetalType.Copper:
                     materialData.AddKeyword("cooper");
                     break;
                 case MetalType.Brass:

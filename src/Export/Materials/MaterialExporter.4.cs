@@ -2,8 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.IO;
 using System.Numerics;
-using ElraLor.LiveSync.Revit.UI;
-using ElraLor.LiveSync.Revit.Utils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using LiveSyncNET;
@@ -181,7 +179,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
 
             if (SolidGlassColors.TryGetValue(transmittance, out var transmittanceColor)) {
                 material.AlbedoColor = transmittanceColor;
-            } else if (transmittance == SolidglassTransmittanceType.ColorCustom) {
+            } else if (transmittance == SolidglassTransmittanceType.CustomColor) {
                 if (transTexture != null) {
                     material.AlbedoMap = ToTextureDeclaration(transTexture, false);
                 } else {
@@ -201,22 +199,22 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             material.Reflectiveness = reflectance;
 
             switch (transmittance) {
-                case SolidglassTransmittanceType.ColorClear:
+                case SolidglassTransmittanceType.Clear:
                     result.AddKeyword("clear");
                     break;
-                case SolidglassTransmittanceType.ColorGreen:
+                case SolidglassTransmittanceType.Green:
                     result.AddKeyword("green");
                     break;
-                case SolidglassTransmittanceType.ColorGray:
+                case SolidglassTransmittanceType.Gray:
                     result.AddKeyword("gray");
                     break;
-                case SolidglassTransmittanceType.ColorBlue:
+                case SolidglassTransmittanceType.Blue:
                     result.AddKeyword("blue");
                     break;
-                case SolidglassTransmittanceType.ColorBlueGreen:
+                case SolidglassTransmittanceType.Bluegreen:
                     result.AddKeyword("blue-green");
                     break;
-                case SolidglassTransmittanceType.ColorBronze:
+                case SolidglassTransmittanceType.Bronze:
                     result.AddKeyword("bronze");
                     break;
             }
@@ -285,31 +283,31 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             }
 
             switch (stoneBumpType) {
-                case StoneBumpType.PolishedGranite:
+                case StoneBumpType.Polishedgranite:
                     SetNormalMap(material,
-                        GetHeightTexture(
+                        MakeVelveteenNormalMapData(
                             fileFinder.FixTexturePath(appearance.Get("granite_tex")?.AsString()),
-                            15.0, ref bumpAmount));
+                            15.0, bumpAmount));
                     break;
-                case StoneBumpType.StoneWall:
+                case StoneBumpType.Stonewall:
                     SetNormalMap(material,
-                        GetHeightTexture(
+                        MakeVelveteenNormalMapData(
                             fileFinder.FixTexturePath(appearance.Get("stonewall_tex")?.AsString()),
-                            100.0, ref bumpAmount));
+                            100.0, bumpAmount));
                     break;
-                case StoneBumpType.GlossyMarble:
+                case StoneBumpType.Glossymarble:
                     SetNormalMap(material,
-                        GetHeightTexture(
+                        MakeVelveteenNormalMapData(
                             fileFinder.FixTexturePath(appearance.Get("marble_tex")?.AsString()),
-                            15.0, ref bumpAmount));
+                            15.0, bumpAmount));
                     break;
-                case StoneBumpType.Textured:
+                case StoneBumpType.Custom:
                     SetNormalMap(material, stoneNormalMap);
                     break;
             }
 
             if (material.NormalMap == null) {
-                if (pattern == StonePatternType.Concrete) {
+                if (pattern == StonePatternType.Custom) {
                     SetNormalMap(material, patternTexture);
                 }
             }
@@ -330,13 +328,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             }
 
             switch (stoneBumpType) {
-                case StoneBumpType.PolishedGranite:
+                case StoneBumpType.Polishedgranite:
                     result.AddKeyword("polished-granite");
                     break;
-                case StoneBumpType.StoneWall:
+                case StoneBumpType.Stonewall:
                     result.AddKeyword("stone-wall");
                     break;
-                case StoneBumpType.GlossyMarble:
+                case StoneBumpType.Glossymarble:
                     result.AddKeyword("glossy-marble");
                     break;
             }

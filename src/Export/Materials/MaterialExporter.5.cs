@@ -10,7 +10,6 @@ using System.Numerics;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using Color = Autodesk.Revit.DB.Color;
 using LiveSyncTexture = LiveSyncNET.Texture.Texture;
-using RevitTexture = Autodesk.Revit.DB.Visual.Texture;
 
 #endregion
 
@@ -122,9 +121,9 @@ public partial class MaterialExporter
 			data.Alpha = 0.2f;
 			data.AlbedoColor = new Vector3(0.00f, 0.016f, 0.043f);
 		}
-		else if (type == WaterType.GenericReflectingPool)
+		else if (type == WaterType.ReflectingPool)
 		{
-			data.AlbedoColor = WaterColors[WaterTintEnableType.Reflecting];
+			data.AlbedoColor = WaterColors[WaterTintEnableType.ReflectingPool];
 		}
 		else if (WaterColors.TryGetValue(isTintEnabled, out var color))
 		{
@@ -148,16 +147,16 @@ public partial class MaterialExporter
 			case WaterType.SwimmingPool:
 				result.AddKeyword("swimming-pool");
 				break;
-			case WaterType.GenericReflectingPool:
+			case WaterType.ReflectingPool:
 				result.AddKeyword("generic-pool");
 				break;
-			case WaterType.GenericStreamRiver:
+			case WaterType.River:
 				result.AddKeyword("stream-river");
 				break;
-			case WaterType.GenericPondLake:
+			case WaterType.Lake:
 				result.AddKeyword("pond-lake");
 				break;
-			case WaterType.GenericSeaOcean:
+			case WaterType.Ocean:
 				result.AddKeyword("sea-ocean");
 				break;
 		}

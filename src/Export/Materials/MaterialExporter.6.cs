@@ -95,15 +95,15 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
                     (0.15, 1.0, 1, 0.6)
                 },
                 {
-                    (ConcreteFinishType.Stamped, ConcreteSealantType.None),
+                    (ConcreteFinishType.Custom, ConcreteSealantType.None),
                     (0.05, 0.05, null, 140.0 / 255)
                 },
                 {
-                    (ConcreteFinishType.Stamped, ConcreteSealantType.Epoxy),
+                    (ConcreteFinishType.Custom, ConcreteSealantType.Epoxy),
                     (0.15, 1.0, null, 0.6)
                 },
                 {
-                    (ConcreteFinishType.Stamped, ConcreteSealantType.Acrylic),
+                    (ConcreteFinishType.Custom, ConcreteSealantType.Acrylic),
                     (0.15, 1.0, null, 0.6)
                 }
             };
@@ -144,7 +144,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
         > HardwoodProperties =
             new()
             {
-                { HardwoodFinishType.Glossy, (0.1, 0.7, 0.7) },
+                { HardwoodFinishType.Gloss, (0.1, 0.7, 0.7) },
                 { HardwoodFinishType.Semigloss, (0.15, 1.0, 0.55) },
                 { HardwoodFinishType.Satin, (0.15, 1.0, 0.38) },
                 { HardwoodFinishType.Unfinished, (0.01, 0.06, 0.28) }
@@ -160,15 +160,15 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
                 { (MasonryCMUType.Masonry, MasonryCMUApplicationType.Matte), (0.1, 0.5) },
                 { (MasonryCMUType.Masonry, MasonryCMUApplicationType.Unfinished), (0.0, 0.5) },
                 {
-                    (MasonryCMUType.CMU, MasonryCMUApplicationType.Glossy),
+                    (MasonryCMUType.Cmu, MasonryCMUApplicationType.Glossy),
                     (0.08, 0.5)
                 },
                 {
-                    (MasonryCMUType.CMU, MasonryCMUApplicationType.Matte),
+                    (MasonryCMUType.Cmu, MasonryCMUApplicationType.Matte),
                     (0.1, 0.5)
                 },
                 {
-                    (MasonryCMUType.CMU, MasonryCMUApplicationType.Unfinished),
+                    (MasonryCMUType.Cmu, MasonryCMUApplicationType.Unfinished),
                     (0.0, 0.5)
                 }
             };
@@ -196,28 +196,28 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
             new()
             {
                 { (MetalType.Aluminum, MetalFinishType.Polished), (0.4, 1.0) },
-                { (MetalType.Aluminum, MetalFinishType.Semipolished), (0.4, 0.3) },
+                { (MetalType.Aluminum, MetalFinishType.SemiPolished), (0.4, 0.3) },
                 { (MetalType.Aluminum, MetalFinishType.Satin), (0.4, 0.22) },
                 { (MetalType.Aluminum, MetalFinishType.Brushed), (0.0, 0.0) },
                 { (MetalType.GalvanizedAlu, null), (0.0, 0.25) },
                 { (MetalType.Chrome, MetalFinishType.Polished), (1.0, 0.92) },
-                { (MetalType.Chrome, MetalFinishType.Semipolished), (1.0, 0.5) },
+                { (MetalType.Chrome, MetalFinishType.SemiPolished), (1.0, 0.5) },
                 { (MetalType.Chrome, MetalFinishType.Satin), (1.0, 0.28) },
                 { (MetalType.Chrome, MetalFinishType.Brushed), (0.0, 0.22) },
                 { (MetalType.Copper, MetalFinishType.Polished), (0.0, 0.9) },
-                { (MetalType.Copper, MetalFinishType.Semipolished), (0.0, 0.6) },
+                { (MetalType.Copper, MetalFinishType.SemiPolished), (0.0, 0.6) },
                 { (MetalType.Copper, MetalFinishType.Satin), (0.0, 0.22) },
                 { (MetalType.Copper, MetalFinishType.Brushed), (0.0, 0.28) },
                 { (MetalType.Brass, MetalFinishType.Polished), (1.0, 0.9) },
-                { (MetalType.Brass, MetalFinishType.Semipolished), (1.0, 0.6) },
+                { (MetalType.Brass, MetalFinishType.SemiPolished), (1.0, 0.6) },
                 { (MetalType.Brass, MetalFinishType.Satin), (1.0, 0.22) },
                 { (MetalType.Brass, MetalFinishType.Brushed), (0.0, 0.28) },
                 { (MetalType.Bronze, MetalFinishType.Polished), (0.7, 0.9) },
-                { (MetalType.Bronze, MetalFinishType.Semipolished), (0.7, 0.6) },
+                { (MetalType.Bronze, MetalFinishType.SemiPolished), (0.7, 0.6) },
                 { (MetalType.Bronze, MetalFinishType.Satin), (0.3, 0.25) },
                 { (MetalType.Bronze, MetalFinishType.Brushed), (0.9, 0.28) },
                 { (MetalType.StainlessSteel, MetalFinishType.Polished), (0.9, 0.9) },
-                { (MetalType.StainlessSteel, MetalFinishType.Semipolished), (0.4, 0.3) },
+                { (MetalType.StainlessSteel, MetalFinishType.SemiPolished), (0.4, 0.3) },
                 { (MetalType.StainlessSteel, MetalFinishType.Satin), (0.8, 0.22) },
                 { (MetalType.StainlessSteel, MetalFinishType.Brushed), (0.0, 0.28) },
                 { (MetalType.Zinc, null), (0.0, 0.15) }
@@ -225,7 +225,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             MetallicpaintTopcoatType,
-            (double Reflectance, double Roughness, double Metallic)
+            (double Ior, double Color, double Lightness)
         > MetallicPaintProperties =
             new()
             {
@@ -237,7 +237,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (PlasticvinylType type, PlasticvinylApplicationType application),
-            (double Reflectance, double Roughness, double InverseRefractiveIndex)
+            (double Ior, double Glossiness, double Transparency)
         > PlasticVinylProperties =
             new()
             {
@@ -389,7 +389,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
                 { WaterTintEnableType.Tropical, new Vector3(0.2f, 0.92f, 0.77f) },
                 { WaterTintEnableType.Algae, new Vector3(0.412f, 0.49f, 0.27f) },
                 { WaterTintEnableType.Murky, new Vector3(0.486f, 0.298f, 0.078f) },
-                { WaterTintEnableType.Reflecting, new Vector3(0.059f, 0.071f, 0.007f) },
+                { WaterTintEnableType.ReflectingPool, new Vector3(0.059f, 0.071f, 0.007f) },
                 { WaterTintEnableType.River, new Vector3(0.773f, 0.773f, 0.675f) },
                 { WaterTintEnableType.Lake, new Vector3(0.098f, 0.137f, 0.019f) },
                 { WaterTintEnableType.Ocean, new Vector3(0.141f, 0.357f, 0.314f) }

@@ -1,20 +1,8 @@
-using ElraLor.Interop;
-using ElraLor.LiveSync.Core;
-using ElraLor.LiveSync.Core.Models;
-using ElraLor.LiveSync.Core.Models.BIM;
-using ElraLor.LiveSync.Core.Models.Settings;
-using ElraLor.LiveSync.Core.Tasks;
-using ElraLor.LiveSync.Core.Threading;
-using ElraLor.LiveSync.Revit.Core.Entities;
-using ElraLor.LiveSync.Revit.Core.Extensions;
-using ElraLor.LiveSync.Revit.Export.Geometry;
-using ElraLor.LiveSync.Revit.Export.UV;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using LiveSyncNET;
 using Microsoft.Extensions.Logging;
 using System.Numerics;
-using static ElraLor.LiveSync.Revit.Export.UV.UVFunctions;
 
 namespace ElraLor.LiveSync.Revit.Export.Materials {
     partial class MaterialExporter {
@@ -23,19 +11,19 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             var data = ImportFromRenderMaterial(appearance, out var tint);
             var m = data.Appearance;
             var _ = appearance.Get(MetallicPaint.MetallicpaintBaseColorByObject)?.AsBoolean();
-            var baseColor = appearance.Get(MetallicPaint.MetallicpaintBaseColor).GetColorOrTexture() ?? (new Vector3(204f / 255), null);
+            var baseColor = GetColorOrTexture(appearance.Get(MetallicPaint.MetallicpaintBaseColor)) ?? (new Vector3(204f / 255), null);
             var baseHighlightSpread = appearance.Get(MetallicPaint.MetallicpaintBaseHighlightspread)?.AsDouble();
-            var flecks = appearance.Get(MetallicPaint.MetallicpaintFlecks)?.AsEnum<MetallicpaintFlecksType>() ?? MetallicpaintFlecksType.On;
+            var flecks = appearance.Get(MetallicPaint.MetallicpaintFlecks)?.AsEnum<MetallicpaintFlecksType>() ?? MetallicpaintFlecksType.Enable;
             var flecksColorByObject = appearance.Get(MetallicPaint.MetallicpaintFlecksColorByObject)?.AsBoolean();
-            var flecksColor = appearance.Get(MetallicPaint.MetallicpaintFlecksColor).GetColorOrTexture() ?? (new Vector3(0.471f), null);
+            var flecksColor = GetColorOrTexture(appearance.Get(MetallicPaint.MetallicpaintFlecksColor)) ?? (new Vector3(0.471f), null);
             var flecksSize = appearance.Get(MetallicPaint.MetallicpaintFlecksSize)?.AsDouble();
 
             var pearl = appearance.Get(MetallicPaint.MetallicpaintPearl)?.AsEnum<MetallicpaintPearlType>() ?? MetallicpaintPearlType.Chromatic;
             var pearlAmount = appearance.Get(MetallicPaint.MetallicpaintPearlAmount)?.AsDouble();
             var pearlColorByObject = appearance.Get(MetallicPaint.MetallicpaintPearlColorByObject)?.AsBoolean();
-            var pearlColor = appearance.Get(MetallicPaint.MetallicpaintPearlColor).GetColorOrTexture() ?? (new Vector3(0.8f, 0.118f, 0.0f), null);
+            var pearlColor = GetColorOrTexture(appearance.Get(MetallicPaint.MetallicpaintPearlColor)) ?? (new Vector3(0.8f, 0.118f, 0.0f), null);
             var pearlIor = appearance.Get(MetallicPaint.MetallicpaintPearlIor)?.AsDouble();
-            var topcoat = appearance.Get(MetallicPaint.MetallicpaintTopcoat)?.AsEnum<MetallicpaintTopcoatType>() ?? MetallicpaintTopcoatType.CarPaint;
+            var topcoat = appearance.Get(MetallicPaint.MetallicpaintTopcoat)?.AsEnum<MetallicpaintTopcoatType>() ?? MetallicpaintTopcoatType.Carpaint;
             var topcoatGlossy = appearance.Get(MetallicPaint.MetallicpaintTopcoatGlossy)?.AsDouble() ?? 0.8;
             var topcoatFalloff = appearance.Get(MetallicPaint.MetallicpaintTopcoatFalloff)?.AsDouble() ?? 0.2;
             var finish = appearance.Get(MetallicPaint.MetallicpaintFinish)?.AsEnum<MetallicpaintFinishType>() ?? MetallicpaintFinishType.Smooth;
@@ -59,7 +47,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 m.Roughness = topcoatGlossy / 2;
             }
             m.Metalness = defaultLightness;
-            if (flecks == MetallicpaintFlecksType.On) {
+            if (flecks == MetallicpaintFlecksType.Enable) {
                 data.AddKeyword("flecked");
             }
             switch (pearl) {
@@ -69,14 +57,14 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 data.AddKeyword("chromatic");
                 data.AddKeyword("pearl");
                 break;
-            case MetallicpaintPearlType.Additional:
+            case MetallicpaintPearlType.Custom:
                 data.AddKeyword("pearl");
                 break;
             }
             switch (topcoat) {
             default:
                 break;
-            case MetallicpaintTopcoatType.CarPaint:
+            case MetallicpaintTopcoatType.Carpaint:
                 data.AddKeyword("car-paint");
                 break;
             case MetallicpaintTopcoatType.Chrome:
@@ -86,7 +74,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 data.AddKeyword("matte");
                 break;
             }
-            if (finish == MetallicpaintFinishType.OrangePeel) {
+            if (finish == MetallicpaintFinishType.Peeling) {
                 data.AddKeyword("orange-peel");
             }
             return data;
@@ -96,7 +84,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             var data = ImportFromRenderMaterial(appearance, out var tint);
             var m = data.Appearance;
             var _ = appearance.Get(Mirror.MirrorColorByObject)?.AsBoolean() ?? false;
-            var tintColor = appearance.Get(Mirror.MirrorTintcolor).GetColorOrTexture() ?? (Vector3.One, null);
+            var tintColor = GetColorOrTexture(appearance.Get(Mirror.MirrorTintcolor)) ?? (Vector3.One, null);
             m.SurfaceType = "Generic";
             m.Alpha = 1;
             m.Roughness = 0;
@@ -116,16 +104,16 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromAssetPlasticVinyl(Asset appearance) {
             var data = ImportFromRenderMaterial(appearance, out var tint);
             var m = data.Appearance;
-            var type = appearance.Get(PlasticVinyl.PlasticvinylType)?.AsEnum<PlasticvinylType>() ?? PlasticvinylType.PlasticSolid;
+            var type = appearance.Get(PlasticVinyl.PlasticvinylType)?.AsEnum<PlasticvinylType>() ?? PlasticvinylType.Plasticsolid;
             var _ = appearance.Get(PlasticVinyl.PlasticvinylColorByObject)?.AsBoolean() ?? false;
-            var baseColor = appearance.Get(PlasticVinyl.PlasticvinylColor).GetColorOrTexture() ?? (Vector3.One, null);
+            var baseColor = GetColorOrTexture(appearance.Get(PlasticVinyl.PlasticvinylColor)) ?? (Vector3.One, null);
             var application = appearance.Get(PlasticVinyl.PlasticvinylApplication)?.AsEnum<PlasticvinylApplicationType>() ?? PlasticvinylApplicationType.Polished;
-            var bumpType = appearance.Get(PlasticVinyl.PlasticvinylBump)?.AsEnum<PlasticvinylBumpType>() ?? PlasticvinylBumpType.Off;
+            var bumpType = appearance.Get(PlasticVinyl.PlasticvinylBump)?.AsEnum<PlasticvinylBumpType>() ?? PlasticvinylBumpType.None;
             var bumpAmount = appearance.Get(PlasticVinyl.PlasticvinylBumpAmount)?.AsDouble() ?? 0.05;
-            var reliefBumpTexture = appearance.Get(PlasticVinyl.PlasticvinylBumpMap).GetHeightTexture(bumpAmount);
-            var patternType = appearance.Get(PlasticVinyl.PlasticvinylPattern)?.AsEnum<PlasticvinylPatternType>() ?? PlasticvinylPatternType.Off;
+            var reliefBumpTexture = GetHeightTexture(appearance.Get(PlasticVinyl.PlasticvinylBumpMap), bumpAmount);
+            var patternType = appearance.Get(PlasticVinyl.PlasticvinylPattern)?.AsEnum<PlasticvinylPatternType>() ?? PlasticvinylPatternType.None;
             var patternAmount = appearance.Get(PlasticVinyl.PlasticvinylPatternAmount)?.AsDouble() ?? 0.25;
-            var perlinPatternTexture = appearance.Get(PlasticVinyl.PlasticvinylPatternMap).GetHeightTexture(patternAmount / 2);
+            var perlinPatternTexture = GetHeightTexture(appearance.Get(PlasticVinyl.PlasticvinylPatternMap), patternAmount / 2);
             m.SurfaceType = MaterialAsset.TypePlastic;
             if (baseColor.Texture is not null) {
                 m.AlbedoMap = ToTextureDeclaration(baseColor.Texture);
@@ -139,27 +127,27 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 SetReflectivity(m, refl.Ior, 1.0);
                 m.Alpha = 1 - refl.Transparency;
             }
-            if (patternType == PlasticvinylPatternType.Perlin) {
+            if (patternType == PlasticvinylPatternType.Custom) {
                 SetNormalMap(m, perlinPatternTexture);
                 var patternNormalAmount = perlinPatternTexture?.Amount ?? 0.0;
-                if (bumpType == PlasticvinylBumpType.On) {
+                if (bumpType == PlasticvinylBumpType.Custom) {
                     var reliefNormalAmount = reliefBumpTexture?.Amount ?? 0.0;
                     if (reliefNormalAmount > patternNormalAmount) {
                         SetNormalMap(m, reliefBumpTexture);
                     }
                 }
             }
-            else if (bumpType == PlasticvinylBumpType.On) {
+            else if (bumpType == PlasticvinylBumpType.Custom) {
                 SetNormalMap(m, reliefBumpTexture);
                 m.Bump = reliefBumpTexture?.Amount;
             }
             switch (type) {
             default:
                 break;
-            case PlasticvinylType.PlasticSolid:
+            case PlasticvinylType.Plasticsolid:
                 data.AddKeyword("solid");
                 break;
-            case PlasticvinylType.PlasticTransparent:
+            case PlasticvinylType.Plastictransparent:
                 data.AddKeyword("transparent");
                 break;
             case PlasticvinylType.Vinyl:
@@ -183,13 +171,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         }
 
         MaterialData ImportFromPrismCommon(Asset appearance) {
-            var normalTexture = (NormalTextureData)appearance.Get(AdvancedOpaque.SurfaceNormal).GetTexture();
-            var cutoutTexture = appearance.Get(AdvancedOpaque.SurfaceCutout).GetTexture();
-            var albedo = appearance.Get(AdvancedOpaque.SurfaceAlbedo).GetColorOrTexture() ?? (Vector3.One, null);
-            var ndf = appearance.Get(AdvancedOpaque.SurfaceNdfType)?.AsEnum<SurfaceNdfType>() ?? SurfaceNdfType.GGX;
-            var roughness = appearance.Get(AdvancedOpaque.SurfaceRoughness).GetDoubleOrTexture() ?? (0.2, null);
-            var anisotropy = appearance.Get(AdvancedOpaque.SurfaceAnisotropy).GetDoubleOrTexture() ?? (0.0, null);
-            var rotation = appearance.Get(AdvancedOpaque.SurfaceRotation).GetDoubleOrTexture() ?? (0.0, null);
+            var normalTexture = GetTexture(appearance.Get(AdvancedOpaque.SurfaceNormal)) as NormalTextureData;
+            var cutoutTexture = GetTexture(appearance.Get(AdvancedOpaque.SurfaceCutout));
+            var albedo = GetColorOrTexture(appearance.Get(AdvancedOpaque.SurfaceAlbedo)) ?? (Vector3.One, null);
+            var ndf = appearance.Get(AdvancedOpaque.SurfaceNdfType)?.AsEnum<SurfaceNdfType>() ?? SurfaceNdfType.Ggx;
+            var roughness = GetDoubleOrTexture(appearance.Get(AdvancedOpaque.SurfaceRoughness)) ?? (0.2, null);
+            var anisotropy = GetDoubleOrTexture(appearance.Get(AdvancedOpaque.SurfaceAnisotropy)) ?? (0.0, null);
+            var rotation = GetDoubleOrTexture(appearance.Get(AdvancedOpaque.SurfaceRotation)) ?? (0.0, null);
             var material = new MaterialAppearance();
             var data = new MaterialData { Appearance = material };
             if (albedo.Texture is not null) {
@@ -204,7 +192,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 material.RoughnessMap = ToTextureDeclaration(roughness.Texture, true);
             }
             else {
-                material.Roughness = roughness.Value;
+                material.Roughness = roughness.Level;
             }
             return data;
         }
@@ -212,9 +200,9 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromPrismGlazing(Asset appearance) {
             var data = ImportFromPrismCommon(appearance);
             var m = data.Appearance;
-            var trColor = appearance.Get(AdvancedGlazing.GlazingTransmissionColor).GetColorOrTexture() ?? (Vector3.One, null);
-            var trRoughness = appearance.Get(AdvancedGlazing.GlazingTransmissionRoughness).GetDoubleOrTexture() ?? (0.2, null);
-            var f0 = appearance.Get(AdvancedGlazing.GlazingF0).GetColorOrTexture() ?? (new Vector3(0.08f), null);
+            var trColor = GetColorOrTexture(appearance.Get(AdvancedGlazing.GlazingTransmissionColor)) ?? (Vector3.One, null);
+            var trRoughness = GetDoubleOrTexture(appearance.Get(AdvancedGlazing.GlazingTransmissionRoughness)) ?? (0.2, null);
+            var f0 = GetColorOrTexture(appearance.Get(AdvancedGlazing.GlazingF0)) ?? (new Vector3(0.08f), null);
             m.SurfaceType = MaterialAsset.TypeGlass;
             if (trColor.Texture is not null) {
                 m.AlbedoMap = ToTextureDeclaration(trColor.Texture);
@@ -231,7 +219,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             }
             else {
                 m.AlphaMap = null;
-                m.Alpha = trRoughness.Value;
+                m.Alpha = trRoughness.Level;
             }
 
             if (f0.Texture is not null) {
@@ -246,14 +234,14 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromPrismLayered(Asset appearance) {
             var baseData = ImportFromPrismCommon(appearance);
             var b_m = baseData.Appearance;
-            var f0 = appearance.Get(AdvancedLayered.LayeredF0).GetDoubleOrTexture() ?? (0.02, null);
-            var thickness = appearance.Get(AdvancedLayered.LayeredFraction).GetDoubleOrTexture() ?? (1.0, null);
-            var bottomF0 = appearance.Get(AdvancedLayered.LayeredBottomF0).GetColorOrTexture() ?? (Vector3.One, null);
-            var diffuse = appearance.Get(AdvancedLayered.LayeredDiffuse).GetColorOrTexture() ?? (Vector3.One, null);
-            var normalTexture = (NormalTextureData)appearance.Get(AdvancedLayered.LayeredNormal).GetTexture();
-            var bottomNdf = appearance.Get(AdvancedLayered.LayeredNdfType)?.AsEnum<LayeredNdfType>() ?? LayeredNdfType.GGX;
-            var bottomRoughness = appearance.Get(AdvancedLayered.LayeredRoughness).GetDoubleOrTexture() ?? (0.2, null);
-            var bottomAnisotropy = appearance.Get(AdvancedLayered.LayeredAnisotropy).GetDoubleOrTexture() ?? (0.0, null);
+            var f0 = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredF0)) ?? (0.02, null);
+            var thickness = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredFraction)) ?? (1.0, null);
+            var bottomF0 = GetColorOrTexture(appearance.Get(AdvancedLayered.LayeredBottomF0)) ?? (Vector3.One, null);
+            var diffuse = GetColorOrTexture(appearance.Get(AdvancedLayered.LayeredDiffuse)) ?? (Vector3.One, null);
+            var normalTexture = GetTexture(appearance.Get(AdvancedLayered.LayeredNormal)) as NormalTextureData;
+            var bottomNdf = appearance.Get(AdvancedLayered.LayeredNdfType)?.AsEnum<LayeredNdfType>() ?? LayeredNdfType.Ggx;
+            var bottomRoughness = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredRoughness)) ?? (0.2, null);
+            var bottomAnisotropy = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredAnisotropy)) ?? (0.0, null);
             var bottomRotation = appearance.Get(AdvancedLayered.LayeredRotation)?.AsDouble() ?? 0.0;
             var material = new MaterialAppearance();
             var data = new MaterialData { Appearance = material };
@@ -268,7 +256,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 material.RoughnessMap = ToTextureDeclaration(bottomRoughness.Texture, true);
             }
             else {
-                material.Roughness = bottomRoughness.Value;
+                material.Roughness = bottomRoughness.Level;
             }
             if (f0.Texture is not null) {
                 material.ReflectivityMap = ToTextureDeclaration(f0.Texture, true);
@@ -277,7 +265,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 material.ReflectivityMap = ToTextureDeclaration(bottomF0.Texture, true);
             }
             else {
-                material.Reflectiveness = f0.Value;
+                material.Reflectiveness = f0.Level;
             }
             if (normalTexture is not null) {
                 SetNormalMap(material, normalTexture);
@@ -294,7 +282,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromPrismMetal(Asset appearance) {
             var data = ImportFromPrismCommon(appearance);
             var m = data.Appearance;
-            var f0 = appearance.Get(AdvancedMetal.MetalF0).GetColorOrTexture() ?? (Vector3.One, null);
+            var f0 = GetColorOrTexture(appearance.Get(AdvancedMetal.MetalF0)) ?? (Vector3.One, null);
             m.SurfaceType = MaterialAsset.TypeMetal;
             m.Metalness = 1;
             if (f0.Texture is not null) {

@@ -72,16 +72,6 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			};
 		}
 
-		private static readonly Dictionary<(CeramicType, CeramicApplicationType), (double F0, double IOR, double Gloss)> CeramicProperties = new()
-		{
-			{(CeramicType.Porcelain, CeramicApplicationType.Matte), (0.04, 5.0, 0.1)},
-			{(CeramicType.Porcelain, CeramicApplicationType.Satin), (0.06, 10, 0.55)},
-			{(CeramicType.Porcelain, CeramicApplicationType.HighGlossy), (0.07, 16, 0.9)},
-			{(CeramicType.Ceramic, CeramicApplicationType.Matte), (0.03, 4.5, 0.08)},
-			{(CeramicType.Ceramic, CeramicApplicationType.Satin), (0.04, 5.5, 0.45)},
-			{(CeramicType.Ceramic, CeramicApplicationType.HighGlossy), (0.04, 8.0, 0.8)},
-		};
-
 		private MaterialData ImportFromAssetCeramic(Asset appearance)
 		{
 			var material = ImportFromRenderMaterial(appearance, out var tint);
@@ -147,8 +137,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
 			if (CeramicProperties.TryGetValue((type, application), out var ceramicProperties))
 			{
-				appearanceData.Roughness = 1 - ceramicProperties.Gloss;
-				SetReflectivity(appearanceData, ceramicProperties.F0, ceramicProperties.IOR);
+				appearanceData.Roughness = 1 - ceramicProperties.InverseRefractiveIndex;
+				SetReflectivity(appearanceData, ceramicProperties.Reflectance, ceramicProperties.Roughness);
 			}
 
 			if (type == CeramicType.Porcelain)
@@ -171,28 +161,12 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			return material;
 		}
 
-		private static readonly Dictionary<(ConcreteFinishType, ConcreteSealantType), (double F0, double IOR, double? Reflectiveness, double Gloss)> ConcreteProperties = new()
-		{
-			{ (ConcreteFinishType.StraightBroom, ConcreteSealantType.None), (0.04, 5.0, null, 0.1) },
-			{ (ConcreteFinishType.StraightBroom, ConcreteSealantType.Epoxy), (0.07, 20.0, 3.5, 0.43) },
-			{ (ConcreteFinishType.StraightBroom, ConcreteSealantType.Acrylic), (0.05, 8.0, 2.50, 0.21) },
-			{ (ConcreteFinishType.CurvedBroom, ConcreteSealantType.None), (0.04, 5.0, null, 0.1) },
-			{ (ConcreteFinishType.CurvedBroom, ConcreteSealantType.Epoxy), (0.07, 20.0, 3.5, 0.43) },
-			{ (ConcreteFinishType.CurvedBroom, ConcreteSealantType.Acrylic), (0.05, 8.0, 2.50, 0.21) },
-			{ (ConcreteFinishType.Smooth, ConcreteSealantType.None), (0.04, 5.0, null, 0.4) },
-			{ (ConcreteFinishType.Smooth, ConcreteSealantType.Epoxy), (0.07, 20.0, 3.5, 0.89) },
-			{ (ConcreteFinishType.Smooth, ConcreteSealantType.Acrylic), (0.05, 8.0, 2.50, 0.27) },
-			{ (ConcreteFinishType.Polished, ConcreteSealantType.None), (0.04, 5.0, null, 0.1) },
-			{ (ConcreteFinishType.Polished, ConcreteSealantType.Epoxy), (0.07, 20.0, 3.50, 0.43) },
-			{ (ConcreteFinishType.Polished, ConcreteSealantType.Acrylic), (0.05, 8.0, 2.50, 0.21) },
-		};
-		
 		private MaterialData ImportFromAssetConcrete(Asset appearance)
 		{
 			var material = ImportFromRenderMaterial(appearance, out var tint);
 			var appearanceData = material.Appearance;
 
-			var finish = appearance.Get(Concrete.ConcreteFinish)?.AsEnum<ConcreteFinishType>() ?? ConcreteFinishType.StraightBroom;
+			var finish = appearance.Get(Concrete.ConcreteFinish)?.AsEnum<ConcreteFinishType>() ?? ConcreteFinishType.Straight;
 			var bumpAmount = appearance.Get(Concrete.ConcreteBumpAmount)?.AsDouble() ?? 1.0;
 			var bump = GetHeightTexture(appearance.Get(Concrete.ConcreteBumpMap), bumpAmount / 2);
 
@@ -221,20 +195,20 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
 			switch (finish)
 			{
-				case ConcreteFinishType.StraightBroom:
+				case ConcreteFinishType.Straight:
 					SetNormalMap(appearanceData, new NormalTextureData
 					{
 						IsHeightMap = true,
-						Amount = hasProperties ? concreteProperties.Reflectiveness.Value / 100 : 1,
+						Amount = hasProperties ? concreteProperties.Tiling.Value / 100 : 1,
 						Path = fileFinder.FixTexturePath(appearance.Get("broom_straight")?.AsString()),
 						Transformation = TextureTransformation.Identity,
 					});
 					break;
-				case ConcreteFinishType.CurvedBroom:
+				case ConcreteFinishType.Curved:
 					SetNormalMap(appearanceData, new NormalTextureData
 					{
 						IsHeightMap = true,
-						Amount = hasProperties ? concreteProperties.Reflectiveness.Value / 100 : 1,
+						Amount = hasProperties ? concreteProperties.Tiling.Value / 100 : 1,
 						Path = fileFinder.FixTexturePath(appearance.Get("broom_curved")?.AsString()),
 						Transformation = TextureTransformation.Identity,
 					});
@@ -246,8 +220,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
 			if (hasProperties)
 			{
-				appearanceData.Roughness = 1 - concreteProperties.Gloss;
-				SetReflectivity(appearanceData, concreteProperties.F0, concreteProperties.IOR);
+				appearanceData.Roughness = 1 - concreteProperties.Glossiness;
+				SetReflectivity(appearanceData, concreteProperties.Reflectance, concreteProperties.Roughness);
 			}
 
 			if (brightness == ConcreteBrightmodeType.Custom)
@@ -268,10 +242,10 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
 			switch (finish)
 			{
-				case ConcreteFinishType.StraightBroom:
+				case ConcreteFinishType.Straight:
 					material.AddKeyword("broom-straight");
 					break;
-				case ConcreteFinishType.CurvedBroom:
+				case ConcreteFinishType.Curved:
 					material.AddKeyword("broom-curved");
 					break;
 				case ConcreteFinishType.Smooth:

@@ -10,7 +10,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 ///     Normal / bump texture: a height-derived normal map when <see cref="IsHeightMap" /> is set,
 ///     an RGB normal-map texture otherwise.
 /// </summary>
-public class NormalTextureData : TextureData
+public record NormalTextureData : TextureData
 {
     public required double Amount { get; init; }
 

@@ -4,7 +4,7 @@
  */
 namespace ElraLor.LiveSync.Revit.Export.Materials;
 
-public class TextureData
+public record TextureData
 {
     public required string Path { get; init; }
 
