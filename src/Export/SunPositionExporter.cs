@@ -22,7 +22,7 @@ namespace ElraLor.LiveSync.Revit.Export
             }
             
             double northAngle = 0.0D;
-            var coordsRelativeToMap = coordinateSystem == DocumentCoordinateSystem.ExportCoordinates ||
+            var coordsRelativeToMap = coordinateSystem == DocumentCoordinateSystem.Origin ||
                                       coordinateSystem == DocumentCoordinateSystem.BasePoint;
             var location = view.Document.GetElement(settings.ProjectLocationId) as ProjectLocation;
             if (location != null)
@@ -37,15 +37,14 @@ namespace ElraLor.LiveSync.Revit.Export
                 case SunAndShadowType.StillImage:
                 case SunAndShadowType.OneDayStudy:
                 case SunAndShadowType.MultiDayStudy:
-                    var dateTimeSun = new DateTimeSunPosition();
-                    dateTimeSun.LocationName = settings.ProjectLocationName;
-                    dateTimeSun.Latitude = settings.Latitude;
-                    dateTimeSun.Longitude = settings.Longitude;
-                    
                     var time = settings.ActiveFrameTime;
                     time = time.ToLocalTime();
-                    dateTimeSun.Time = new DateTimeOffset(time.Ticks, TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)));  
-                    dateTimeSun.NorthAngle = coordsRelativeToMap ? -northAngle : 0.0D;
+                    var dateTimeSun = new DateTimeSunPosition {
+                        LocationName = settings.ProjectLocationName,
+                        Latitude = settings.Latitude,
+                        Longitude = settings.Longitude,
+                        Time = new DateTimeOffset(time.Ticks, TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0))),
+                        NorthAngle = coordsRelativeToMap ? -northAngle : 0.0D };
 
                     return dateTimeSun;
                 case SunAndShadowType.Lighting:

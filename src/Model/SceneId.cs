@@ -4,8 +4,7 @@
 using Autodesk.Revit.DB;
 using ElraLor.LiveSync.Revit.Logging;
 using System.Diagnostics.CodeAnalysis;
-using ElraLor.LiveSync.Revit.Extensions;
-using ElraLor.LiveSync.Revit.Mapping.Extensions;
+using System;
 
 namespace ElraLor.LiveSync.Revit.Model;
 

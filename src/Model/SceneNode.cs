@@ -7,7 +7,7 @@
 namespace ElraLor.LiveSync.Revit.Model;
 
 using ElraLor.LiveSync.Revit.Logging;
-using ElraLor.LiveSync.Revit.Mapping.Extensions;
+using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using System.Numerics;
 

@@ -4,6 +4,8 @@
  */
 namespace ElraLor.LiveSync.Revit.Model;
 
+using System;
+
 public class ScenePath(SceneId id, ScenePath parent)
 {
 	public SceneId Id => id;
