@@ -11,6 +11,7 @@ using ElraLor.Abstractions.Files;
 using ElraLor.Abstractions.Processes;
 using ElraLor.Abstractions.Registry;
 using ElraLor.LiveSync.Revit.Commands;
+using ElraLor.LiveSync.Revit.Data;
 using ElraLor.LiveSync.Revit.Dialogs;
 using ElraLor.LiveSync.Revit.Export;
 using ElraLor.LiveSync.Revit.Export.Materials;
@@ -18,6 +19,7 @@ using ElraLor.LiveSync.Revit.Logging;
 using ElraLor.LiveSync.Revit.LiveSync;
 using ElraLor.LiveSync.Revit.Threading;
 using LiveSyncNET;
+using LiveSyncEngine;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Console;
@@ -174,12 +176,21 @@ namespace ElraLor.LiveSync.Revit
             collection.AddTransient<IRegistryProvider, NativeRegistryProvider>();
             collection.AddTransient<IActApp, NativeActApp>();
 
-            collection.AddSingleton<IRevitLiveUi, RevitLiveUi>();
+            collection.AddSingleton(new OptionsConfiguration { RegistryPath = OptionsGlobal.RegKeyName });
+            collection.AddSingleton(new UiConfiguration { RibbonTabName = "Lumion", CreateLiveSyncUi = true, CreateAxogramUi = true });
+            collection.AddSingleton(new LogFileConfiguration { Path = "LiveSync", FilePrefix = "Revit" });
+            collection.AddSingleton<IRevitLiveUi, RibbonRevitLiveUi>();
+            collection.AddSingleton(services => (IDriverIssueDisplayHandler)services.GetRequiredService<IRevitLiveUi>());
+            collection.AddSingleton<IDriverUtility, DriverUtility>();
+            collection.AddSingleton<ILiveSyncLogger, NativeLiveSyncLogger>();
+            collection.AddSingleton<ILiveSyncConnectionFactory, LiveSyncConnectionFactory>();
+            collection.AddSingleton<IDataStorageProvider, DataStorageProvider>();
 
 
             collection.AddSingleton<IApiDispatcher, ApiDispatcher>();
             collection.AddSingleton<LiveSyncManager>();
             collection.AddSingleton<LumionViewManager>();
+            collection.AddSingleton<AxogramManager>();
 
             collection.AddSingleton<ColladaExport>();
             collection.AddTransient<AdditionalRenderAppearancePaths>();
@@ -188,19 +199,23 @@ namespace ElraLor.LiveSync.Revit
             collection.AddSingleton<LumionVersionInformation>();
             collection.AddSingleton(services => RevitVersionInformation.Create(services.GetRequiredService<Autodesk.Revit.ApplicationServices.ControlledApplication>()));
             collection.AddSingleton(services => RevitMainWindow.Create(services.GetRequiredService<UIControlledApplication>()));
-            collection.AddSingleton(services => EndPoints.Create(services.GetRequiredService<RevitVersionInformation>(), services.GetRequiredService<LumionVersionInformation>()));
+            collection.AddSingleton(services => EndPoints.CreateLiveSyncEndpoints(services.GetRequiredService<RevitVersionInformation>(), services.GetRequiredService<LumionVersionInformation>()));
 
             collection.AddTransient<CommandAbout>();
+            collection.AddTransient<CommandAboutAxogram>();
             collection.AddTransient<CommandAboutLumionView>();
+            collection.AddTransient<CommandLumionViewAdaption>();
             collection.AddTransient<CommandCameraSync>();
             collection.AddTransient<CommandEmpty>();
             collection.AddTransient<CommandExport>();
             collection.AddTransient<CommandSettings>();
             collection.AddTransient<CommandStart>();
+            collection.AddTransient<CommandStartAxogram>();
             collection.AddTransient<CommandStartLumionView>();
             collection.AddTransient<CommandStop>();
 
             collection.AddTransient<DialogAbout>();
+            collection.AddTransient<DialogAboutAxogram>();
             collection.AddTransient<DialogAboutLumionView>();
             collection.AddTransient<DialogExporter>();
             collection.AddTransient<DialogExporterEx>();

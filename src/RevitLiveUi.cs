@@ -480,7 +480,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
 
     private PushButton AddButtonLumionViewStart(RibbonPanel panel)
     {
-        return this.AddButton<CommandLumionViewAdaption>(panel, "Start", "Lumion View", IconType.PlayLumionView,
+        return this.AddButton<CommandStartLumionView>(panel, "Start", "Lumion View", IconType.PlayLumionView,
             "Start Lumion View", Resources.TTContentStartLumionView, Resources.TTContentStartEx);
     }
 

@@ -3,6 +3,7 @@
  */
 using System;
 using Autodesk.Revit.DB;
+using ElraLor.LiveSync.Revit.Entities;
 
 namespace ElraLor.LiveSync.Revit.Data;
 

@@ -11,6 +11,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
+using ElraLor.LiveSync.Revit.Entities;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

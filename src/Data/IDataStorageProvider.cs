@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
+using ElraLor.LiveSync.Revit.Entities;
 
 namespace ElraLor.LiveSync.Revit.Data
 {

@@ -1,5 +1,6 @@
 using ElraLor.LiveSync.Revit.Export.Materials;
 using ElraLor.LiveSync.Revit.Model;
+using ElraLor.LiveSync.Revit.Entities;
 
 namespace ElraLor.LiveSync.Revit.LiveSync
 {

@@ -10,7 +10,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
 			this.liveSyncLogger = liveSyncLogger;
 		}
 		ILiveSyncLogger liveSyncLogger;
-		public ILiveSyncProducer? CreateConnection(IProducer producer)
+		public ILiveSyncProducer CreateConnection(IProducer producer)
 		{
 			return LiveSyncProducer.Create(producer, liveSyncLogger);
 		}

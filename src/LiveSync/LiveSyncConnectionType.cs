@@ -3,6 +3,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
     public enum LiveSyncConnectionType
     {
         LumionPro,
-        Axogram
+        Axogram,
+        LumionView
     }
 }

@@ -17,8 +17,8 @@ using ElraLor.LiveSync.Revit.Data;
 using ElraLor.LiveSync.Revit.Export;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB.Analysis;
 using ElraLor.LiveSync.Revit.Export.Materials;
+using ElraLor.LiveSync.Revit.Entities;
 
 namespace ElraLor.LiveSync.Revit.LiveSync
 {
@@ -26,6 +26,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
   {
     readonly IRevitLiveUi ui;
     readonly AxogramManager axogramManager;
+    readonly LumionViewManager lumionViewManager;
     readonly ILogger<LiveSyncManager> logger;
     readonly ILoggerFactory loggerFactory;
     readonly IFileProvider fileProvider;
@@ -69,6 +70,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
     public LiveSyncManager(
       IRevitLiveUi revitLiveUi,
       AxogramManager axogramManager,
+      LumionViewManager lumionViewManager,
       ILogger<LiveSyncManager> logger,
       ILoggerFactory loggerFactory,
       IFileProvider fileProvider,
@@ -86,6 +88,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
     {
       ui = revitLiveUi;
       this.axogramManager = axogramManager;
+      this.lumionViewManager = lumionViewManager;
       this.logger = logger;
       this.loggerFactory = loggerFactory;
       this.fileProvider = fileProvider;
@@ -207,6 +210,16 @@ namespace ElraLor.LiveSync.Revit.LiveSync
 
             liveSyncDocumentType = LiveSyncNET.DocumentType.kLumion;
           }
+          else if (connType == LiveSyncConnectionType.LumionView)
+          {
+            if (!lumionViewManager.Open())
+            {
+              logger.LogWarning("Lumion View was not started successfully");
+              return;
+            }
+
+            liveSyncDocumentType = LiveSyncNET.DocumentType.kLumion;
+          }
           else
           {
             throw new ArgumentOutOfRangeException(nameof(connType), connType, "invalid connection type");
@@ -271,7 +284,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           var cameraExporter = new CameraExporter();
           var sunPositionExporter = new SunPositionExporter();
 
-          ILiveSyncConnector liveSyncConnector = new LiveSyncDocumentConnector(loggerFactory.CreateLogger<LiveSyncDocumentConnector>(), fileProvider, actApp)
+          ILiveSyncTarget liveSyncConnector = new LiveSyncDocumentConnector(loggerFactory.CreateLogger<LiveSyncDocumentConnector>(), fileProvider, actApp)
           {
             Document = liveSyncDocument,
             ExportEdges = options.ExportEdges,
@@ -282,7 +295,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           //create live sync object
           var coordinateSystemType = connType switch
           {
-            LiveSyncConnectionType.LumionPro => options.InsertionPoint switch
+            LiveSyncConnectionType.LumionPro or LiveSyncConnectionType.LumionView => options.InsertionPoint switch
             {
               0 => DocumentCoordinateSystem.BasePoint,
               1 => DocumentCoordinateSystem.SurveyPoint,
@@ -337,6 +350,14 @@ namespace ElraLor.LiveSync.Revit.LiveSync
       {
         liveSyncDocument = LiveSyncNET.DocumentCreator.CreateDocument(Guid.NewGuid().ToString(), documentType, LiveSyncNET.ActAppType.kAxogram);
         axogramManager.NotifyDocumentCreated();
+
+        return liveSyncDocument != null;
+      }
+
+      if (connType == LiveSyncConnectionType.LumionView)
+      {
+        liveSyncDocument = LiveSyncNET.DocumentCreator.CreateDocument(Guid.NewGuid().ToString(), documentType, LiveSyncNET.ActAppType.kLumionView);
+        lumionViewManager.NotifyDocumentCreated();
 
         return liveSyncDocument != null;
       }

@@ -98,12 +98,12 @@ public class RevitLiveDocument
         {
             return currentState switch
             {
-                State.Running => ConnectionType == LiveSyncConnectionType.Native
-                    ? LiveSyncState.Pause
-                    : LiveSyncState.Stop,
-                State.Paused => ConnectionType == LiveSyncConnectionType.Native
-                    ? LiveSyncState.Resume
-                    : LiveSyncState.Start,
+                State.Running => ConnectionType == LiveSyncConnectionType.Axogram
+                    ? LiveSyncState.PlayAxogram
+                    : LiveSyncState.Play,
+                State.Paused => ConnectionType == LiveSyncConnectionType.Axogram
+                    ? LiveSyncState.PauseAxogram
+                    : LiveSyncState.Pause,
                 _ => LiveSyncState.Stop,
             };
         }
@@ -113,7 +113,7 @@ public class RevitLiveDocument
                 return false;
             if (UiDocument.ActiveView is not View3D view)
                 return false;
-            if (ConnectionType == LiveSyncConnectionType.Native && !view.IsPerspective)
+            if (ConnectionType == LiveSyncConnectionType.LumionPro && !view.IsPerspective)
                 return false;
             return true;
         }
