@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Autodesk.Revit.DB;
+using ElraLor.LiveSync.Revit.Commands;
+using ElraLor.LiveSync.Revit.Export;
+using ElraLor.LiveSync.Revit.LiveSync;
+using Xunit;
+
+namespace ElraLor.LiveSync.Revit.Tests
+{
+    public class LiveSyncTests
+    {
+        private static string[] Lines(string[] record, string kind) => record.Where(l => l.StartsWith(kind + " ")).ToArray();
+
+        private static string Mesh(string[] record, string material) =>
+            Lines(record, "mesh").SingleOrDefault(l => AddinHost.Field(l, "material_name") == material);
+
+        [Fact]
+        public void StartExportsTheActiveViewAndPauseHoldsEditsUntilResume()
+        {
+            using var host = new AddinHost();
+
+            host.Step(nameof(CommandStart));
+            var record = host.Record();
+            Assert.Equal(LiveSyncState.Play, host.Ui.State.State);
+            Assert.Equal(new[] { "Brick", "Plaster", "Tiles", "Concrete", "Steel", "Oak", "Default material" },
+                Lines(record, "mesh").Select(l => AddinHost.Field(l, "material_name")));
+            Assert.All(Lines(record, "mesh"), l => Assert.Equal("24", AddinHost.Field(l, "vertices")));
+            Assert.Single(Lines(record, "light"));
+            Assert.Contains("camera name=\"Street\" type=perspective", record.Single(l => l.StartsWith("camera")));
+            Assert.Single(Lines(record, "environment"));
+            Assert.Contains("stat key=\"vertex_count\" value=\"168\"", record);
+            var brickBefore = Mesh(record, "Brick");
+
+            host.Step(nameof(CommandStart));
+            Assert.Equal(LiveSyncState.Pause, host.Ui.State.State);
+            host.Step("edit:" + Path.Combine(AddinHost.ModelFolder, "edited.txt"));
+            Thread.Sleep(300);
+            Assert.Equal("1", AddinHost.Field(host.Record()[0], "pushes"));
+
+            host.Step(nameof(CommandStart));
+            Assert.Equal(LiveSyncState.Play, host.Ui.State.State);
+            record = host.Record(2);
+            Assert.NotEqual(brickBefore, Mesh(record, "Brick"));
+            Assert.Equal("48", AddinHost.Field(Mesh(record, "Plaster"), "vertices"));
+            Assert.Null(Mesh(record, "Tiles"));
+        }
+
+        [Fact]
+        public void ViewSwitchCameraSyncAndStop()
+        {
+            using var host = new AddinHost();
+            host.Step(nameof(CommandStart));
+            host.Record();
+
+            host.Step("view:Top");
+            Assert.Contains(host.Record(2), l => l.StartsWith("camera name=\"Top\" type=orthogonal"));
+            Assert.False(host.Ui.State.CameraSyncAvailable);
+
+            host.Step("view:Street");
+            Assert.True(host.Ui.State.CameraSyncEnabled);
+            host.Step(nameof(CommandCameraSync));
+            Assert.False(host.Ui.State.CameraSyncEnabled);
+            Assert.Equal("0", AddinHost.Field(host.Record()[0], "sync_enabled"));
+
+            host.Step(nameof(CommandStop));
+            Assert.Equal(LiveSyncState.Stop, host.Ui.State.State);
+            Assert.Equal("deleted", AddinHost.Field(host.Record()[0], "status"));
+        }
+
+        [Theory]
+        [InlineData("close")]
+        [InlineData("request")]
+        [InlineData("save-as")]
+        public void ClosingSavingAsOrARendererRequestStopsTheSession(string how)
+        {
+            using var host = new AddinHost();
+            host.Step(nameof(CommandStart));
+            host.Record();
+            var folder = Path.GetDirectoryName(Directory.GetFiles(host.RecordRoot, "document.txt", SearchOption.AllDirectories).Single());
+
+            if (how == "request")
+                File.WriteAllText(Path.Combine(folder, "close"), "");
+            host.Step(how switch { "close" => "close", "save-as" => "save-as:" + Path.Combine(host.RecordRoot, "Other.rvt"), _ => "idle" });
+
+            Assert.Equal(LiveSyncState.Stop, host.Ui.State.State);
+            Assert.Equal("deleted", AddinHost.Field(host.Record()[0], "status"));
+        }
+
+        [Theory]
+        [InlineData("path ", "path \"\"", "ShowSaveFirst")]
+        [InlineData("view ", "view 209 \"Plan\" plan", "ShowSelectView")]
+        public void HarmlessMistakesGetTheirMessage(string replacedLines, string replacement, string message)
+        {
+            var model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
+                .Where(l => !l.StartsWith(replacedLines) && !l.StartsWith("active ")).Append(replacement));
+            using var host = new AddinHost(null);
+            host.Revit.OpenDocument(model);
+
+            host.Step(nameof(CommandStart));
+
+            Assert.Contains(message, host.Ui.Lines);
+            Assert.Equal(LiveSyncState.Stop, host.Ui.State.State);
+        }
+
+        [Theory]
+        [InlineData("26", null, "kLumion", null)]
+        [InlineData("12", null, "kLumion4", null)]
+        [InlineData(null, "26", "kLumion", "ShowLumionStart -> OK")]
+        [InlineData(null, null, null, "ShowLumionNeedNewerVersion -> No")]
+        public void CheckLumionVersionPicksTheDocumentTypeOrAsks(string? running, string? installed, string? documentType, string? question)
+        {
+            var started = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".args");
+            var exe = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sh");
+            File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{started}'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + exe).WaitForExit();
+            using var host = new AddinHost(settings: new[] { ("RUNNING_VERSION", running), ("INSTALLED_VERSION", installed), ("INSTALLED_EXE", installed == null ? null : exe) });
+
+            host.Step(nameof(CommandStart));
+
+            Assert.Equal(question != null, host.Ui.Lines.Contains(question));
+            if (documentType is null)
+            {
+                Assert.False(Directory.Exists(host.RecordRoot) && Directory.GetFiles(host.RecordRoot, "document.txt", SearchOption.AllDirectories).Any());
+                return;
+            }
+            Assert.Equal(documentType, AddinHost.Field(host.Record()[0], "type"));
+            if (installed != null)
+            {
+                for (int i = 0; i < 100 && !File.Exists(started); i++) Thread.Sleep(50);
+                Assert.Equal("/ref:[LiveSync] /ss:[0]", File.ReadAllText(started).Trim());
+            }
+        }
+
+        [Fact]
+        public void AccumulatedChangesCombineAsTheLatestStateOfEachElement()
+        {
+            ElementId a = new(1), b = new(2), c = new(3);
+            var first = new AccumulatedChanges { AddedElementIds = [a], ModifiedElementIds = [b], RemovedElementIds = [c] };
+            var second = new AccumulatedChanges { AddedElementIds = [c], ModifiedElementIds = [a], RemovedElementIds = [a, b], VisibilitiesMightHaveChanged = true };
+
+            var combined = AccumulatedChanges.Combine(first, second);
+
+            Assert.Empty(combined.AddedElementIds);
+            Assert.Equal(new[] { c }, combined.ModifiedElementIds);
+            Assert.Equal(new[] { b }, combined.RemovedElementIds);
+            Assert.True(combined.VisibilitiesMightHaveChanged);
+            Assert.Same(AccumulatedChanges.Everything, AccumulatedChanges.Combine(first, AccumulatedChanges.Everything));
+        }
+    }
+}
