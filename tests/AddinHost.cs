@@ -119,6 +119,7 @@ namespace ElraLor.LiveSync.Revit.Tests
         public void Dispose()
         {
             Assert.Equal(Result.Succeeded, Application.OnShutdown(Revit.UIControlledApplication));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(Options.RegistryPath, false);
         }
     }
 }
