@@ -75,7 +75,8 @@ namespace ElraLor.LiveSync.Revit.Example
                     }
                     break;
                 default:
-                    Console.WriteLine($"{step}: {PressButton(host, step)}");
+                    if (PressButton(host, step) is { } result)
+                        Console.WriteLine($"{step}: {result}");
                     break;
             }
         }

@@ -107,17 +107,18 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
 
         [Theory]
-        [InlineData("26", null, "kLumion", null)]
-        [InlineData("12", null, "kLumion4", null)]
-        [InlineData(null, "26", "kLumion", "ShowLumionStart -> OK")]
-        [InlineData(null, null, null, "ShowLumionNeedNewerVersion -> No")]
-        public void CheckLumionVersionPicksTheDocumentTypeOrAsks(string? running, string? installed, string? documentType, string? question)
+        [InlineData("26", null, null, "kLumion", null)]
+        [InlineData("12", null, null, "kLumion4", null)]
+        [InlineData(null, "26", null, "kLumion", "ShowLumionStart -> OK")]
+        [InlineData(null, "26", "0x10", null, "ShowLumionRestart")]
+        [InlineData(null, null, null, null, "ShowLumionNeedNewerVersion -> No")]
+        public void CheckLumionVersionPicksTheDocumentTypeOrAsks(string? running, string? installed, string? hwnd, string? documentType, string? question)
         {
             var started = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".args");
             var exe = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sh");
             File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{started}'\n");
             System.Diagnostics.Process.Start("chmod", "+x " + exe).WaitForExit();
-            using var host = new AddinHost(settings: new[] { ("RUNNING_VERSION", running), ("INSTALLED_VERSION", installed), ("INSTALLED_EXE", installed == null ? null : exe) });
+            using var host = new AddinHost(settings: new[] { ("RUNNING_VERSION", running), ("RUNNING_HWND", hwnd), ("INSTALLED_VERSION", installed), ("INSTALLED_EXE", installed == null ? null : exe) });
 
             host.Step(nameof(CommandStart));
 
@@ -128,7 +129,7 @@ namespace ElraLor.LiveSync.Revit.Tests
                 return;
             }
             Assert.Equal(documentType, AddinHost.Field(host.Record()[0], "type"));
-            if (installed != null)
+            if (installed != null && hwnd == null)
             {
                 for (int i = 0; i < 100 && !File.Exists(started); i++) Thread.Sleep(50);
                 Assert.Equal("/ref:[LiveSync] /ss:[0]", File.ReadAllText(started).Trim());
