@@ -30,7 +30,7 @@ namespace ElraLor.LiveSync.Revit.Tests
         public override bool ShowLumionStart() => base.ShowLumionStart() && StartAnswer;
         public override GpuValidationUserChoice ShowDriverIssueDialog(IGpuValidationResult validation)
         {
-            base.ShowDriverIssueDialog(validation);
+            Print($"{nameof(ShowDriverIssueDialog)}: {validation.GetErrorTitle()} -> {DriverAnswer}");
             return DriverAnswer;
         }
     }
@@ -48,7 +48,7 @@ namespace ElraLor.LiveSync.Revit.Tests
         public AddinHost(string? model = "sample.txt", Action<IServiceCollection>? configure = null, params (string Name, string? Value)[] settings)
         {
             Environment.SetEnvironmentVariable("LIVESYNC_RECORD_DIR", RecordRoot);
-            foreach (var name in new[] { "RUNNING_VERSION", "RUNNING_HWND", "RUNNING_EXE", "INSTALLED_VERSION", "INSTALLED_EXE", "GPU_ISSUE" })
+            foreach (var name in new[] { "RUNNING_VERSION", "RUNNING_HWND", "RUNNING_EXE", "INSTALLED_VERSION", "INSTALLED_EXE", "GPU_ISSUE", "GPU_NAME", "PRODUCER_PORT" })
                 Environment.SetEnvironmentVariable("LIVESYNC_" + name, null);
             Environment.SetEnvironmentVariable("LIVESYNC_RUNNING_VERSION", "26");
             foreach (var (name, value) in settings)

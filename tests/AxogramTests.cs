@@ -194,7 +194,7 @@ namespace ElraLor.LiveSync.Revit.Tests
 
             host.Step(nameof(CommandStartAxogram));
 
-            Assert.Contains("ShowDriverIssueDialog: Graphics driver issue -> Yes", host.Ui.Lines);
+            Assert.Contains($"ShowDriverIssueDialog: Graphics driver issue -> {answer}", host.Ui.Lines);
             Assert.Equal(!script, host.Ui.Lines.Contains("ShowAxogramStartFailed"));
             Assert.Null(settings.Launched(500));
             Assert.Equal(LiveSyncState.Stop, host.Ui.State.State);

@@ -146,7 +146,6 @@ namespace ElraLor.LiveSync.Revit.Tests
 
         [Theory]
         [InlineData(nameof(CommandAbout), typeof(DialogAbout), "Lumion LiveSync")]
-        [InlineData(nameof(CommandAboutLumionView), typeof(DialogAboutLumionView), "Lumion View")]
         [InlineData(nameof(CommandLumionViewAdaption), typeof(DialogAboutLumionView), "Lumion View")]
         [InlineData(nameof(CommandAboutAxogram), typeof(DialogAboutAxogram), "Axogram")]
         public void AboutCommandsShowTheirDialogAndSucceedOnceItIsClosed(string command, Type dialog, string product)

@@ -42,38 +42,38 @@ namespace ElraLor.LiveSync.Revit.Tests
         [Theory]
         [InlineData(DocumentCoordinateSystem.Origin)]
         [InlineData(DocumentCoordinateSystem.SurveyPoint)]
-        public void TheRootIsTheFastPathRootAndCachedElementsAreReusedAsTheSameNodes(DocumentCoordinateSystem system)
+        public void TheRootIsTheFastPathRootInTheChosenCoordinates(DocumentCoordinateSystem system)
         {
             using var host = new AddinHost(null);
             var (document, export) = Open(host, system);
 
             var scene = export(new Dictionary<SceneId, SceneNode>());
+
             var flip = new Matrix4x4(1, 0, 0, 0, 0, 0, 1, 0, 0, 1, 0, 0, 0, 0, 0, 1);
             Assert.Equal(new SpecialSceneId { Name = "Root" }, scene.Id);
             Assert.Equal(ExportContext.GetProjectTransform(document, system) * Matrix4x4.CreateScale(0.3048f) * flip, scene.Transform);
-            var wall = scene.Children[new ElementSceneId { Id = 300 }];
-            Assert.Contains(new DecalSceneId { Id = 401 }, wall.Children.Keys);
-            Assert.Equal(RelevantCategory.Interior, scene.Children[new ElementSceneId { Id = 305 }].Category);
             var marker = system == DocumentCoordinateSystem.Origin ? Vector3.Zero : new Vector3(-10, -20, 0); // the survey point
             Assert.True(Vector3.Transform(marker, ExportContext.GetProjectTransform(document, system)).Length() < 1e-4);
+        }
+
+        [Fact]
+        public void CachedElementsAreReusedAsTheSameNodesAndDecalRemovalRebuildsOnlyTheirBranches()
+        {
+            using var host = new AddinHost(null);
+            var export = Open(host, DocumentCoordinateSystem.Origin).Export;
+            var scene = export(new Dictionary<SceneId, SceneNode>());
+            var wall = scene.Children[new ElementSceneId { Id = 300 }];
+            var floor = scene.Children[new ElementSceneId { Id = 301 }];
+            Assert.Contains(new DecalSceneId { Id = 401 }, wall.Children.Keys);
+            Assert.Equal(RelevantCategory.Interior, scene.Children[new ElementSceneId { Id = 305 }].Category);
 
             var cache = new Dictionary<SceneId, SceneNode>(scene.Children);
             cache.Remove(new ElementSceneId { Id = 301 });
             var again = export(cache);
             Assert.Same(wall, again.Children[new ElementSceneId { Id = 300 }]);
-            Assert.NotSame(scene.Children[new ElementSceneId { Id = 301 }], again.Children[new ElementSceneId { Id = 301 }]);
-        }
-
-        [Fact]
-        public void DecalRemovalRebuildsOnlyTheBranchesThatHoldTheDecal()
-        {
-            using var host = new AddinHost(null);
-            var scene = Open(host, DocumentCoordinateSystem.Origin).Export(new Dictionary<SceneId, SceneNode>());
-            var wall = scene.Children[new ElementSceneId { Id = 300 }];
-            var floor = scene.Children[new ElementSceneId { Id = 301 }];
+            Assert.NotSame(floor, again.Children[new ElementSceneId { Id = 301 }]);
 
             var without = scene.WithDecalsRemoved([401]);
-
             var newWall = without.Children[new ElementSceneId { Id = 300 }];
             Assert.NotSame(wall, newWall);
             Assert.DoesNotContain(new DecalSceneId { Id = 401 }, newWall.Children.Keys);

@@ -25,6 +25,7 @@ namespace ElraLor.LiveSync.Revit.Tests
             host.Step(nameof(CommandStart));
             var record = host.Record();
             Assert.Equal(LiveSyncState.Play, host.Ui.State.State);
+            Assert.Equal("kLumion", AddinHost.Field(record[0], "type"));
             Assert.Equal(new[] { "Brick", "Plaster", "Tiles", "Concrete", "Steel", "Oak", "Default material" },
                 Lines(record, "mesh").Select(l => AddinHost.Field(l, "material_name")));
             Assert.All(Lines(record, "mesh"), l => Assert.Equal("24", AddinHost.Field(l, "vertices")));
@@ -37,12 +38,11 @@ namespace ElraLor.LiveSync.Revit.Tests
             host.Step(nameof(CommandStart));
             Assert.Equal(LiveSyncState.Pause, host.Ui.State.State);
             host.Step("edit:" + Path.Combine(AddinHost.ModelFolder, "edited.txt"));
-            Thread.Sleep(300);
-            Assert.Equal("1", AddinHost.Field(host.Record()[0], "pushes"));
 
             host.Step(nameof(CommandStart));
             Assert.Equal(LiveSyncState.Play, host.Ui.State.State);
             record = host.Record(2);
+            Assert.Equal("2", AddinHost.Field(record[0], "pushes")); // nothing was pushed while paused
             Assert.NotEqual(brickBefore, Mesh(record, "Brick"));
             Assert.Equal("48", AddinHost.Field(Mesh(record, "Plaster"), "vertices"));
             Assert.Null(Mesh(record, "Tiles"));
@@ -107,7 +107,6 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
 
         [Theory]
-        [InlineData("26", null, null, "kLumion", null)]
         [InlineData("12", null, null, "kLumion4", null)]
         [InlineData(null, "26", null, "kLumion", "ShowLumionStart -> OK")]
         [InlineData(null, "26", "0x10", null, "ShowLumionRestart")]

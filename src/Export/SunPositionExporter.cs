@@ -38,7 +38,7 @@ namespace ElraLor.LiveSync.Revit.Export
                 case SunAndShadowType.OneDayStudy:
                 case SunAndShadowType.MultiDayStudy:
                     var time = settings.ActiveFrameTime;
-                    time = time.AddHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)); // ActiveFrameTime is UTC: to the project's local time, not this machine's
+                    time = time.AddHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)); // ActiveFrameTime is UTC: to the project's local time
                     var dateTimeSun = new DateTimeSunPosition {
                         LocationName = settings.ProjectLocationName,
                         Latitude = settings.Latitude,

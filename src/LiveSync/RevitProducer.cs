@@ -24,10 +24,28 @@ namespace ElraLor.LiveSync.Revit.LiveSync
             this.apiDispatcher = apiDispatcher;
             this.dataStorageProvider = dataStorageProvider;
             this.document = document;
-            dataStorageProvider.DataChanged += OnDataChanged;
         }
 
-        public event EventHandler<UserDataChange[]>? DataChanged;
+        private EventHandler<UserDataChange[]>? dataChanged;
+
+        /// <summary>
+        /// Listens to the storage provider only while the engine listens here, so a finished session leaves nothing behind.
+        /// </summary>
+        public event EventHandler<UserDataChange[]>? DataChanged
+        {
+            add
+            {
+                if (dataChanged is null)
+                    dataStorageProvider.DataChanged += OnDataChanged;
+                dataChanged += value;
+            }
+            remove
+            {
+                dataChanged -= value;
+                if (dataChanged is null)
+                    dataStorageProvider.DataChanged -= OnDataChanged;
+            }
+        }
 
         public Task<Dictionary<Guid, byte[]>> ReadAllAsync() =>
             apiDispatcher.InvokeAsync(() => dataStorageProvider.ReadAllData(document), CancellationToken.None);
@@ -46,7 +64,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
         {
             if (Equals(e.Document, document))
             {
-                DataChanged?.Invoke(this, e.Changes);
+                dataChanged?.Invoke(this, e.Changes);
             }
         }
     }

@@ -22,7 +22,7 @@ namespace ElraLor.LiveSync.Revit.Threading
 
         public Task<T> InvokeAsync<T>(Func<T> method, CancellationToken cancellationToken)
         {
-            var completion = new TaskCompletionSource<T>();
+            var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             queue.Enqueue(() =>
             {
                 if (cancellationToken.IsCancellationRequested)
