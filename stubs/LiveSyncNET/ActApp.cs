@@ -62,11 +62,11 @@ namespace LiveSyncNET
 
     public static class ActApp
     {
-        public static bool RegisterApp(ActAppType type, ActAppVariant variant, ActAppRole role, Version version)
-        {
+        private static readonly object RecordGate = new();
+
+        // True when the registration was recorded.
+        public static bool RegisterApp(ActAppType type, ActAppVariant variant, ActAppRole role, Version version) =>
             Record($"register type={type} variant={variant} role={role} version={version} pid={Process.GetCurrentProcess().Id}");
-            return true;
-        }
 
         public static int BroadcastAppNotify(Notification notification, ulong notificationData)
         {
@@ -108,16 +108,20 @@ namespace LiveSyncNET
                 Executable = Settings.Get("INSTALLED_EXE") ?? "" };
         }
 
-        private static void Record(string line)
+        private static bool Record(string line)
         {
             Logger.Log(LoggerLevel.INFO, "ActApp: " + line);
             try
             {
                 Directory.CreateDirectory(Records.Root);
-                lock (typeof(ActApp))
+                lock (RecordGate)
                     File.AppendAllText(Path.Combine(Records.Root, "apps.log"), $"{DateTime.Now:s} {line}\n");
+                return true;
             }
-            catch (IOException) { }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
         }
     }
 

@@ -24,8 +24,8 @@ namespace LiveSyncNET
                 if (Live.Values.Any(d => d.Name == name))
                     throw new IOException($"LiveSync document \"{name}\" is already open (ERROR_FILE_EXISTS)");
                 var document = new DocumentWriter(++lastId, name, type, app);
-                Live.Add(document.DocumentId, document);
                 Records.Start(document);
+                Live.Add(document.DocumentId, document);
                 Logger.Log(LoggerLevel.INFO, $"LiveSync document {document.DocumentId} \"{name}\" created ({type}, {app})");
                 return document;
             }

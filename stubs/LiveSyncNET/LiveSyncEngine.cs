@@ -52,9 +52,12 @@ namespace LiveSyncEngine
             {
                 TcpClient tcp;
                 try { tcp = await listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
+                catch (Exception e)
+                {
+                    if (!disposed) logger.Log(ILiveSyncLogger.LevelEnum.ERROR, $"Producer {ProducerId} stopped accepting: {e.Message}");
+                    return;
+                }
                 var client = new Client(tcp);
-                lock (clients) clients.Add(client);
                 _ = ServeAsync(client);
             }
         }
@@ -64,6 +67,11 @@ namespace LiveSyncEngine
             try
             {
                 client.Send($"HELLO {ProducerId}");
+                lock (clients)
+                {
+                    if (disposed) return;
+                    clients.Add(client);
+                }
                 var reader = new StreamReader(client.Tcp.GetStream(), new UTF8Encoding(false));
                 string? line;
                 while ((line = await reader.ReadLineAsync()) != null)
@@ -128,15 +136,15 @@ namespace LiveSyncEngine
 
         public void Dispose()
         {
-            if (disposed) return;
-            disposed = true;
-            producer.DataChanged -= OnDataChanged;
-            listener.Stop();
             lock (clients)
             {
+                if (disposed) return;
+                disposed = true;
                 foreach (var client in clients) client.Tcp.Close();
                 clients.Clear();
             }
+            producer.DataChanged -= OnDataChanged;
+            listener.Stop();
             logger.Log(ILiveSyncLogger.LevelEnum.INFO, $"Producer {ProducerId} on port {Port} closed");
         }
 

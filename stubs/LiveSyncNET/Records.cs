@@ -11,9 +11,9 @@ namespace LiveSyncNET.Export
 {
     public static class Records
     {
-        public static string Root => Settings.Get("RECORD_DIR") ?? Path.Combine(Path.GetTempPath(), "livesync-records");
+        internal static string Root => Settings.Get("RECORD_DIR") ?? Path.Combine(Path.GetTempPath(), "livesync-records");
 
-        public static string FolderFor(string documentName)
+        internal static string FolderFor(string documentName)
         {
             var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':' }).ToArray();
             return Path.Combine(Root, new string(documentName.Select(c => invalid.Contains(c) ? '_' : c).ToArray()));
@@ -28,8 +28,10 @@ namespace LiveSyncNET.Export
             Write(document);
         }
 
+        // Writes nothing once the document is deleted (its record is final, and a new document may have its folder).
         internal static void WriteTexture(DocumentWriter document, TextureWriter texture)
         {
+            if (document.Deleted) return;
             Directory.CreateDirectory(Path.Combine(document.Folder, "textures"));
             if (texture.Png != null) File.WriteAllBytes(Path.Combine(document.Folder, "textures", $"{texture.ElementId}.png"), texture.Png);
         }
@@ -43,11 +45,12 @@ namespace LiveSyncNET.Export
             File.WriteAllLines(path, lines);
         }
 
-        // Called with the document's gate held.
+        // Called with the document's gate held; like WriteTexture, nothing once the document is deleted.
         internal static void Write(DocumentWriter d)
         {
+            if (d.Deleted) return;
             var s = new StringBuilder();
-            s.Append($"document name={Q(d.Name)} id={d.DocumentId} type={d.Type} app={d.App} status={(d.Deleted ? "deleted" : "live")}")
+            s.Append($"document name={Q(d.Name)} id={d.DocumentId} type={d.Type} app={d.App} status=live")
              .Append($" pushes={d.Pushes} init_complete={YesNo(d.InitCompleted)} sync_enabled={(d.SyncEnabled?.ToString() ?? "-")} updated={DateTime.Now:s}\n");
             foreach (var m in d.Elements.OfType<MaterialWriter>().Where(m => m.Material != null))
             {

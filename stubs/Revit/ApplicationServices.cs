@@ -33,8 +33,7 @@ namespace Autodesk.Revit.ApplicationServices
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Autodesk", "Revit", "Addins", VersionNumber);
 
         internal object Sender = null!;   // the Application, as in Revit
-        internal EventHandler<DocumentChangedEventArgs>? DocumentChangedHandlers => DocumentChanged;
-        internal void Raise<T>(EventHandler<T>? handlers, T args) where T : EventArgs => handlers?.Invoke(Sender, args);
+        private void Raise<T>(EventHandler<T>? handlers, T args) where T : EventArgs => handlers?.Invoke(Sender, args);
 
         public event EventHandler<ApplicationInitializedEventArgs>? ApplicationInitialized;
         public event EventHandler<DocumentCreatingEventArgs>? DocumentCreating;
@@ -59,5 +58,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseSavedAs(Document d, string original) => Raise(DocumentSavedAs, new DocumentSavedAsEventArgs { Document = d, OriginalPath = original });
         internal void RaiseClosing(Document d) => Raise(DocumentClosing, new DocumentClosingEventArgs { Document = d, DocumentId = d.DocumentId });
         internal void RaiseClosed(int id) => Raise(DocumentClosed, new DocumentClosedEventArgs { DocumentId = id });
+        internal void RaiseChanged(DocumentChangedEventArgs args) => Raise(DocumentChanged, args);
     }
 }

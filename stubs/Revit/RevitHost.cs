@@ -23,6 +23,7 @@ namespace Autodesk.Revit
             UIControlledApplication = new UIControlledApplication(UIApplication);
             UIApplication.Controlled = UIControlledApplication;
             Autodesk.Windows.ComponentManager.Ribbon = new();   // a new session starts with an empty ribbon
+            ExternalEvent.Reset();   // and no external events of an earlier one
         }
 
         public UIControlledApplication UIControlledApplication { get; }

@@ -39,7 +39,6 @@ namespace Autodesk.Revit.DB
         internal bool IsAlmostEqualTo(XYZ v) => (this - v).GetLength() < 1e-9;
         public static XYZ operator +(XYZ a, XYZ b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static XYZ operator -(XYZ a, XYZ b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static XYZ operator -(XYZ a) => new(-a.X, -a.Y, -a.Z);
         public static XYZ operator *(XYZ a, double f) => new(a.X * f, a.Y * f, a.Z * f);
         public static XYZ operator *(double f, XYZ a) => a * f;
         public static XYZ operator /(XYZ a, double f) => new(a.X / f, a.Y / f, a.Z / f);
@@ -154,7 +153,6 @@ namespace Autodesk.Revit.DB
     public class APIObjectList<T> : IEnumerable
     {
         private readonly List<T> _items = new();
-        public int Size => _items.Count;
         internal void Append(T item) => _items.Add(item);
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }

@@ -23,7 +23,6 @@ namespace Autodesk.Revit.DB
         internal Transaction? OpenTransaction;
         internal ElementId? ActiveViewId;
         internal bool Closed;
-        internal string ModelDirectory = "";
 
         internal Document(Application application) => Application = application;
 
@@ -90,12 +89,9 @@ namespace Autodesk.Revit.DB
             OpenTransaction.Modified.Add(element.Id);
         }
 
-        internal void RaiseChanged(string transactionName, IEnumerable<ElementId> added, IEnumerable<ElementId> modified, IEnumerable<ElementId> deleted,
-            UndoOperation operation = UndoOperation.TransactionCommitted)
-        {
-            var args = new DocumentChangedEventArgs(this, new[] { transactionName }, added.ToList(), modified.ToList(), deleted.ToList(), operation);
-            Application.Controlled.Raise(Application.Controlled.DocumentChangedHandlers, args);
-        }
+        internal void RaiseChanged(string transactionName, IEnumerable<ElementId> added, IEnumerable<ElementId> modified, IEnumerable<ElementId> deleted) =>
+            Application.Controlled.RaiseChanged(new DocumentChangedEventArgs(this, new[] { transactionName }, added.ToList(), modified.ToList(), deleted.ToList(),
+                UndoOperation.TransactionCommitted));
     }
 
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }

@@ -116,7 +116,6 @@ namespace Autodesk.Revit.DB
     {
         internal Material(Document document, ElementId id) : base(document, id) { }
         public Color Color { get; internal set; } = Color.InvalidColorValue;
-        public int Transparency { get; internal set; }
         public ElementId AppearanceAssetId { get; internal set; } = ElementId.InvalidElementId;
     }
 

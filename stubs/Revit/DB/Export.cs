@@ -56,10 +56,11 @@ namespace Autodesk.Revit.DB
         {
             var o = _view.GetOrientation();
             var (width, height) = _view.Extent;
-            // the far plane lies just behind the farthest corner of what the view shows
-            var far = new FilteredElementCollector(_view.Document, _view.Id).Select(e => e.get_BoundingBox(_view))
-                .Where(b => b != null).SelectMany(b => new[] { b!.Min, b.Max, new XYZ(b.Min.X, b.Max.Y, b.Min.Z), new XYZ(b.Max.X, b.Min.Y, b.Max.Z) })
-                .Select(p => (p - o.EyePosition).DotProduct(o.ForwardDirection)).DefaultIfEmpty(View3D.TargetDistance).Max();
+            // the far plane lies just behind the corner farthest along the view direction of what the view shows
+            var f = o.ForwardDirection;
+            var far = new FilteredElementCollector(_view.Document, _view.Id).Select(e => e.get_BoundingBox(_view)).Where(b => b != null)
+                .Select(b => new XYZ(f.X > 0 ? b!.Max.X : b!.Min.X, f.Y > 0 ? b.Max.Y : b.Min.Y, f.Z > 0 ? b.Max.Z : b.Min.Z))
+                .Select(p => (p - o.EyePosition).DotProduct(f)).DefaultIfEmpty(View3D.TargetDistance).Max();
             return new CameraInfo
             {
                 HorizontalExtent = width, VerticalExtent = height,
@@ -173,7 +174,7 @@ namespace Autodesk.Revit.DB
         public CustomExporter(Document document, IExportContext context) { _document = document; _context = context; }
 
         public bool IncludeGeometricObjects { get; set; }
-        public bool ShouldStopOnError { get; set; } = true;
+        public bool ShouldStopOnError { get; set; } = true;   // an element's error always ends the export here
         public bool Export2DIncludingAnnotationObjects { get; set; }
         public bool Export2DGeometricObjectsIncludingPatternLines { get; set; }
         public void Dispose() { }
@@ -190,18 +191,12 @@ namespace Autodesk.Revit.DB
             {
                 if (_context.OnViewBegin(new ViewNode(view3D)) == RenderNodeAction.Proceed)
                 {
-                    foreach (var element in new FilteredElementCollector(_document, view.Id).Where(e => _document.GetElement(e.HostId) == null))
+                    var visible = new FilteredElementCollector(_document, view.Id).ToList();
+                    foreach (var element in visible.Where(e => _document.GetElement(e.HostId) == null))
                     {
                         if (_context.IsCanceled())
                             break;
-                        try
-                        {
-                            ExportElement(element, view3D);
-                        }
-                        catch (Exception) when (!ShouldStopOnError)
-                        {
-                            // Revit goes on with the next element
-                        }
+                        ExportElement(element, visible);
                     }
                 }
 
@@ -213,7 +208,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        private void ExportElement(Element element, View3D view)
+        private void ExportElement(Element element, List<Element> visible)
         {
             if (_context.OnElementBegin(element.Id) == RenderNodeAction.Proceed)
             {
@@ -234,8 +229,8 @@ namespace Autodesk.Revit.DB
                     ExportFaces(element);
                 }
 
-                foreach (var decal in new FilteredElementCollector(_document, view.Id).Where(e => e.HostId == element.Id))
-                    ExportElement(decal, view);
+                foreach (var decal in visible.Where(e => e.HostId == element.Id))
+                    ExportElement(decal, visible);
             }
 
             _context.OnElementEnd(element.Id);

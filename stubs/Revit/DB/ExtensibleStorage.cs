@@ -50,8 +50,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class FieldBuilder
     {
-        internal FieldBuilder(Field field) => Field = field;
-        internal Field Field { get; }
+        internal FieldBuilder() { }
     }
 
     public class SchemaBuilder
@@ -77,7 +76,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 throw new ArgumentException($"The field {name} already exists.", nameof(name));
             var field = new Field(name, type, container);
             _fields.Add(field);
-            return new FieldBuilder(field);
+            return new FieldBuilder();
         }
 
         public Schema Finish() => Schema.Register(new Schema(_guid, _name, _fields.ToList()));

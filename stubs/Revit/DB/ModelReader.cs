@@ -125,7 +125,7 @@ namespace Autodesk.Revit.DB
                         }
                         break;
                     case "material":
-                        var material = Add(new Material(doc, id) { Color = ReadColor(line, "color"), Transparency = (int)line.Num("transparency", 0) }, text);
+                        var material = Add(new Material(doc, id) { Color = ReadColor(line, "color") }, text);
                         material.SetName(line.T[2]);
                         current = material;
                         break;

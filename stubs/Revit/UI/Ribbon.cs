@@ -90,8 +90,7 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonButton
     {
-        internal PushButton(PushButtonData data, Autodesk.Windows.RibbonItem item) : base(data.Name, item) => Data = data;
-        internal PushButtonData Data { get; }
+        internal PushButton(PushButtonData data, Autodesk.Windows.RibbonItem item) : base(data.Name, item) { }
     }
 }
 

@@ -135,18 +135,21 @@ namespace Autodesk.Revit.UI
             }
         }
 
-        // Runs the events raised so far (those raised meanwhile wait for the next call); tells how many ran.
+        // Runs the events raised so far (those raised meanwhile wait for the next call); tells how many ran. Each leaves
+        // the queue just before it runs, so those after a handler that throws wait for the next call.
         internal static int RunPending(UIApplication app)
         {
             List<ExternalEvent> pending;
             lock (Queue)
-            {
                 pending = Queue.ToList();
-                Queue.Clear();
-            }
 
+            var ran = 0;
             foreach (var e in pending)
             {
+                lock (Queue)
+                    if (!Queue.Remove(e))
+                        continue;   // disposed meanwhile
+                ran++;
                 var assembly = e._handler.GetType().Assembly;
                 app.Controlled.ActiveAddInId = assembly.GetCustomAttribute<GuidAttribute>() is { } g ? new AddInId(new Guid(g.Value)) : null;
                 try
@@ -159,7 +162,14 @@ namespace Autodesk.Revit.UI
                 }
             }
 
-            return pending.Count;
+            return ran;
+        }
+
+        // A new session starts with no events waiting.
+        internal static void Reset()
+        {
+            lock (Queue)
+                Queue.Clear();
         }
     }
 
@@ -168,11 +178,7 @@ namespace Autodesk.Revit.UI
         internal readonly UIApplication UIApplication;
         internal readonly Dictionary<string, List<RibbonPanel>> Tabs = new();
 
-        internal UIControlledApplication(UIApplication uiApplication)
-        {
-            UIApplication = uiApplication;
-            UIThemeManager.Changed += () => ThemeChanged?.Invoke(UIApplication, new ThemeChangedEventArgs());
-        }
+        internal UIControlledApplication(UIApplication uiApplication) => UIApplication = uiApplication;
 
         public ControlledApplication ControlledApplication => UIApplication.Application.Controlled;
         public AddInId? ActiveAddInId { get; internal set; }
@@ -187,7 +193,6 @@ namespace Autodesk.Revit.UI
         internal void RaiseViewActivating(ViewActivatingEventArgs args) => ViewActivating?.Invoke(UIApplication, args);
         internal void RaiseViewActivated(ViewActivatedEventArgs args) => ViewActivated?.Invoke(UIApplication, args);
         internal void RaiseIdling() => Idling?.Invoke(UIApplication, new IdlingEventArgs());
-        internal void RaiseClosing() => ApplicationClosing?.Invoke(UIApplication, new ApplicationClosingEventArgs());
 
         public void CreateRibbonTab(string tabName)
         {
@@ -275,19 +280,6 @@ namespace Autodesk.Revit.UI
 
     public static class UIThemeManager
     {
-        private static UITheme _current = UITheme.Light;
-        internal static event Action? Changed;
-
-        public static UITheme CurrentTheme
-        {
-            get => _current;
-            set
-            {
-                if (_current == value)
-                    return;
-                _current = value;
-                Changed?.Invoke();
-            }
-        }
+        public static UITheme CurrentTheme => UITheme.Light;
     }
 }

@@ -47,14 +47,9 @@ namespace Autodesk.Revit.DB.Visual
 
     public class Asset : AssetProperties
     {
-        internal Asset(string name, string libraryName, AssetType assetType) : base(name, AssetPropertyType.Asset)
-        {
-            LibraryName = libraryName;
-            AssetType = assetType;
-        }
+        internal Asset(string name, string libraryName) : base(name, AssetPropertyType.Asset) => LibraryName = libraryName;
 
         public string LibraryName { get; }
-        public AssetType AssetType { get; }
     }
 
     public class AssetPropertyBoolean : AssetProperty

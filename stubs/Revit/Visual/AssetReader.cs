@@ -13,7 +13,7 @@ namespace Autodesk.Revit.DB.Visual
 
         public static Asset Read(string name, string schema, Func<string?> nextLine, string baseDirectory)
         {
-            var asset = new Asset(name, "", AssetType.Appearance);
+            var asset = new Asset(name, "");
             if (!string.IsNullOrEmpty(schema))
             {
                 asset.Items.Add(new AssetPropertyString(SchemaCommon.BaseSchema, schema.EndsWith("Schema") ? schema : schema + "Schema"));

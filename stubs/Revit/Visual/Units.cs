@@ -10,7 +10,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly double[] _values;
         internal DoubleArray(double[] values) => _values = values;
-        public int Size => _values.Length;
         public IEnumerator GetEnumerator() => _values.GetEnumerator();
     }
 
