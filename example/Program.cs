@@ -57,6 +57,9 @@ namespace ElraLor.LiveSync.Revit.Example
                 case "edit":
                     host.Edit(argument);
                     break;
+                case "reload":
+                    host.ReloadLatest(argument);
+                    break;
                 case "view":
                     host.ActivateView(argument);
                     break;

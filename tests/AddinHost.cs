@@ -14,6 +14,7 @@ using Autodesk.Revit.UI;
 using ElraLor.LiveSync.Revit.Example;
 using LiveSyncNET;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Win32;
 using Xunit;
 
 namespace ElraLor.LiveSync.Revit.Tests
@@ -23,11 +24,9 @@ namespace ElraLor.LiveSync.Revit.Tests
         public RecordingUi(ElraLor.Abstractions.Registry.IRegistryProvider registry, OptionsConfiguration configuration) : base(registry, configuration) { }
 
         public List<string> Lines { get; } = new();
-        public bool StartAnswer { get; set; } = true;
         public GpuValidationUserChoice DriverAnswer { get; set; } = GpuValidationUserChoice.Yes;
 
         protected override void Print(string message) => Lines.Add(message);
-        public override bool ShowLumionStart() => base.ShowLumionStart() && StartAnswer;
         public override GpuValidationUserChoice ShowDriverIssueDialog(IGpuValidationResult validation)
         {
             Print($"{nameof(ShowDriverIssueDialog)}: {validation.GetErrorTitle()} -> {DriverAnswer}");
@@ -35,14 +34,77 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
     }
 
+    // A temp folder of the test's own, deleted with everything in it.
+    public sealed class TempFolder : IDisposable
+    {
+        public string Path { get; } = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "addin-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public string File(string name) => System.IO.Path.Combine(Path, name);
+
+        // A program that writes its arguments to <name>.args when it runs.
+        public string Script(string name)
+        {
+            var exe = File(name + ".sh");
+            System.IO.File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{File(name + ".args")}'\n");
+            Process.Start("chmod", "+x " + exe).WaitForExit();
+            return exe;
+        }
+
+        // The arguments the script was run with, or null when it has not run within the wait.
+        public string? Ran(string name, int waitMs = 5000)
+        {
+            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < waitMs; Thread.Sleep(50))
+                if (System.IO.File.Exists(File(name + ".args")) && System.IO.File.ReadAllText(File(name + ".args")) is var args && args.EndsWith("\n"))
+                    return args.Trim();
+            return null;
+        }
+
+        public void Dispose() => Directory.Delete(Path, true);
+    }
+
+    // Sets the user's registry values (shared with real ones) and puts back what was there; keys it made go again.
+    public sealed class UserSettings : IDisposable
+    {
+        private readonly List<(string Key, string Name, object? Value, string? Made)> saved = new();
+
+        public void Set(string key, string name, object? value)
+        {
+            using var k = Registry.CurrentUser.OpenSubKey(key);
+            var made = k == null ? key : null;
+            while (made != null && made.LastIndexOf('\\') is var cut && !Exists(made.Substring(0, cut)))
+                made = made.Substring(0, cut);
+            saved.Add((key, name, k?.GetValue(name), made));
+            Write(key, name, value);
+        }
+
+        private static bool Exists(string key)
+        {
+            using var k = Registry.CurrentUser.OpenSubKey(key);
+            return k != null;
+        }
+
+        private static void Write(string key, string name, object? value)
+        {
+            using var k = Registry.CurrentUser.CreateSubKey(key);
+            if (value == null) k.DeleteValue(name, false); else k.SetValue(name, value);
+        }
+
+        public void Dispose()
+        {
+            foreach (var s in Enumerable.Reverse(saved))
+                if (s.Made == null) Write(s.Key, s.Name, s.Value); else Registry.CurrentUser.DeleteSubKeyTree(s.Made, false);
+        }
+    }
+
     public sealed class AddinHost : IDisposable
     {
         public static readonly string ModelFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "model");
 
+        private readonly string logPrefix = Guid.NewGuid().ToString("N");
         public RevitHost Revit { get; } = new();
         public LumionApplication Application { get; }
-        public string RecordRoot { get; } = Path.Combine(Path.GetTempPath(), "addin-tests", Guid.NewGuid().ToString("N"));
-        public OptionsConfiguration Options { get; } = new() { RegistryPath = @"Software\ElraLorTests\" + Guid.NewGuid().ToString("N") };
+        public string RecordRoot { get; } = Path.Combine(Path.GetTempPath(), "addin-tests-" + Guid.NewGuid().ToString("N"));
+        public OptionsConfiguration Options { get; } = new() { RegistryPath = @"Software\ElraLorTests-" + Guid.NewGuid().ToString("N") };
         public RecordingUi Ui => (RecordingUi)Application.ServiceProvider.GetRequiredService<IRevitLiveUi>();
 
         public AddinHost(string? model = "sample.txt", Action<IServiceCollection>? configure = null, params (string Name, string? Value)[] settings)
@@ -60,7 +122,7 @@ namespace ElraLor.LiveSync.Revit.Tests
                 {
                     services.AddSingleton<IRevitLiveUi, RecordingUi>();
                     services.AddSingleton(Options);
-                    services.AddSingleton(new Logging.LogFileConfiguration { Path = "tests", FilePrefix = Guid.NewGuid().ToString("N") });
+                    services.AddSingleton(new Logging.LogFileConfiguration { Path = "tests", FilePrefix = logPrefix });
                     configure?.Invoke(services);
                 }
             };
@@ -119,7 +181,15 @@ namespace ElraLor.LiveSync.Revit.Tests
         public void Dispose()
         {
             Assert.Equal(Result.Succeeded, Application.OnShutdown(Revit.UIControlledApplication));
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(Options.RegistryPath, false);
+            Registry.CurrentUser.DeleteSubKeyTree(Options.RegistryPath, false);
+            if (Directory.Exists(RecordRoot))
+                Directory.Delete(RecordRoot, true);
+            var logs = Path.Combine(Path.GetTempPath(), "Act-3D", "tests");
+            foreach (var log in Directory.GetFiles(logs, logPrefix + "_*"))
+                File.Delete(log);
+            foreach (var folder in new[] { logs, Path.GetDirectoryName(logs) })
+                if (!Directory.EnumerateFileSystemEntries(folder).Any())
+                    Directory.Delete(folder);
         }
     }
 }

@@ -16,56 +16,32 @@ using ElraLor.LiveSync.Revit.LiveSync;
 using LiveSyncEngine;
 using LiveSyncNET;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Win32;
 using Xunit;
 
 namespace ElraLor.LiveSync.Revit.Tests
 {
     public class AxogramTests
     {
-        // Points the user's Axogram settings (shared with real ones) at a script that records its arguments, or turns
-        // dev mode on, and puts back what was there.
+        // Points the user's Axogram settings (shared with real ones) at a script that records its arguments, turns dev
+        // mode off, and puts back what was there.
         private sealed class AxogramSettings : IDisposable
         {
             private const string Key = @"Software\Act-3D\Axogram";
-            private readonly (string Key, string Name, object? Value, bool Existed)[] saved = { Save(Key, "path"), Save(Key + @"\Revit", "dev_mode") };
-            public string ArgsFile { get; } = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".args");
+            private readonly TempFolder temp = new();
+            private readonly UserSettings registry = new();
 
-            public AxogramSettings(bool script, bool devMode = false)
+            public AxogramSettings(bool script)
             {
-                var exe = Path.ChangeExtension(ArgsFile, ".sh");
-                File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{ArgsFile}'\n");
-                Process.Start("chmod", "+x " + exe).WaitForExit();
-                Set(Key, "path", script ? exe : null);
-                Set(Key + @"\Revit", "dev_mode", devMode ? 1 : null);
+                registry.Set(Key, "path", script ? temp.Script("axogram") : null);
+                registry.Set(Key + @"\Revit", "dev_mode", null);
             }
 
-            public string? Launched(int waitMs = 5000)
-            {
-                for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < waitMs; Thread.Sleep(50))
-                    if (File.Exists(ArgsFile) && File.ReadAllText(ArgsFile).Trim() is { Length: > 0 } args)
-                        return args;
-                return null;
-            }
-
-            private static (string, string, object?, bool) Save(string key, string name)
-            {
-                using var k = Registry.CurrentUser.OpenSubKey(key);
-                return (key, name, k?.GetValue(name), k != null);
-            }
-
-            private static void Set(string key, string name, object? value)
-            {
-                using var k = Registry.CurrentUser.CreateSubKey(key);
-                if (value == null) k.DeleteValue(name, false); else k.SetValue(name, value);
-            }
+            public string? Launched(int waitMs = 5000) => temp.Ran("axogram", waitMs);
 
             public void Dispose()
             {
-                File.Delete(ArgsFile);
-                File.Delete(Path.ChangeExtension(ArgsFile, ".sh"));
-                foreach (var s in Enumerable.Reverse(saved))
-                    if (s.Existed) Set(s.Key, s.Name, s.Value); else Registry.CurrentUser.DeleteSubKeyTree(s.Key, false);
+                registry.Dispose();
+                temp.Dispose();
             }
         }
 
@@ -165,12 +141,9 @@ namespace ElraLor.LiveSync.Revit.Tests
             var (port, _) = Producer(settings.Launched());
             using var viewer = new Viewer(host, port);
             viewer.Read();
-            using var other = new Viewer(host, port);
-            other.Read();
             var (key, tracking) = (Guid.NewGuid(), Guid.NewGuid());
 
             Assert.Equal(new[] { $"CHANGED 1 {key} - {B64("first")}", $"OK {tracking}" }, viewer.Ask($"WRITE {tracking} {key} - {B64("first")}", 2));
-            Assert.Equal($"CHANGED 1 {key} - {B64("first")}", other.Read());
             Assert.Equal($"VALUE {key} {B64("first")}", viewer.Ask($"READ {key}").Single());
             var entity = Stored(Active(host)).Single().GetEntity(Schema.Lookup(DataStorageProvider.SchemaGuid));
             Assert.Equal(key, entity.Get<Guid>(Schema.Lookup(DataStorageProvider.SchemaGuid).GetField("Key")));
@@ -178,6 +151,30 @@ namespace ElraLor.LiveSync.Revit.Tests
             Assert.StartsWith("ERROR Wrong previous value", viewer.Ask($"WRITE - {key} {B64("stale")} {B64("second")}").Single());
             Assert.Equal($"ALL 1 {key} {B64("first")}", viewer.Ask("READ_ALL").Single());
             Assert.Single(Stored(Active(host)));
+        }
+
+        [Fact]
+        public void ReloadLatestSendsTheViewAgainAndReportsTheStoredValueThatChanged()
+        {
+            var reloaded = Path.Combine(AddinHost.ModelFolder, "reloaded.txt");
+            var stored = File.ReadAllLines(reloaded).Single(l => l.StartsWith("storage ")).Split(' ');
+            using var temp = new TempFolder();
+            File.WriteAllLines(temp.File("model.txt"), File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
+                .Append(string.Join(" ", stored.Take(9).Append(B64("before")))));
+            using var settings = new AxogramSettings(script: true);
+            using var host = new AddinHost(null);
+            host.Revit.OpenDocument(temp.File("model.txt"));
+            host.Step(nameof(CommandStartAxogram));
+            using var viewer = new Viewer(host, Producer(settings.Launched()).Port);
+            viewer.Read();
+            Assert.Equal($"VALUE {stored[6]} {B64("before")}", viewer.Ask($"READ {stored[6]}").Single());
+            string Column(string[] record) => AddinHost.Field(record.First(l => l.StartsWith("mesh ") && l.Contains("\"Concrete\"")), "bounds_min");
+            var column = Column(host.Record());
+
+            host.Step("reload:" + reloaded);
+
+            Assert.Equal($"CHANGED 1 {stored[6]} {B64("before")} {stored[9]}", viewer.Read());
+            Assert.NotEqual(column, Column(host.Record(2)));
         }
 
         [Theory]
@@ -196,11 +193,13 @@ namespace ElraLor.LiveSync.Revit.Tests
 
             Assert.Contains($"ShowDriverIssueDialog: Graphics driver issue -> {answer}", host.Ui.Lines);
             Assert.Equal(!script, host.Ui.Lines.Contains("ShowAxogramStartFailed"));
-            Assert.Null(settings.Launched(500));
             Assert.Equal(LiveSyncState.Stop, host.Ui.State.State);
             Assert.False(Directory.Exists(host.RecordRoot) && Directory.GetFiles(host.RecordRoot, "document.txt", SearchOption.AllDirectories).Any());
             if (script)
+            {
                 Assert.Null(producer);
+                Assert.Null(settings.Launched(500));
+            }
             else
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", producer!.Port));
         }

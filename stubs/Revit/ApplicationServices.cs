@@ -57,6 +57,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseSavingAs(Document d, string path) => Raise(DocumentSavingAs, new DocumentSavingAsEventArgs { Document = d, PathName = path });
         internal void RaiseSavedAs(Document d, string original) => Raise(DocumentSavedAs, new DocumentSavedAsEventArgs { Document = d, OriginalPath = original });
         internal void RaiseClosing(Document d) => Raise(DocumentClosing, new DocumentClosingEventArgs { Document = d, DocumentId = d.DocumentId });
+        internal void RaiseReloadedLatest(Document d) => Raise(DocumentReloadedLatest, new DocumentReloadedLatestEventArgs { Document = d });
         internal void RaiseClosed(int id) => Raise(DocumentClosed, new DocumentClosedEventArgs { DocumentId = id });
         internal void RaiseChanged(DocumentChangedEventArgs args) => Raise(DocumentChanged, args);
     }

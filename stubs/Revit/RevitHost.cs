@@ -1,7 +1,9 @@
 // Not part of Revit's API: the host side of the stand-in, which does what Revit itself does around an add-in (opens
-// model files, runs external events, raises idling, switches views, applies edits, saves as, closes). Events can only
-// be raised from inside the stand-in, so the example program and the tests drive Revit's part through this class.
+// model files, runs external events, raises idling, switches views, applies edits, reloads latest, saves as, closes).
+// Events can only be raised from inside the stand-in, so the example program and the tests drive Revit's part through
+// this class.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -73,6 +75,22 @@ namespace Autodesk.Revit
         public void Edit(string modelFile)
         {
             var doc = ActiveUIDocument.Document;
+            var (added, modified, deleted) = Replace(doc, modelFile);
+            if (added.Count + modified.Count + deleted.Count > 0)
+                doc.RaiseChanged("Edit", added, modified, deleted);
+        }
+
+        // Reload Latest: brings in the model file's elements as changes made elsewhere (matched by id as Edit does) and
+        // raises DocumentReloadedLatest, no DocumentChanged.
+        public void ReloadLatest(string modelFile)
+        {
+            var doc = ActiveUIDocument.Document;
+            Replace(doc, modelFile);
+            Controlled.RaiseReloadedLatest(doc);
+        }
+
+        private static (List<ElementId> Added, List<ElementId> Modified, List<ElementId> Deleted) Replace(Document doc, string modelFile)
+        {
             var fresh = ModelReader.Read(modelFile, doc, false).ToDictionary(e => e.Id);
             var current = doc.Elements.Where(e => e.Source != null).ToList();
             var deleted = current.Where(e => !fresh.ContainsKey(e.Id)).ToList();
@@ -86,8 +104,7 @@ namespace Autodesk.Revit
 
             foreach (var element in modified.Select(e => fresh[e.Id]).Concat(added))
                 doc.Put(element);
-            if (added.Count + modified.Count + deleted.Count > 0)
-                doc.RaiseChanged("Edit", added.Select(e => e.Id), modified.Select(e => e.Id), deleted.Select(e => e.Id));
+            return (added.Select(e => e.Id).ToList(), modified.Select(e => e.Id).ToList(), deleted.Select(e => e.Id).ToList());
         }
 
         public void SaveAs(string path)

@@ -80,8 +80,10 @@ namespace Autodesk.Revit.DB
             if (!entity.IsValid())
                 throw new ArgumentException("The entity is not valid.", nameof(entity));
             Document.Modifying(this);
-            _entities[entity.Schema.GUID] = entity.Copy();
+            Store(entity.Copy());
         }
+
+        internal void Store(Entity entity) => _entities[entity.Schema!.GUID] = entity;
 
         internal Element RestoreFrom(Element copy)
         {

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Visual;
 
 namespace Autodesk.Revit.DB
@@ -142,6 +143,9 @@ namespace Autodesk.Revit.DB
                     case "element":
                         current = Add(ReadElement(doc, id, line), text);
                         break;
+                    case "storage":
+                        current = Add(ReadStorage(doc, id, line), text);
+                        break;
                     case "tri" when current is { } owner:
                         if (owner.Faces.LastOrDefault() is not { Planar: false } mesh)
                             owner.Faces.Add(mesh = new ModelFace { MaterialId = owner.Faces.FirstOrDefault()?.MaterialId ?? MaterialOf(owner) });
@@ -235,6 +239,30 @@ namespace Autodesk.Revit.DB
             else if (line.Id("material") is { } material)
                 element.Faces.Add(new ModelFace { MaterialId = material });   // filled by the tri lines
             return element;
+        }
+
+        // A DataStorage element with one entity of the schema: a Guid field and a string array field (the schema is
+        // made with these two fields when the session has none under that GUID yet).
+        private static DataStorage ReadStorage(Document doc, ElementId id, Line line)
+        {
+            var schemaGuid = Guid.Parse(line.Str("schema"));
+            int key = line.T.IndexOf("guid"), value = line.T.IndexOf("strings");
+            var schema = Schema.Lookup(schemaGuid);
+            if (schema == null)
+            {
+                var builder = new SchemaBuilder(schemaGuid);
+                builder.AddSimpleField(line.T[key + 1], typeof(Guid));
+                builder.AddArrayField(line.T[value + 1], typeof(string));
+                schema = builder.Finish();
+            }
+
+            Field FieldAt(int at) => schema.GetField(line.T[at + 1]) ?? throw new FormatException($"schema {schemaGuid} has no field {line.T[at + 1]}");
+            var entity = new Entity(schema);
+            entity.Set(FieldAt(key), Guid.Parse(line.T[key + 2]));
+            entity.Set<IList<string>>(FieldAt(value), line.T.Skip(value + 2).ToList());
+            var storage = new DataStorage(doc, id);
+            storage.Store(entity);
+            return storage;
         }
 
         // Six planar faces, each a quad of two triangles turning counter-clockwise seen from outside.
