@@ -34,20 +34,21 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
     }
 
-    // A temp folder of the test's own, deleted with everything in it.
-    public sealed class TempFolder : IDisposable
+    // What a test makes and undoes on Dispose: a temp folder of its own, and the user's registry values (shared with
+    // real ones) it sets, put back as they were; keys it made go again.
+    public class Scratch : IDisposable
     {
-        public string Path { get; } = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "addin-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<(string Key, string Name, object? Value, string? Made)> saved = new();
+        public string Folder { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "addin-tests-" + Guid.NewGuid().ToString("N"))).FullName;
 
-        public string File(string name) => System.IO.Path.Combine(Path, name);
+        public string File(string name) => Path.Combine(Folder, name);
 
         // A program that writes its arguments to <name>.args when it runs.
         public string Script(string name)
         {
-            var exe = File(name + ".sh");
-            System.IO.File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{File(name + ".args")}'\n");
-            Process.Start("chmod", "+x " + exe).WaitForExit();
-            return exe;
+            System.IO.File.WriteAllText(File(name), $"#!/bin/sh\necho \"$@\" > '{File(name + ".args")}'\n");
+            Process.Start("chmod", "+x " + File(name)).WaitForExit();
+            return File(name);
         }
 
         // The arguments the script was run with, or null when it has not run within the wait.
@@ -58,14 +59,6 @@ namespace ElraLor.LiveSync.Revit.Tests
                     return args.Trim();
             return null;
         }
-
-        public void Dispose() => Directory.Delete(Path, true);
-    }
-
-    // Sets the user's registry values (shared with real ones) and puts back what was there; keys it made go again.
-    public sealed class UserSettings : IDisposable
-    {
-        private readonly List<(string Key, string Name, object? Value, string? Made)> saved = new();
 
         public void Set(string key, string name, object? value)
         {
@@ -93,6 +86,7 @@ namespace ElraLor.LiveSync.Revit.Tests
         {
             foreach (var s in Enumerable.Reverse(saved))
                 if (s.Made == null) Write(s.Key, s.Name, s.Value); else Registry.CurrentUser.DeleteSubKeyTree(s.Made, false);
+            Directory.Delete(Folder, true);
         }
     }
 

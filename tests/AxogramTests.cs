@@ -22,27 +22,16 @@ namespace ElraLor.LiveSync.Revit.Tests
 {
     public class AxogramTests
     {
-        // Points the user's Axogram settings (shared with real ones) at a script that records its arguments, turns dev
-        // mode off, and puts back what was there.
-        private sealed class AxogramSettings : IDisposable
+        // Points the user's Axogram settings at a script that records its arguments and turns dev mode off.
+        private sealed class AxogramSettings : Scratch
         {
-            private const string Key = @"Software\Act-3D\Axogram";
-            private readonly TempFolder temp = new();
-            private readonly UserSettings registry = new();
-
             public AxogramSettings(bool script)
             {
-                registry.Set(Key, "path", script ? temp.Script("axogram") : null);
-                registry.Set(Key + @"\Revit", "dev_mode", null);
+                Set(@"Software\Act-3D\Axogram", "path", script ? Script("axogram") : null);
+                Set(@"Software\Act-3D\Axogram\Revit", "dev_mode", null);
             }
 
-            public string? Launched(int waitMs = 5000) => temp.Ran("axogram", waitMs);
-
-            public void Dispose()
-            {
-                registry.Dispose();
-                temp.Dispose();
-            }
+            public string? Launched(int waitMs = 5000) => Ran("axogram", waitMs);
         }
 
         // A viewer's side of the producer protocol; the add-in's API calls run while it waits.
@@ -158,12 +147,11 @@ namespace ElraLor.LiveSync.Revit.Tests
         {
             var reloaded = Path.Combine(AddinHost.ModelFolder, "reloaded.txt");
             var stored = File.ReadAllLines(reloaded).Single(l => l.StartsWith("storage ")).Split(' ');
-            using var temp = new TempFolder();
-            File.WriteAllLines(temp.File("model.txt"), File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
-                .Append(string.Join(" ", stored.Take(9).Append(B64("before")))));
             using var settings = new AxogramSettings(script: true);
+            File.WriteAllLines(settings.File("model.txt"), File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
+                .Append(string.Join(" ", stored.Take(9).Append(B64("before")))));
             using var host = new AddinHost(null);
-            host.Revit.OpenDocument(temp.File("model.txt"));
+            host.Revit.OpenDocument(settings.File("model.txt"));
             host.Step(nameof(CommandStartAxogram));
             using var viewer = new Viewer(host, Producer(settings.Launched()).Port);
             viewer.Read();

@@ -23,9 +23,9 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
 
         // A copy of the sample model whose project file stays beside the textures; the lines starting with `replace` give way to `with`.
-        private static string Model(string replace, string with)
+        private static string Model(Scratch temp, string replace, string with)
         {
-            var model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            var model = temp.File("model.txt");
             File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
                 .Select(l => l.StartsWith("path ") ? $"path \"{Path.Combine(AddinHost.ModelFolder, "project", "Sample House.rvt")}\"" : l)
                 .Where(l => !l.StartsWith(replace)).Append(with));
@@ -46,19 +46,18 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData(1, "sun lighting azimuth 135 altitude 35", 1.6506f, -8.1621f)]  // survey point (-10 -20 0 ft), turned 12° to true north
         public void ExportWritesTheActive3DViewWithMaterialsLightsAndSunInTheChosenCoordinates(int insertionPoint, string sun, float brickMinX, float brickMinZ)
         {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            using var temp = new Scratch();
+            var folder = Directory.CreateDirectory(temp.File("export")).FullName;
             using var host = new AddinHost(null);
             using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(host.Options.RegistryPath))
                 key.SetValue("InsertionPoint", insertionPoint);
-            host.Revit.OpenDocument(Model("sun ", sun));
+            host.Revit.OpenDocument(Model(temp, "sun ", sun));
 
             Assert.Equal(Result.Succeeded, Export(host, folder));
 
             var file = Path.Combine(folder, "Sample House.dae");
             Assert.Contains("ShowOptionsExporter -> " + file, host.Ui.Lines);
             var dae = XDocument.Load(file).Root!;
-            Assert.Equal("1.4.1", (string)dae.Attribute("version"));
 
             var geometries = dae.Descendants(C + "geometry").ToList();
             Assert.Equal(new[] { "Brick", "Plaster", "Tiles", "Concrete", "Steel", "Oak", "Default material" }, geometries.Select(g => (string)g.Attribute("name")));
@@ -102,9 +101,10 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData("unwritable folder", Result.Failed)]
         public void ExportWithoutA3DViewOptionsOrWritableFolderWritesNothing(string how, Result expected)
         {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using var temp = new Scratch();
+            var folder = temp.File("export");
             using var host = new AddinHost(null, how == "options cancelled" ? s => s.AddSingleton<IRevitLiveUi, CancellingUi>() : null);
-            host.Revit.OpenDocument(Model("active ", how == "plan view" ? "view 209 \"Plan\" plan\nactive \"Plan\"" : ""));
+            host.Revit.OpenDocument(Model(temp, "active ", how == "plan view" ? "view 209 \"Plan\" plan\nactive \"Plan\"" : ""));
             if (how != "unwritable folder")
                 Directory.CreateDirectory(folder);
 

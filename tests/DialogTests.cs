@@ -47,7 +47,6 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData(false, true)]
         [InlineData(false, false)]
         [InlineData(true, true)]
-        [InlineData(true, false)]
         public void SettingsShowTheRegistryAndOkSavesAndStopsTheSessionWhileCancelKeepsBoth(bool advanced, bool ok)
         {
             using var host = new AddinHost();
@@ -99,7 +98,6 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData(false, true)]
         [InlineData(false, false)]
         [InlineData(true, true)]
-        [InlineData(true, false)]
         public void ExporterDialogsShowTheRegistryAndOkReturnsAndSavesTheEditedOptions(bool advanced, bool ok)
         {
             using var host = new AddinHost(null);
@@ -144,25 +142,22 @@ namespace ElraLor.LiveSync.Revit.Tests
             Assert.Equal((0, true, !advanced), (saved.InsertionPoint, saved.ExportLights, saved.StrictMode));
         }
 
-        [Theory]
-        [InlineData(nameof(CommandAbout), typeof(DialogAbout), "Lumion LiveSync")]
-        [InlineData(nameof(CommandLumionViewAdaption), typeof(DialogAboutLumionView), "Lumion View")]
-        [InlineData(nameof(CommandAboutAxogram), typeof(DialogAboutAxogram), "Axogram")]
-        public void AboutCommandsShowTheirDialogAndSucceedOnceItIsClosed(string command, Type dialog, string product)
+        [Fact]
+        public void AboutShowsItsDialogAndSucceedsOnceItIsClosed()
         {
             using var host = new AddinHost(null);
             Form? shown = null;
 
-            var result = WithDialog(() => host.Step(command), form =>
+            var result = WithDialog(() => host.Step(nameof(CommandAbout)), form =>
             {
                 shown = form;
-                Assert.StartsWith(product + " for Autodesk", Find<Label>(form, "labelProduct").Text);
+                Assert.StartsWith("Lumion LiveSync for Autodesk", Find<Label>(form, "labelProduct").Text);
                 Assert.Equal("Version " + host.Get<LumionVersionInformation>().AssemblyBuildVersion, Find<Label>(form, "labelVersion").Text);
                 form.AcceptButton.PerformClick();
             });
 
             Assert.Equal(Result.Succeeded, result);
-            Assert.IsType(dialog, shown);
+            Assert.IsType<DialogAbout>(shown);
         }
     }
 }

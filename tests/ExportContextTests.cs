@@ -24,43 +24,44 @@ namespace ElraLor.LiveSync.Revit.Tests
             "element 401 OST_GenericModel name \"Sign on wall\" decal 400 host 300 box 5 -0.1 5 7 0 6",
         ];
 
-        private static (Document Document, Func<Dictionary<SceneId, SceneNode>, SceneNode> Export) Open(AddinHost host, DocumentCoordinateSystem system)
+        private static Func<Dictionary<SceneId, SceneNode>, SceneNode> Open(AddinHost host, Scratch temp, DocumentCoordinateSystem system)
         {
-            var model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            var model = temp.File("model.txt");
             File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt")).Concat(Decal));
             var document = host.Revit.OpenDocument(model);
             var finder = new TextureFileFinder(document, new NullLogger<TextureFileFinder>(), host.Get<IRegistryProvider>(), host.Get<IFileProvider>(), host.Get<AdditionalRenderAppearancePaths>());
             var materials = new MaterialExporter(new NullLogger<MaterialExporter>(), finder);
-            return (document, cache =>
+            return cache =>
             {
                 var context = new ExportContext(new NullLogger<ExportContext>(), document, materials, new LightExporter(), cache, new Dictionary<SceneMaterialId, MaterialData>(), system);
                 new CustomExporter(document, context) { IncludeGeometricObjects = true }.Export((View3D)document.ActiveView);
                 return context.GetScene();
-            });
+            };
         }
 
+        // The sample's project is turned 12° from true north; one foot is 0.3048 m, and the renderer's Y is Revit's Z.
         [Theory]
-        [InlineData(DocumentCoordinateSystem.Origin)]
-        [InlineData(DocumentCoordinateSystem.SurveyPoint)]
-        public void TheRootIsTheFastPathRootInTheChosenCoordinates(DocumentCoordinateSystem system)
+        [InlineData(DocumentCoordinateSystem.Origin, 0.3048f, 0f)]
+        [InlineData(DocumentCoordinateSystem.OriginWithNorthAngle, 0.29814f, 0.06337f)]
+        public void TheRootIsTheFastPathRootInTheChosenCoordinates(DocumentCoordinateSystem system, float cos, float sin)
         {
+            using var temp = new Scratch();
             using var host = new AddinHost(null);
-            var (document, export) = Open(host, system);
 
-            var scene = export(new Dictionary<SceneId, SceneNode>());
+            var scene = Open(host, temp, system)(new Dictionary<SceneId, SceneNode>());
 
-            var flip = new Matrix4x4(1, 0, 0, 0, 0, 0, 1, 0, 0, 1, 0, 0, 0, 0, 0, 1);
+            var expected = new Matrix4x4(cos, 0, sin, 0, -sin, 0, cos, 0, 0, 0.3048f, 0, 0, 0, 0, 0, 1);
             Assert.Equal(new SpecialSceneId { Name = "Root" }, scene.Id);
-            Assert.Equal(ExportContext.GetProjectTransform(document, system) * Matrix4x4.CreateScale(0.3048f) * flip, scene.Transform);
-            var marker = system == DocumentCoordinateSystem.Origin ? Vector3.Zero : new Vector3(-10, -20, 0); // the survey point
-            Assert.True(Vector3.Transform(marker, ExportContext.GetProjectTransform(document, system)).Length() < 1e-4);
+            foreach (var point in new[] { Vector3.Zero, Vector3.UnitX, Vector3.UnitY, Vector3.UnitZ })
+                Assert.True(Vector3.Distance(Vector3.Transform(point, expected), Vector3.Transform(point, scene.Transform)) < 1e-4, scene.Transform.ToString());
         }
 
         [Fact]
         public void CachedElementsAreReusedAsTheSameNodesAndDecalRemovalRebuildsOnlyTheirBranches()
         {
+            using var temp = new Scratch();
             using var host = new AddinHost(null);
-            var export = Open(host, DocumentCoordinateSystem.Origin).Export;
+            var export = Open(host, temp, DocumentCoordinateSystem.Origin);
             var scene = export(new Dictionary<SceneId, SceneNode>());
             var wall = scene.Children[new ElementSceneId { Id = 300 }];
             var floor = scene.Children[new ElementSceneId { Id = 301 }];

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Autodesk.Revit.DB;
 using ElraLor.LiveSync.Revit.Commands;
 using ElraLor.LiveSync.Revit.Export;
@@ -94,7 +93,8 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData("view ", "view 209 \"Plan\" plan", "ShowSelectView")]
         public void HarmlessMistakesGetTheirMessage(string replacedLines, string replacement, string message)
         {
-            var model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            using var temp = new Scratch();
+            var model = temp.File("model.txt");
             File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
                 .Where(l => !l.StartsWith(replacedLines) && !l.StartsWith("active ")).Append(replacement));
             using var host = new AddinHost(null);
@@ -113,15 +113,12 @@ namespace ElraLor.LiveSync.Revit.Tests
         [InlineData(null, null, null, null, "ShowLumionNeedNewerVersion -> No")]
         public void CheckLumionVersionPicksTheDocumentTypeOrAsks(string? running, string? installed, string? hwnd, string? documentType, string? question)
         {
-            var started = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".args");
-            var exe = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sh");
-            File.WriteAllText(exe, $"#!/bin/sh\necho \"$@\" > '{started}'\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + exe).WaitForExit();
-            using var host = new AddinHost(settings: new[] { ("RUNNING_VERSION", running), ("RUNNING_HWND", hwnd), ("INSTALLED_VERSION", installed), ("INSTALLED_EXE", installed == null ? null : exe) });
+            using var temp = new Scratch();
+            using var host = new AddinHost(settings: new[] { ("RUNNING_VERSION", running), ("RUNNING_HWND", hwnd), ("INSTALLED_VERSION", installed), ("INSTALLED_EXE", installed == null ? null : temp.Script("renderer")) });
 
             host.Step(nameof(CommandStart));
 
-            Assert.Equal(question != null, host.Ui.Lines.Contains(question));
+            Assert.Equal(question, host.Ui.Lines.FirstOrDefault(l => l.StartsWith("ShowLumion")));
             if (documentType is null)
             {
                 Assert.False(Directory.Exists(host.RecordRoot) && Directory.GetFiles(host.RecordRoot, "document.txt", SearchOption.AllDirectories).Any());
@@ -129,10 +126,7 @@ namespace ElraLor.LiveSync.Revit.Tests
             }
             Assert.Equal(documentType, AddinHost.Field(host.Record()[0], "type"));
             if (installed != null && hwnd == null)
-            {
-                for (int i = 0; i < 100 && !File.Exists(started); i++) Thread.Sleep(50);
-                Assert.Equal("/ref:[LiveSync] /ss:[0]", File.ReadAllText(started).Trim());
-            }
+                Assert.Equal("/ref:[LiveSync] /ss:[0]", temp.Ran("renderer"));
         }
 
         [Fact]

@@ -62,7 +62,7 @@ public sealed class MaterialModel : IDisposable
     private static string Map(string path) => $"asset UnifiedBitmap; path unifiedbitmap_Bitmap {path}; end";
     private static string Diffuse(string path) => "Generic; color generic_diffuse 1 1 1; " + Map(path);
 
-    public string Root { get; } = Path.Combine(Path.GetTempPath(), "material-tests", Guid.NewGuid().ToString("N"));
+    public string Root { get; } = Path.Combine(Path.GetTempPath(), "material-tests-" + Guid.NewGuid().ToString("N"));
     public AddinHost Host { get; }
     public Document Document { get; }
     public string[] Record { get; }
@@ -165,7 +165,7 @@ public class MaterialTests : IClassFixture<MaterialModel>
         {
             material.TryGetValue(p.Key, out var actual);
             Assert.True(p.Value == "-" ? actual == null : p.Value == "texture" ? actual?.StartsWith("texture:") == true
-                : p.Value == actual || Numbers(p.Value).Zip(Numbers(actual ?? ""), (a, b) => Math.Abs(a - b) < 1e-3).All(close => close),
+                : p.Value == actual || Numbers(p.Value).Length == Numbers(actual ?? "").Length && Numbers(p.Value).Zip(Numbers(actual ?? ""), (a, b) => Math.Abs(a - b) < 1e-3).All(close => close),
                 $"{name}: {p.Key}={actual ?? "-"}, expected {p.Value}");
         }
     }
@@ -187,20 +187,24 @@ public class MaterialTests : IClassFixture<MaterialModel>
         Assert.Equal(found == null ? "(1 1 1)" : null, material.TryGetValue("albedo_color", out var color) ? color : null);
     }
 
-    // The image is (200 100 50) at alpha 100; the renderer gets it processed and opaque. GenMap: a height map.
+    // The image is (200 100 50) at alpha 100; the renderer gets it processed and opaque. GenMap: a height map, which
+    // the renderer turns into a normal map itself.
     [Theory]
-    [InlineData("ProcInvert", "albedo_map", 0, "155 205 230 255", "no")]
-    [InlineData("ProcTint", "albedo_map", 0, "200 50 0 255", "no")]
-    [InlineData("ProcFade", "albedo_map", 0, "50 25 204 255", "no")]
-    [InlineData("ProcGray", "reflectivity_map", 0, "118 118 118 255", "no")]
-    [InlineData("ProcNormal", "normal_map", 0, "200 155 50 255", "no")]
-    [InlineData("GenMap", "normal_map", 3, "70 128 242 255", "yes")]
-    public void ImageProcessorsShapeTheTextures(string name, string map, int x, string rgba, string normalMap)
+    [InlineData("ProcInvert", "albedo_map", "155 205 230 255", "no")]
+    [InlineData("ProcTint", "albedo_map", "200 50 0 255", "no")]
+    [InlineData("ProcFade", "albedo_map", "50 25 204 255", "no")]
+    [InlineData("ProcGray", "reflectivity_map", "118 118 118 255", "no")]
+    [InlineData("ProcNormal", "normal_map", "200 155 50 255", "no")]
+    [InlineData("GenMap", "normal_map", null, "yes")]
+    public void ImageProcessorsShapeTheTextures(string name, string map, string? rgba, string normalMap)
     {
         var texture = Texture(model.Line("material", "name", name), map);
+        Assert.Equal(normalMap, texture["normal_map"]);
+        if (rgba == null)
+            return;
         using var image = new Bitmap(Path.Combine(model.RecordFolder, texture["image"]));
-        var pixel = image.GetPixel(x, 0);
-        Assert.Equal(rgba + " " + normalMap, $"{pixel.R} {pixel.G} {pixel.B} {pixel.A} {texture["normal_map"]}");
+        var pixel = image.GetPixel(0, 0);
+        Assert.Equal(rgba, $"{pixel.R} {pixel.G} {pixel.B} {pixel.A}");
     }
 
     [Fact]
