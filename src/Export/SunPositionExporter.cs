@@ -38,12 +38,13 @@ namespace ElraLor.LiveSync.Revit.Export
                 case SunAndShadowType.OneDayStudy:
                 case SunAndShadowType.MultiDayStudy:
                     var time = settings.ActiveFrameTime;
-                    time = time.AddHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)); // ActiveFrameTime is UTC: to the project's local time
+                    var offset = TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0));
+                    time = time.Add(offset); // ActiveFrameTime is UTC: to the project's local time
                     var dateTimeSun = new DateTimeSunPosition {
                         LocationName = settings.ProjectLocationName,
                         Latitude = settings.Latitude,
                         Longitude = settings.Longitude,
-                        Time = new DateTimeOffset(time.Ticks, TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0))),
+                        Time = new DateTimeOffset(time.Ticks, offset),
                         NorthAngle = coordsRelativeToMap ? -northAngle : 0.0D };
 
                     return dateTimeSun;
