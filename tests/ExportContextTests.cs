@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Numerics;
+using System.Text;
 using Autodesk.Revit.DB;
 using ElraLor.Abstractions.Files;
 using ElraLor.Abstractions.Registry;
@@ -24,10 +25,10 @@ namespace ElraLor.LiveSync.Revit.Tests
             "element 401 OST_GenericModel name \"Sign on wall\" decal 400 host 300 box 5 -0.1 5 7 0 6",
         ];
 
-        private static Func<Dictionary<SceneId, SceneNode>, SceneNode> Open(AddinHost host, Scratch temp, DocumentCoordinateSystem system)
+        private static Func<Dictionary<SceneId, SceneNode>, SceneNode> Open(AddinHost host, Scratch temp, DocumentCoordinateSystem system, params string[] extra)
         {
             var model = temp.File("model.txt");
-            File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt")).Concat(Decal));
+            File.WriteAllLines(model, File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt")).Concat(Decal).Concat(extra));
             var document = host.Revit.OpenDocument(model);
             var finder = new TextureFileFinder(document, new NullLogger<TextureFileFinder>(), host.Get<IRegistryProvider>(), host.Get<IFileProvider>(), host.Get<AdditionalRenderAppearancePaths>());
             var materials = new MaterialExporter(new NullLogger<MaterialExporter>(), finder);
@@ -54,6 +55,22 @@ namespace ElraLor.LiveSync.Revit.Tests
             Assert.Equal(new SpecialSceneId { Name = "Root" }, scene.Id);
             foreach (var point in new[] { Vector3.Zero, Vector3.UnitX, Vector3.UnitY, Vector3.UnitZ })
                 Assert.True(Vector3.Distance(Vector3.Transform(point, expected), Vector3.Transform(point, scene.Transform)) < 1e-4, scene.Transform.ToString());
+        }
+
+        // Revit keeps an IES profile's UTF-8 bytes two to a character: an odd count ends in a null byte.
+        [Fact]
+        public void AnIesProfileIsReadWithoutItsPaddingByte()
+        {
+            using var temp = new Scratch();
+            using var host = new AddinHost(null);
+            var cache = Encoding.Unicode.GetString(Encoding.UTF8.GetBytes("IESNA91\0"));
+
+            var scene = Open(host, temp, DocumentCoordinateSystem.Origin, "element 307 OST_LightingFixtures name \"Spot\" box 0 0 0 1 1 1",
+                "asset \"Spot\" \"\"", "int distribution 3", "string lightProfileCacheData " + cache, "end")(new());
+
+            var node = scene.Children[new ElementSceneId { Id = 307 }];
+            var light = node.Children.Values.Append(node).SelectMany(n => n.Content).OfType<LightInstance>().Single();
+            Assert.Equal("IESNA91", ((LightDistribution.IesProfile)light.Light.Distribution).IesData);
         }
 
         [Fact]

@@ -33,6 +33,7 @@ public sealed class MaterialModel : IDisposable
         ("Conc", "Concrete; int concrete_finish 0; int concrete_sealant 0; color concrete_color 0.5 0.5 0.5; path broom_straight height.png"),
         ("Met", "Metal; int metal_type 3; int metal_finish 2; double metal_patina 0.5"),
         ("MPaint", "MetallicPaint; color metallicpaint_base_color 0.6 0.1 0.1; int metallicpaint_topcoat 2; int metallicpaint_pearl 0; int metallicpaint_finish 1"),
+        ("MPaintTop", "MetallicPaint; int metallicpaint_topcoat 3; double metallicpaint_topcoat_glossy 0.9; double metallicpaint_topcoat_falloff 0.3"),
         ("Plas", "PlasticVinyl; int plasticvinyl_type 1; int plasticvinyl_application 2; color plasticvinyl_color 0.1 0.2 0.3"),
         ("SGlass", "SolidGlass; int solidglass_transmittance 5; double solidglass_glossiness 0.9; double solidglass_reflectance 0.2; int solidglass_bump_enable 1"),
         ("Stn", "Stone; int stone_application 2; color stone_color 0.4 0.4 0.3"),
@@ -143,6 +144,7 @@ public class MaterialTests : IClassFixture<MaterialModel>
     [InlineData("Conc", "albedo_color=(0.5 0.5 0.5) bump=0.5 normal_map=texture keyword=broom-straight reflectiveness=0.05 roughness=0.6 type=concrete")]
     [InlineData("Met", "albedo_color=(0.682 0.5255 0.38) keyword=\"cooper, satin\" metalness=1 reflectiveness=0.1 roughness=0.5 type=metal")]
     [InlineData("MPaint", "albedo_color=(0.6 0.1 0.1) keyword=\"flecked, matte, orange-peel\" metalness=0.5 reflectiveness=0.18 roughness=0.69 type=metal")]
+    [InlineData("MPaintTop", "reflectiveness=0.7 roughness=0.05")]
     [InlineData("Plas", "albedo_color=(0.1 0.2 0.3) alpha=0.12 keyword=\"transparent, matte\" reflectiveness=0.235 roughness=0.8 type=plastic")]
     [InlineData("SGlass", "albedo_color=(0.583 0.516 0.467) alpha=0.15 keyword=\"bronze, rippled\" reflectiveness=0.2 roughness=0.1 type=glass")]
     [InlineData("Stn", "albedo_color=(0.4 0.4 0.3) keyword=matte reflectiveness=0.28 roughness=0.57 type=stone")]

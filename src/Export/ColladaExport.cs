@@ -140,6 +140,7 @@ namespace ElraLor.LiveSync.Revit.Export
                 imgOptions.SetViewsAndSheets(new List<ElementId> { view.Id });
 
                 document.ExportImage(imgOptions);
+                fileProvider.GetFileInfo(filePath).Delete(); // the empty temp file; the image has a name of its own
 
                 filePath = Path.Combine(Path.GetDirectoryName(filePath) ?? string.Empty, Path.GetFileNameWithoutExtension(filePath) + ImageExportOptions.GetFileName(document, view.Id) + ".png");
                 var file = fileProvider.GetFileInfo(filePath);

@@ -96,7 +96,7 @@ namespace ElraLor.LiveSync.Revit.Export
                     }
                     else
                     {
-                        var trailingNullIndex = textBytes[textBytes.Length - 1] == 0x1A ? textBytes.Length - 1 : textBytes.Length;
+                        var trailingNullIndex = textBytes[textBytes.Length - 1] == 0 ? textBytes.Length - 1 : textBytes.Length;
                         string iesData = Encoding.UTF8.GetString(textBytes, 0, trailingNullIndex);
 
                         lightDistribution = new LightDistribution.IesProfile { IesData = iesData };

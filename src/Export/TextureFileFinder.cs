@@ -104,7 +104,7 @@ namespace ElraLor.LiveSync.Revit.Export
                     {
                         foreach (var name in key1.GetSubKeyNames())
                         {
-                            var key2 = key1.OpenSubKey(name);
+                            using var key2 = key1.OpenSubKey(name);
                             var value = (string)key2?.GetValue("LibraryPaths");
                             if (value != null)
                             {
@@ -160,7 +160,7 @@ namespace ElraLor.LiveSync.Revit.Export
                     {
                         foreach (var name1 in key1.GetSubKeyNames())
                         {
-                            var key2 = key1.OpenSubKey(name1);
+                            using var key2 = key1.OpenSubKey(name1);
                             if (key2 != null)
                             {
                                 foreach (var name2 in key2.GetSubKeyNames())

@@ -38,13 +38,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             }
             ApplyTintToAlbedo(m, tint);
             const double defaultLightness = 0.5;
-            if (MetallicPaintProperties.TryGetValue(topcoat, out var c)) {
+            if (topcoat != MetallicpaintTopcoatType.Custom && MetallicPaintProperties.TryGetValue(topcoat, out var c)) {
                 SetReflectivity(m, c.Ior, c.Color);
                 m.Roughness = 1 - c.Lightness;
             }
             else if (topcoat == MetallicpaintTopcoatType.Custom) {
                 m.Reflectiveness = 1 - topcoatFalloff;
-                m.Roughness = topcoatGlossy / 2;
+                m.Roughness = (1 - topcoatGlossy) / 2;
             }
             m.Metalness = defaultLightness;
             if (flecks == MetallicpaintFlecksType.Enable) {
