@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Numerics;
 using Autodesk.Revit.DB;
+using ElraLor.Abstractions.Files;
 using ElraLor.LiveSync.Revit.Commands;
 using ElraLor.LiveSync.Revit.Export;
+using ElraLor.LiveSync.Revit.Export.Materials;
 using ElraLor.LiveSync.Revit.LiveSync;
+using ElraLor.LiveSync.Revit.Model;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace ElraLor.LiveSync.Revit.Tests
@@ -48,13 +54,61 @@ namespace ElraLor.LiveSync.Revit.Tests
         }
 
         [Fact]
-        public void ViewSwitchCameraSyncAndStop()
+        public void EditingAMaterialWithoutAppearanceSendsItsNewColour()
+        {
+            using var temp = new Scratch();
+            string Model(string name, string color)
+            {
+                File.WriteAllLines(temp.File(name), File.ReadAllLines(Path.Combine(AddinHost.ModelFolder, "sample.txt"))
+                    .Append($"material 106 \"Paint\" color {color}").Append("element 307 OST_GenericModel name \"Box\" material 106 box 30 0 0 31 1 1"));
+                return temp.File(name);
+            }
+            using var host = new AddinHost(null);
+            host.Revit.OpenDocument(Model("model.txt", "255 0 0"));
+            host.Step(nameof(CommandStart));
+            host.Record();
+
+            host.Step("edit:" + Model("edited.txt", "0 0 255"));
+
+            Assert.Contains("albedo_color=(0 0 1)", Lines(host.Record(2), "material").Single(l => AddinHost.Field(l, "name") == "Paint"));
+        }
+
+        [Fact]
+        public void AMaterialMadeEmptyIsUploadedAgainWhenItsMeshesReturn()
+        {
+            using var host = new AddinHost(null);
+            using var document = LiveSyncNET.DocumentCreator.CreateDocument("Connector", LiveSyncNET.DocumentType.kLumion, LiveSyncNET.ActAppType.kLumion);
+            var connector = new LiveSyncDocumentConnector(new NullLogger<LiveSyncDocumentConnector>(), host.Get<IFileProvider>(), host.Get<IActApp>()) { Document = document };
+            var materials = new Dictionary<SceneMaterialId, MaterialData> { [MaterialExporter.DefaultMaterialId] = MaterialExporter.DefaultMaterial };
+            var box = new SceneNode { Id = new ElementSceneId { Id = 1 }, Transform = Matrix4x4.Identity };
+            box.Content.Add(new MeshInstance { MaterialId = MaterialExporter.DefaultMaterialId, Geometry = new MeshGeometry
+                { Points = [Vector3.Zero, Vector3.UnitX, Vector3.UnitY], Normals = [Vector3.UnitZ, Vector3.UnitZ, Vector3.UnitZ], UVs = new Vector2[3], Indices = [0, 1, 2] } });
+            SceneNode Root(params SceneNode[] children)
+            {
+                var root = new SceneNode { Id = new SpecialSceneId { Name = "Root" }, Transform = Matrix4x4.Identity };
+                foreach (var child in children)
+                    root.Children.Add(child.Id, child);
+                return root;
+            }
+
+            connector.Send(Root(box), materials, null);
+            connector.Send(Root(), materials, null);
+            Assert.Empty(Lines(host.Record(2), "mesh"));
+            connector.Send(Root(box), materials, null);
+            Assert.Single(Lines(host.Record(3), "mesh"));
+        }
+
+        [Fact]
+        public void ViewSwitchWaitsForTheResumeThenCameraSyncAndStop()
         {
             using var host = new AddinHost();
             host.Step(nameof(CommandStart));
             host.Record();
 
+            host.Step(nameof(CommandStart));
             host.Step("view:Top");
+            Assert.DoesNotContain(host.Record(), l => l.StartsWith("camera name=\"Top\""));
+            host.Step(nameof(CommandStart));
             Assert.Contains(host.Record(2), l => l.StartsWith("camera name=\"Top\" type=orthogonal"));
             Assert.False(host.Ui.State.CameraSyncAvailable);
 

@@ -670,6 +670,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
 
     private void ClearMaterialMeshes(MaterialUsage materialUsage)
     {
+        materialUsage.Geometry.Clear(); // nothing of it is uploaded any more
         ClearMesh(materialUsage.FaceMesh);
         var edgeMesh = materialUsage.EdgeMesh;
         if (edgeMesh != null)

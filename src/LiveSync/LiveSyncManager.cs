@@ -240,6 +240,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           {
             uiDoc.ActiveView = view; 
             Start(uiDoc, view, connType, liveSyncDocumentType);
+            if (currentLiveDocument is null) return; // no document was opened: the producer is disposed below
             currentProducer = producer;
             producer = null; //Start was successfull so we pass ownership to current live document
           }
@@ -373,8 +374,9 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           //errHRESULT_FROM_WIN32(ERROR_CANCELLED) - the OpenFileDialog in LiveSync connector was cancelled by user
           liveSyncDocument = LiveSyncNET.DocumentCreator.CreateDocument(name, documentType, LiveSyncNET.ActAppType.kLumion);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+          logger.LogWarning(ex, "Opening the LiveSync document failed");
           liveSyncDocument = null;
         }
 

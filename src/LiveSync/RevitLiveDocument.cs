@@ -35,6 +35,7 @@ public class RevitLiveDocument
     private MassDisplayTemporaryOverrideType lastMassDisplayTemporaryOverride;
     private bool lastCameraSyncEnabled;
     private Camera? lastSyncedCamera;
+    private bool viewSwitchedWhilePaused;
 
     private Dictionary<SceneId, SceneNode> cachedElements = [];
     private Dictionary<SceneMaterialId, MaterialData> cachedMaterials = [];
@@ -240,6 +241,13 @@ public class RevitLiveDocument
             recordedChanges = null;
             changesSinceLastIdle.Clear();
             View = nextView;
+            if (currentState != State.Running)
+            {
+                // Paused: the new view and its camera are sent at the first idle after the resume
+                RecordChanges(AccumulatedChanges.Everything);
+                viewSwitchedWhilePaused = true;
+                return;
+            }
             ExecuteChanges(AccumulatedChanges.Everything);
             SyncCameraPosition(force: true);
         }
@@ -302,6 +310,11 @@ public class RevitLiveDocument
         if (view == null)
             return;
 
+        if (viewSwitchedWhilePaused)
+        {
+            viewSwitchedWhilePaused = false;
+            SyncCameraPosition(force: true);
+        }
         PollCamera();
         PollMassDisplay();
         ExecuteRecordedChanges();
@@ -439,10 +452,10 @@ public class RevitLiveDocument
                                 logger.LogTrace(
                                     "Reload Material {name}: {appearance}",
                                     material.Name,
-                                    appearance.GetRenderingAsset().Dump());
+                                    appearance?.GetRenderingAsset().Dump());
                             }
                             cachedMaterials[materialId] = MaterialExporter.LoadAppearanceMaterial(
-                                appearance.GetRenderingAsset(),
+                                appearance?.GetRenderingAsset()!,
                                 material,
                                 Document);
                         }
