@@ -42,6 +42,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
     private readonly PushButton? buttonStopAxogram;
     private readonly PushButton? buttonSettings;
     private readonly PushButton? buttonCameraSync;
+    private readonly PushButton? buttonCameraSyncAxogram;
     private readonly PushButton? buttonStatus;
     private readonly PushButton? buttonExport;
     private readonly PushButton? buttonStartLumionView;
@@ -122,7 +123,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
             AddSeparator(ribbonPanelAxogram);
             this.buttonStartAxogram = this.AddButtonAxogramStart(ribbonPanelAxogram);
             this.buttonStopAxogram = this.AddButtonAxogramStop(ribbonPanelAxogram);
-            this.buttonCameraSync = this.AddButtonCameraSync(ribbonPanelAxogram);
+            this.buttonCameraSyncAxogram = this.AddButtonCameraSync(ribbonPanelAxogram);
         }
 
         this.UpdateDynamicButtons();
@@ -267,39 +268,39 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
         ButtonSetImage(this.buttonStartLumionView, IconType.PlayLumionView);
     }
 
-    private void UpdateCameraButton()
+    private void UpdateCameraButton(PushButton? buttonCameraSync)
     {
-        if (this.buttonCameraSync is null) return;
+        if (buttonCameraSync is null) return;
 
-        this.buttonCameraSync.SetEnabled(this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram &&
+        buttonCameraSync.SetEnabled(this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram &&
                                          this.state.CameraSyncAvailable);
 
         if (this.state.CameraSyncAvailable)
         {
-            if (this.state.CameraSyncEnabled && this.buttonCameraSync.Enabled)
+            if (this.state.CameraSyncEnabled && buttonCameraSync.Enabled)
             {
-                ButtonSetImage(this.buttonCameraSync, IconType.CameraStop);
-                ButtonSetToolTip(this.buttonCameraSync, "Stop camera synchronization",
+                ButtonSetImage(buttonCameraSync, IconType.CameraStop);
+                ButtonSetToolTip(buttonCameraSync, "Stop camera synchronization",
                     GetCameraStopString(), Resources.TTContentCameraStopEx);
             }
             else
             {
-                ButtonSetImage(this.buttonCameraSync, IconType.CameraSync);
-                ButtonSetToolTip(this.buttonCameraSync, "Start camera synchronization",
+                ButtonSetImage(buttonCameraSync, IconType.CameraSync);
+                ButtonSetToolTip(buttonCameraSync, "Start camera synchronization",
                     GetCameraStartString(), Resources.TTContentCameraStartEx);
             }
         }
         else
         {
-            ButtonSetImage(this.buttonCameraSync, IconType.CameraIdle);
+            ButtonSetImage(buttonCameraSync, IconType.CameraIdle);
             if (this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram)
             {
-                ButtonSetToolTip(this.buttonCameraSync, "Camera cannot be synchronized in a non-perspective view",
+                ButtonSetToolTip(buttonCameraSync, "Camera cannot be synchronized in a non-perspective view",
                     Resources.TTContentCameraIddle, Resources.TTContentCameraIddleEx);
             }
             else
             {
-                ButtonSetToolTip(this.buttonCameraSync, "Start camera synchronization",
+                ButtonSetToolTip(buttonCameraSync, "Start camera synchronization",
                     GetCameraStartString(), Resources.TTContentCameraStartEx);
             }
         }
@@ -315,7 +316,8 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
 
     private void UpdateDynamicButtons()
     {
-        this.UpdateCameraButton();
+        this.UpdateCameraButton(this.buttonCameraSync);
+        this.UpdateCameraButton(this.buttonCameraSyncAxogram);
 
         switch (this.state.State)
         {

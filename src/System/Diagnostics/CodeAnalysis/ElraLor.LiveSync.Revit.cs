@@ -597,9 +597,9 @@ namespace ElraLor.LiveSync.Revit
                 ConsoleColor.DarkBlue => 34,
                 ConsoleColor.DarkMagenta => 35,
                 ConsoleColor.DarkCyan => 36,
-                ConsoleColor.DarkGray => 37,
+                ConsoleColor.DarkGray => 90,
 
-                ConsoleColor.Gray => 90,
+                ConsoleColor.Gray => 37,
                 ConsoleColor.Red => 91,
                 ConsoleColor.Green => 92,
                 ConsoleColor.Yellow => 93,
@@ -691,7 +691,7 @@ namespace ElraLor.LiveSync.Revit
                 if (Thread.CurrentThread == mainThread)
                 {
                     // The exceptions caused by the WPF app in the UI thread should not be recorded, except for the main dispatcher errors
-                    if (!isDisposed && app.ActiveAddInId?.GetGUID() != lumionGuid)
+                    if (isDisposed || app.ActiveAddInId?.GetGUID() != lumionGuid)
                     {
                         return; 
                     }
