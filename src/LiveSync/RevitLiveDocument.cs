@@ -455,7 +455,7 @@ public class RevitLiveDocument
                                     appearance?.GetRenderingAsset().Dump());
                             }
                             cachedMaterials[materialId] = MaterialExporter.LoadAppearanceMaterial(
-                                appearance?.GetRenderingAsset()!,
+                                appearance?.GetRenderingAsset(),
                                 material,
                                 Document);
                         }

@@ -319,7 +319,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			};
 		}
 
-		public MaterialData LoadAppearanceMaterial(Asset asset, Material material, Document document)
+		public MaterialData LoadAppearanceMaterial(Asset? asset, Material material, Document document)
 		{
 			var materialData = asset != null
 				? ImportMaterialFromAppearance(asset, material, document)
