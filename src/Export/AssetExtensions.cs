@@ -19,7 +19,7 @@ public static class AssetExtensions
         { 
             var result = new StringBuilder();
             result.AppendLine(asset.Name + " / " + asset.LibraryName);
-            ((AssetProperties)asset).Dump(result, "  ");
+            asset.Dump(result, "  ");
             return result.ToString();
         }
         finally
@@ -96,7 +96,7 @@ public static class AssetExtensions
                 break;
             case AssetPropertyType.Asset:
                 result.AppendLine("asset ...");
-                ((AssetProperties)(Asset)property).Dump(result, indent + "  ");
+                ((Asset)property).Dump(result, indent + "  ");
                 break;
             case AssetPropertyType.Reference:
                 result.AppendLine("reference");

@@ -18,7 +18,7 @@ public class CameraExporter
             return null;
         }
         var position = Vector3.Transform(camera.Position, locationTransform);
-        position = new Vector3(position.X, position.Z, position.Y) * 0.3048f;
+        position = new Vector3(position.X, position.Z, position.Y) * RevitCoordinateSystem.ScaleFactor;
         var direction = Vector3.TransformNormal(camera.Direction, locationTransform);
         direction = new Vector3(direction.X, direction.Z, direction.Y);
         var up = Vector3.TransformNormal(camera.Up, locationTransform);
@@ -33,19 +33,17 @@ public class CameraExporter
 
         if (camera is PerspectiveCamera pers)
         {
-            double toM = 0.3048f;
             return pers with
             {
-                NearClippingDistance = pers.NearClippingDistance * toM,
-                FarClippingDistance = pers.FarClippingDistance * toM,
+                NearClippingDistance = pers.NearClippingDistance * RevitCoordinateSystem.ScaleFactor,
+                FarClippingDistance = pers.FarClippingDistance * RevitCoordinateSystem.ScaleFactor,
             };
         }
         else if (camera is OrthogonalCamera orth)
         {
-            float toM = 0.3048f;
             return orth with
             {
-                OrthogonalSize = orth.OrthogonalSize * toM,
+                OrthogonalSize = orth.OrthogonalSize * RevitCoordinateSystem.ScaleFactor,
             };
         }
         else
@@ -74,12 +72,12 @@ public class CameraExporter
 
         if (camera is PerspectiveCamera perspectiveCamera)
         {
-            double vFOD = 2 * Math.Atan(cameraInfo.VerticalExtent / (2 * cameraInfo.TargetDistance));
+            double verticalFov = 2 * Math.Atan(cameraInfo.VerticalExtent / (2 * cameraInfo.TargetDistance));
             return perspectiveCamera with
             {
                 NearClippingDistance = cameraInfo.NearDistance,
                 FarClippingDistance = cameraInfo.FarDistance,
-                VerticalFieldOfViewDeg = vFOD / Math.PI * 180,
+                VerticalFieldOfViewDeg = verticalFov / Math.PI * 180,
             };
         }
 
@@ -110,14 +108,14 @@ public class CameraExporter
             var position = perspectiveCamera.Position;
             var direction = perspectiveCamera.Direction;
             var up = perspectiveCamera.Up;
-            var t = Vector3.Dot(direction, corner1 - position);
-            var p = position + t * direction;
-            var tup = Vector3.Dot(up, corner1 - p);
-            var bup = Vector3.Dot(up, p - corner0);
-            var vFOD = 2 * Math.Atan2(tup + bup, 2 * t);
+            var targetDistance = Vector3.Dot(direction, corner1 - position);
+            var target = position + targetDistance * direction;
+            var topExtent = Vector3.Dot(up, corner1 - target);
+            var bottomExtent = Vector3.Dot(up, target - corner0);
+            var verticalFov = 2 * Math.Atan2(topExtent + bottomExtent, 2 * targetDistance);
             return perspectiveCamera with
             {
-                VerticalFieldOfViewDeg = vFOD / Math.PI * 180,
+                VerticalFieldOfViewDeg = verticalFov / Math.PI * 180,
             };
         }
 

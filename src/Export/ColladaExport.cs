@@ -61,11 +61,11 @@ namespace ElraLor.LiveSync.Revit.Export
 
             var sun = new SunPositionExporter().ExportSun(view, CoordinateSystem(exportingOptions));
 
-            using DocumentWriter document_writer = DocumentCreator.CreateDocument($"{Guid.NewGuid()}.dae", DocumentType.DAE_EXPORT_VIRTUAL, ActAppType.Export);
+            using DocumentWriter documentWriter = DocumentCreator.CreateDocument($"{Guid.NewGuid()}.dae", DocumentType.DAE_EXPORT_VIRTUAL, ActAppType.Export);
 
             using var connector = new LiveSyncDocumentConnector(loggerFactory.CreateLogger<LiveSyncDocumentConnector>(), fileProvider, actApp)
             {
-                Document = document_writer,
+                Document = documentWriter,
                 SkipInteriorDetails = exportingOptions.SkipInteriorDetails
             };
             connector.Send(sceneRoot, materialsData, sun);
@@ -89,9 +89,9 @@ namespace ElraLor.LiveSync.Revit.Export
             settings.SetExtras("view_name", view.Name);
             settings.SetExtras("revit_version", revitVersion.RevitNumber);
 
-            using var document_reader = DocumentOpener.OpenDocument(document_writer.DocumentId);
+            using var documentReader = DocumentOpener.OpenDocument(documentWriter.DocumentId);
             Monitor.WaitForMonitor();
-            var saveResult = ColladaExporter.SaveAsCollada(settings, document_reader) ? Result.Succeeded : Result.Failed;
+            var saveResult = ColladaExporter.SaveAsCollada(settings, documentReader) ? Result.Succeeded : Result.Failed;
             revitWindowUtility.SetStatusText($"Collada export finished, result: {(saveResult == Result.Succeeded ? "success" : "failure")}");
             return saveResult;
         }
@@ -180,17 +180,16 @@ namespace ElraLor.LiveSync.Revit.Export
 
             var context = new ExportContext(loggerFactory.CreateLogger<ExportContext>(), document, materialExporter, lightExporter, cachedNodes, cachedMaterials, CoordinateSystem(exportingOptions));
 
-            var exp = new CustomExporter(document, context)
+            var exporter = new CustomExporter(document, context)
             {
                 IncludeGeometricObjects = true,
                 ShouldStopOnError = true,
                 Export2DIncludingAnnotationObjects = false,
                 Export2DGeometricObjectsIncludingPatternLines = false
             };
-            exp.Export(view);
+            exporter.Export(view);
 
-            var scene = context.GetScene();
-            return (scene, context.CachedMaterials);
+            return (context.GetScene(), context.CachedMaterials);
         }
 
         private DocumentCoordinateSystem CoordinateSystem(OptionsExporter options)

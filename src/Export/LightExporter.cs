@@ -96,8 +96,8 @@ namespace ElraLor.LiveSync.Revit.Export
                     }
                     else
                     {
-                        var trailingNullIndex = textBytes[textBytes.Length - 1] == 0 ? textBytes.Length - 1 : textBytes.Length;
-                        string iesData = Encoding.UTF8.GetString(textBytes, 0, trailingNullIndex);
+                        var byteCount = textBytes[textBytes.Length - 1] == 0 ? textBytes.Length - 1 : textBytes.Length;
+                        string iesData = Encoding.UTF8.GetString(textBytes, 0, byteCount);
 
                         lightDistribution = new LightDistribution.IesProfile { IesData = iesData };
                     }

@@ -28,8 +28,8 @@ namespace ElraLor.LiveSync.Revit.Export
             if (location != null)
             {
                 var locationMatrix = MathHelper.TransformToMatrix4X4(location.GetTransform());
-                var transNorthAngle = Vector3.TransformNormal(Vector3.UnitX, locationMatrix);
-                northAngle = Math.Atan2(transNorthAngle.Y, transNorthAngle.X); // radians
+                var north = Vector3.TransformNormal(Vector3.UnitX, locationMatrix);
+                northAngle = Math.Atan2(north.Y, north.X); // radians
             }
 
             switch (settings.SunAndShadowType)
@@ -40,14 +40,12 @@ namespace ElraLor.LiveSync.Revit.Export
                     var time = settings.ActiveFrameTime;
                     var offset = TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0));
                     time = time.Add(offset); // ActiveFrameTime is UTC: to the project's local time
-                    var dateTimeSun = new DateTimeSunPosition {
+                    return new DateTimeSunPosition {
                         LocationName = settings.ProjectLocationName,
                         Latitude = settings.Latitude,
                         Longitude = settings.Longitude,
                         Time = new DateTimeOffset(time.Ticks, offset),
                         NorthAngle = coordsRelativeToMap ? -northAngle : 0.0D };
-
-                    return dateTimeSun;
                 case SunAndShadowType.Lighting:
                     var azimuth = settings.Azimuth; // radians
                     var altitude = settings.Altitude; // radians
@@ -57,22 +55,22 @@ namespace ElraLor.LiveSync.Revit.Export
                         var orientation = view.GetOrientation();
                         var up = orientation.UpDirection.ToVector();
                         var forward = orientation.ForwardDirection.ToVector();
-                        var viewport = Vector3.Cross(forward, up);
+                        var right = Vector3.Cross(forward, up);
 
                         var viewMatrix = new Matrix4x4(
-                            viewport.X, viewport.Y, viewport.Z, 0,
+                            right.X, right.Y, right.Z, 0,
                             forward.X, forward.Y, forward.Z, 0,
                             up.X, up.Y, up.Z, 0,
                             0, 0, 0, 1);
 
-                        var uday = new Vector4(
+                        var viewSunDirection = new Vector4(
                             (float)Math.Sin(azimuth) * (float)Math.Cos(altitude),
                             (float)Math.Cos(azimuth) * (float)Math.Cos(altitude),
                             (float)Math.Sin(altitude),
                             0.0f
                         );
 
-                        var sunVector = Vector4.Transform(uday, viewMatrix);
+                        var sunVector = Vector4.Transform(viewSunDirection, viewMatrix);
 
                         // http://www.pveducation.org/pvcdrom/properties-of-sunlight/azimuth-angle
                         var proj = new Vector2(sunVector.X, sunVector.Y);
@@ -80,12 +78,11 @@ namespace ElraLor.LiveSync.Revit.Export
                         
                         var sunAltitude = Math.Atan2(sunVector.Z, projLength); // altitude
 
-                        var sunAngle = Math.Atan2(sunVector.X, sunVector.Y);
-                        var az = sunAngle; // azimuth
+                        var sunAzimuth = Math.Atan2(sunVector.X, sunVector.Y);
 
                         return new ExplicitSunPosition()
                         {
-                            Azimuth = az + (coordsRelativeToMap ? 0.0D : northAngle),
+                            Azimuth = sunAzimuth + (coordsRelativeToMap ? 0.0D : northAngle),
                             Altitude = sunAltitude
                         };
                     }

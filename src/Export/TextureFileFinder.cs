@@ -53,30 +53,30 @@ namespace ElraLor.LiveSync.Revit.Export
         private void CollectTexturesFolders()
         {
             const string
-                AdskassetlibraryLegacyLibrary =
+                AssetLibraryKeyPath =
                     @"SOFTWARE\Wow6432Node\Autodesk\ADSKAssetLibrary";
             try
             {
-                using (var subkey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+                using (var baseKey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
                            Microsoft.Win32.RegistryView.Registry32))
-                using (var key = subkey.OpenSubKey(AdskassetlibraryLegacyLibrary))
+                using (var libraryRoot = baseKey.OpenSubKey(AssetLibraryKeyPath))
                 {
-                    if (key != null)
+                    if (libraryRoot != null)
                     {
-                        foreach (var name in key.GetSubKeyNames())
+                        foreach (var name in libraryRoot.GetSubKeyNames())
                         {
-                            using (var sub = key.OpenSubKey(name))
+                            using (var libraryKey = libraryRoot.OpenSubKey(name))
                             {
-                                if (sub != null)
+                                if (libraryKey != null)
                                 {
-                                    var value = (string)sub.GetValue("LibraryPaths");
+                                    var value = (string)libraryKey.GetValue("LibraryPaths");
                                     if (value != null)
                                     {
-                                        var data = Path.GetDirectoryName(value) +
+                                        var folder = Path.GetDirectoryName(value) +
                                                    @"\assetlibrary_base.fbm"; // AssetLibraryBaseDBPath
-                                        if (!_textureFolders.Contains(data))
+                                        if (!_textureFolders.Contains(folder))
                                         {
-                                            _textureFolders.Add(data);
+                                            _textureFolders.Add(folder);
                                         }
                                     }
                                 }
@@ -92,27 +92,27 @@ namespace ElraLor.LiveSync.Revit.Export
             }
 
             const string
-                AdsktexturelibraryLegacyLibrary =
+                TextureLibraryKeyPath =
                     @"SOFTWARE\Wow6432Node\Autodesk\ADSKTextureLibrary";
             try
             {
-                using (var subkey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+                using (var baseKey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
                            Microsoft.Win32.RegistryView.Registry32))
-                using (var key1 = subkey.OpenSubKey(AdsktexturelibraryLegacyLibrary))
+                using (var libraryRoot = baseKey.OpenSubKey(TextureLibraryKeyPath))
                 {
-                    if (key1 != null)
+                    if (libraryRoot != null)
                     {
-                        foreach (var name in key1.GetSubKeyNames())
+                        foreach (var name in libraryRoot.GetSubKeyNames())
                         {
-                            using var key2 = key1.OpenSubKey(name);
-                            var value = (string)key2?.GetValue("LibraryPaths");
+                            using var libraryKey = libraryRoot.OpenSubKey(name);
+                            var value = (string)libraryKey?.GetValue("LibraryPaths");
                             if (value != null)
                             {
-                                var data = Path.GetDirectoryName(value) +
+                                var folder = Path.GetDirectoryName(value) +
                                            @"\" + name + @"\Mats"; // TextureLibraryBaseDBPath
-                                if (!_textureFolders.Contains(data))
+                                if (!_textureFolders.Contains(folder))
                                 {
-                                    _textureFolders.Add(data);
+                                    _textureFolders.Add(folder);
                                 }
                             }
                         }
@@ -152,30 +152,30 @@ namespace ElraLor.LiveSync.Revit.Export
         {
             try
             {
-                using (var subkey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+                using (var baseKey = _registryProvider.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
                            Microsoft.Win32.RegistryView.Registry32))
-                using (var key1 = subkey.OpenSubKey(adskKey))
+                using (var libraryRoot = baseKey.OpenSubKey(adskKey))
                 {
-                    if (key1 != null)
+                    if (libraryRoot != null)
                     {
-                        foreach (var name1 in key1.GetSubKeyNames())
+                        foreach (var libraryName in libraryRoot.GetSubKeyNames())
                         {
-                            using var key2 = key1.OpenSubKey(name1);
-                            if (key2 != null)
+                            using var libraryKey = libraryRoot.OpenSubKey(libraryName);
+                            if (libraryKey != null)
                             {
-                                foreach (var name2 in key2.GetSubKeyNames())
+                                foreach (var entryName in libraryKey.GetSubKeyNames())
                                 {
-                                    using (var key3 = key2.OpenSubKey(name2))
+                                    using (var entryKey = libraryKey.OpenSubKey(entryName))
                                     {
-                                        if (key3 != null)
+                                        if (entryKey != null)
                                         {
-                                            if (key3.GetValue("LibraryPaths") is string value)
+                                            if (entryKey.GetValue("LibraryPaths") is string value)
                                             {
-                                                var v = Path.GetDirectoryName(value) +
-                                                        @"\" + name1 + @"\Mats"; // TextureLibraryBaseDBPath
-                                                if (!_textureFolders.Contains(v))
+                                                var folder = Path.GetDirectoryName(value) +
+                                                        @"\" + libraryName + @"\Mats"; // TextureLibraryBaseDBPath
+                                                if (!_textureFolders.Contains(folder))
                                                 {
-                                                    _textureFolders.Add(v);
+                                                    _textureFolders.Add(folder);
                                                 }
                                             }
                                         }
