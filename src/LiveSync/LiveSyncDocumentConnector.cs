@@ -200,7 +200,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
             try
             {
                 Send(change.RootNode, change.Materials, change.SunPosition);
-                logger.LogInformation("Full sync achieved, took {X} ms", stopWatch.ElapsedMilliseconds);
+                logger.LogInformation("Full sync achieved, took {ElapsedMilliseconds} ms", stopWatch.ElapsedMilliseconds);
                 change.Completion.SetResult(null);
             }
             catch (Exception exception)
@@ -230,15 +230,15 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
             CollectSceneContent(rootNode, out var meshes, out var lights);
 
             var materialGroups = GetMaterialGroups(materials);
-            var backedMaterials = UpdateMaterials(materials, materialGroups);
+            var changedMaterials = UpdateMaterials(materials, materialGroups);
 
-            var changedMaterials = new HashSet<SceneMaterialId>();
+            var nonEmptyMaterials = new HashSet<SceneMaterialId>();
             foreach (var matMeshes in meshes.GroupBy(x => materialGroups[x.instance.MaterialId].ReferenceMaterial))
             {
-                changedMaterials.Add(matMeshes.Key);
-                UpdateMaterialMesh(matMeshes.Key, backedMaterials, matMeshes.ToArray());
+                nonEmptyMaterials.Add(matMeshes.Key);
+                UpdateMaterialMesh(matMeshes.Key, changedMaterials, matMeshes.ToArray());
             }
-            UpdateEmptyMaterials(changedMaterials); // we also need to update those materials that were made empty
+            UpdateEmptyMaterials(nonEmptyMaterials); // we also need to update those materials that were made empty
 
             UpdateLights(lights);
         }
@@ -314,8 +314,8 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         {
             foreach (var texture in usedTextures.Values)
             {
-                Document.DeleteElement(texture.LiveSyncWriter);
-                texture.LiveSyncAsset.Dispose();
+                Document.DeleteElement(texture.Writer);
+                texture.Asset.Dispose();
             }
             usedTextures.Clear();
         }
@@ -340,15 +340,14 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
             return;
         }
 
-        var nodeTransform = node.Transform * transform;
-        transform = nodeTransform;
+        transform = node.Transform * transform;
 
         for (int contentIndex = 0; contentIndex < node.Content.Count; contentIndex++)
         {
             SceneContent content = node.Content[contentIndex];
-            if (content is MeshInstance m)
+            if (content is MeshInstance meshInstance)
             {
-                meshes.Add((m, transform));
+                meshes.Add((meshInstance, transform));
             }
 
             if (content is LightInstance light)
@@ -385,8 +384,8 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     /// </summary>
     private class TextureEntry
     {
-        public required TextureAsset LiveSyncAsset { get; init; }
-        public required TextureWriter LiveSyncWriter { get; init; }
+        public required TextureAsset Asset { get; init; }
+        public required TextureWriter Writer { get; init; }
         public int RefCount { get; set; }
     }
 
@@ -474,7 +473,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     /// <returns>A subset of all scene materials that are part of the realized collection.</returns>
     private HashSet<SceneMaterialId> UpdateMaterials(Dictionary<SceneMaterialId, MaterialData> materials, Dictionary<SceneMaterialId, MaterialGrouping> materialGroups)
     {
-        var nonEmptyMaterials = new HashSet<SceneMaterialId>();
+        var changedMaterials = new HashSet<SceneMaterialId>();
         foreach (var pair in materials)
         {
             var group = materialGroups[pair.Key];
@@ -490,18 +489,17 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
                 if (!ReferenceEquals(materialUsage.FaceMesh.Material, pair.Value))
                 {
                     UpdateMaterial(materialUsage, pair.Value, useFullName);
-                    nonEmptyMaterials.Add(pair.Key);
+                    changedMaterials.Add(pair.Key);
                 }
             }
             else
             {
                 var edgeMaterial = ExportEdges ? CreateEdgeMaterial(pair.Value) : null;
-                var texturingData = UploadMaterial(pair.Value, edgeMaterial, useFullName);
-                usedMaterials[pair.Key] = texturingData;
+                usedMaterials[pair.Key] = UploadMaterial(pair.Value, edgeMaterial, useFullName);
             }
         }
 
-        return nonEmptyMaterials;
+        return changedMaterials;
     }
 
     /// <summary>
@@ -516,7 +514,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         {
             var textureEntry = RequestTexture(texture);
             textureTokens.Add(texture);
-            return textureEntry.LiveSyncAsset;
+            return textureEntry.Asset;
         }, fileProvider, logger);
         paintedMesh.MaterialWriter.SetMaterial(paintedMesh.MaterialAsset);
 
@@ -541,12 +539,12 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     /// </summary>
     private MaterialUsage UploadMaterial(MaterialData faceMaterial, MaterialData? edgeMaterial, bool useFullName)
     {
-        var faceAssets = UploadMaterial(faceMaterial, useFullName);
-        var edgeAssets = edgeMaterial != null ? UploadMaterial(edgeMaterial, useFullName) : null;
+        var faceMesh = UploadMaterial(faceMaterial, useFullName);
+        var edgeMesh = edgeMaterial != null ? UploadMaterial(edgeMaterial, useFullName) : null;
         return new MaterialUsage()
         {
-            FaceMesh = faceAssets,
-            EdgeMesh = edgeAssets,
+            FaceMesh = faceMesh,
+            EdgeMesh = edgeMesh,
             Geometry = new()
         };
     }
@@ -562,7 +560,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         {
             var textureEntry = RequestTexture(texture);
             textureTokens.Add(texture);
-            return textureEntry.LiveSyncAsset;
+            return textureEntry.Asset;
         }, fileProvider, logger);
         var materialElement = Document.CreateMaterialElement();
         materialElement.SetMaterial(materialAsset);
@@ -589,8 +587,8 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
 
                 entry = new TextureEntry
                 {
-                    LiveSyncAsset = textureAsset,
-                    LiveSyncWriter = textureElement,
+                    Asset = textureAsset,
+                    Writer = textureElement,
                 };
                 usedTextures.Add(request, entry);
             }
@@ -608,8 +606,8 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     {
         if (DecreaseTextureRefCount(request, out TextureEntry? entry))
         {
-            Document.DeleteElement(entry.LiveSyncWriter);
-            entry.LiveSyncAsset.Dispose();
+            Document.DeleteElement(entry.Writer);
+            entry.Asset.Dispose();
         }
     }
 
@@ -644,7 +642,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     /// <returns>A material to be later on used to display the triangle edges.</returns>
     private static MaterialData CreateEdgeMaterial(MaterialData faceMaterial)
     {
-        var edgeMaterial = new MaterialData()
+        return new MaterialData()
         {
             Name = $"Edge material for {faceMaterial.Name}",
             FullName = $"Edge material for {faceMaterial.FullName}",
@@ -653,7 +651,6 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
                 AlbedoColor = Vector3.Zero,
             },
         };
-        return edgeMaterial;
     }
 
     private void UpdateEmptyMaterials(HashSet<SceneMaterialId> nonEmptyMaterials)
@@ -722,8 +719,8 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
 
         if (ExportEdges)
         {
-            var (edges, edgesNumber) = GetEdges(mesh.Indices);
-            LiveSyncNET.MeshAsset lineMeshAsset = LiveSyncWriter.WriteEdgeMesh(mesh, edges, edgesNumber);
+            var (edges, edgeIndexCount) = GetEdges(mesh.Indices);
+            LiveSyncNET.MeshAsset lineMeshAsset = LiveSyncWriter.WriteEdgeMesh(mesh, edges, edgeIndexCount);
 
             UploadMesh(materialUsage.EdgeMesh, lineMeshAsset);
         }
@@ -757,36 +754,36 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         return (Math.Min(i1, i2), Math.Max(i1, i2));
     }
 
-    internal static void CountEdge(Dictionary<(int v1, int v2), int> dictionary, (int v1, int v2) edge)
+    internal static void CountEdge(Dictionary<(int v1, int v2), int> edgeUseCounts, (int v1, int v2) edge)
     {
-        dictionary.TryGetValue(edge, out var result);
-        dictionary[edge] = result + 1;
+        edgeUseCounts.TryGetValue(edge, out var count);
+        edgeUseCounts[edge] = count + 1;
     }
 
-    internal static (int[] list, int count) GetEdges(int[] triangles)
+    internal static (int[] indices, int count) GetEdges(int[] triangles)
     {
-        var dictionary = new Dictionary<(int v1, int v2), int>(triangles.Length);
+        var edgeUseCounts = new Dictionary<(int v1, int v2), int>(triangles.Length);
         for (int index = 2; index < triangles.Length; index += 3)
         {
             int i1 = triangles[index - 2];
             int i2 = triangles[index - 1];
             int i3 = triangles[index];
-            CountEdge(dictionary, MakeEdge(i1, i2));
-            CountEdge(dictionary, MakeEdge(i2, i3));
-            CountEdge(dictionary, MakeEdge(i3, i1));
+            CountEdge(edgeUseCounts, MakeEdge(i1, i2));
+            CountEdge(edgeUseCounts, MakeEdge(i2, i3));
+            CountEdge(edgeUseCounts, MakeEdge(i3, i1));
         }
         // Yes, we could avoid the temporary dictionary if we knew the count in advance
-        var edgesArray = new int[dictionary.Count * 2];
-        var cnt = 0;
-        foreach (var edge in dictionary)
+        var edgesArray = new int[edgeUseCounts.Count * 2];
+        var indexCount = 0;
+        foreach (var edge in edgeUseCounts)
         {
             if (edge.Value != 2)
             {
-                edgesArray[cnt++] = edge.Key.Item1;
-                edgesArray[cnt++] = edge.Key.Item2;
+                edgesArray[indexCount++] = edge.Key.Item1;
+                edgesArray[indexCount++] = edge.Key.Item2;
             }
         }
-        return (edgesArray, cnt);
+        return (edgesArray, indexCount);
     }
 
     private static Matrix3x2? GetUvTransform(TextureTransformation? data)
@@ -864,11 +861,11 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     private void UpdateLights(List<(ContentDescriptor descriptor, LightData light, Matrix4x4 transform, string persistentId)> lights)
     {
         // Descriptors of the lights that still exist in the scene.
-        var backedLights = lights.Select(x => x.descriptor).ToHashSet();
+        var existingLights = lights.Select(x => x.descriptor).ToHashSet();
 
         foreach (var item in usedLights.ToList())
         {
-            if (!backedLights.Contains(item.Key))
+            if (!existingLights.Contains(item.Key))
             {
                 // No matching light, delete it
                 var (_, _, writer) = item.Value;
@@ -881,14 +878,14 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         foreach (var (descriptor, light, transform, persistentId) in lights)
         {
             LightWriter writer;
-            if (usedLights.TryGetValue(descriptor, out var data))
+            if (usedLights.TryGetValue(descriptor, out var usedLight))
             {
-                if (transform == data.transform && light == data.data)
+                if (transform == usedLight.transform && light == usedLight.data)
                 {
                     // Unchanged, no need to resend
                     continue;
                 }
-                writer = data.writer;
+                writer = usedLight.writer;
             }
             else
             {

@@ -226,7 +226,7 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           }
 
           //now we know existing 3d view from current document for export. If there is no view - user must create one
-          var view = GetViewForExport(uiDoc)!;
+          var view = GetViewForExport(uiDoc);
           if (view == null)
           {
             ui.ShowSelectView();
@@ -298,8 +298,8 @@ namespace ElraLor.LiveSync.Revit.LiveSync
           {
             LiveSyncConnectionType.LumionPro or LiveSyncConnectionType.LumionView => options.InsertionPoint switch
             {
-              0 => DocumentCoordinateSystem.BasePoint,
-              1 => DocumentCoordinateSystem.SurveyPoint,
+              PointInsertionType.BasePoint => DocumentCoordinateSystem.BasePoint,
+              PointInsertionType.SurveyPoint => DocumentCoordinateSystem.SurveyPoint,
               _ => throw new ArgumentException($"invalid connection type ({connType}) or insertion point ({options.InsertionPoint})")
             },
             LiveSyncConnectionType.Axogram => options.InsertionPoint switch

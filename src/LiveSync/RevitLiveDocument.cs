@@ -197,7 +197,7 @@ public class RevitLiveDocument
             : CameraExporter.ReadFromView(view);
 
         var camera = CameraExporter.ToLumionCoordinateSystem(currentCamera, projectTransform);
-        if (camera == null!)
+        if (camera == null)
             return false;
 
         if (force || camera != lastSyncedCamera)
@@ -350,8 +350,7 @@ public class RevitLiveDocument
             {
                 if (UiDocument.ActiveView?.Id == view.Id)
                 {
-                    var recordedChangesForUpdate = RetrieveRecordedChanges();
-                    ExecuteChanges(recordedChangesForUpdate);
+                    ExecuteChanges(RetrieveRecordedChanges());
                 }
             }
         }
@@ -389,9 +388,9 @@ public class RevitLiveDocument
     {
         if (recordedChanges != null)
         {
-            var res = recordedChanges!;
+            var changes = recordedChanges;
             recordedChanges = null;
-            return res;
+            return changes;
         }
 
         return new()
@@ -485,7 +484,6 @@ public class RevitLiveDocument
                     {
                         cachedElements.Remove(new ElementSceneId { Id = id.Value() });
                     }
-                    var currentScale = 0.3048f; // feet to meters
                     var flipAxis = new Matrix4x4(
                         1f, 0f, 0f, 0f,
                         0f, 0f, 1f, 0f,
@@ -495,7 +493,7 @@ public class RevitLiveDocument
                     var scene = new SceneNode
                     {
                         Id = new SpecialSceneId { Name = "Root" },
-                        Transform = projectTransform * Matrix4x4.CreateScale(currentScale) * flipAxis
+                        Transform = projectTransform * Matrix4x4.CreateScale(RevitCoordinateSystem.ScaleFactor) * flipAxis
                     };
                     foreach (var entry in cachedElements)
                         scene.Children.Add(entry.Key, entry.Value);
