@@ -91,7 +91,7 @@ public abstract record ImageProcessor
         // Writes only offset 3 of each pixel, making every pixel fully opaque while the color
         // bytes stay unchanged.
         for (var i = 0; i < arraySize; i++)
-            argb[i * 4 + 3] = unchecked((byte)255);
+            argb[i * 4 + 3] = 255;
     }
 
     #region Built-in Image Processors

@@ -37,16 +37,16 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 m.AlbedoColor = baseColor.Color;
             }
             ApplyTintToAlbedo(m, tint);
-            const double defaultLightness = 0.5;
+            const double defaultMetalness = 0.5;
             if (topcoat != MetallicpaintTopcoatType.Custom && MetallicPaintProperties.TryGetValue(topcoat, out var c)) {
-                SetReflectivity(m, c.Ior, c.Color);
-                m.Roughness = 1 - c.Lightness;
+                SetReflectivity(m, c.Reflectance, c.ReflectivityAt90Deg);
+                m.Roughness = 1 - c.Glossiness;
             }
             else if (topcoat == MetallicpaintTopcoatType.Custom) {
                 m.Reflectiveness = 1 - topcoatFalloff;
                 m.Roughness = (1 - topcoatGlossy) / 2;
             }
-            m.Metalness = defaultLightness;
+            m.Metalness = defaultMetalness;
             if (flecks == MetallicpaintFlecksType.Enable) {
                 data.AddKeyword("flecked");
             }
@@ -124,7 +124,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             ApplyTintToAlbedo(m, tint);
             if (PlasticVinylProperties.TryGetValue((type, application), out var refl)) {
                 m.Roughness = 1 - refl.Glossiness;
-                SetReflectivity(m, refl.Ior, 1.0);
+                SetReflectivity(m, refl.Reflectance, 1.0);
                 m.Alpha = 1 - refl.Transparency;
             }
             if (patternType == PlasticvinylPatternType.Custom) {
@@ -233,7 +233,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
 
         MaterialData ImportFromPrismLayered(Asset appearance) {
             var baseData = ImportFromPrismCommon(appearance);
-            var b_m = baseData.Appearance;
+            var baseAppearance = baseData.Appearance;
             var f0 = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredF0)) ?? (0.02, null);
             var thickness = GetDoubleOrTexture(appearance.Get(AdvancedLayered.LayeredFraction)) ?? (1.0, null);
             var bottomF0 = GetColorOrTexture(appearance.Get(AdvancedLayered.LayeredBottomF0)) ?? (Vector3.One, null);
@@ -245,7 +245,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             var bottomRotation = appearance.Get(AdvancedLayered.LayeredRotation)?.AsDouble() ?? 0.0;
             var material = new MaterialAppearance();
             var data = new MaterialData { Appearance = material };
-            material.AlphaMap = b_m.AlphaMap;
+            material.AlphaMap = baseAppearance.AlphaMap;
             if (diffuse.Texture is not null) {
                 material.AlbedoMap = ToTextureDeclaration(diffuse.Texture);
             }
@@ -271,8 +271,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 SetNormalMap(material, normalTexture);
             }
             else {
-                material.NormalMap = b_m.NormalMap;
-                material.Bump = b_m.Bump;
+                material.NormalMap = baseAppearance.NormalMap;
+                material.Bump = baseAppearance.Bump;
             }
 
             return data;

@@ -103,20 +103,20 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			}
 
 			var pattern = appearance.Get(Ceramic.CeramicPattern)?.AsEnum<CeramicPatternType>() ?? CeramicPatternType.None;
-			var pattern2 = pattern == CeramicPatternType.Custom ? GetTexture(appearance.Get(Ceramic.CeramicPatternMap)) : null;
-			var pattern2Amount = appearance.Get(Ceramic.CeramicPatternAmount)?.AsDouble() ?? 0.25;
+			var patternTexture = pattern == CeramicPatternType.Custom ? GetTexture(appearance.Get(Ceramic.CeramicPatternMap)) : null;
+			var patternAmount = appearance.Get(Ceramic.CeramicPatternAmount)?.AsDouble() ?? 0.25;
 
-			NormalTextureData pattern2Texture = null;
-			if (pattern2 != null)
+			NormalTextureData patternNormalMap = null;
+			if (patternTexture != null)
 			{
-				pattern2Texture = new NormalTextureData
+				patternNormalMap = new NormalTextureData
 				{
-					Path = pattern2.Path,
-					Transformation = pattern2.Transformation,
-					Brightness = pattern2.Brightness,
-					Invert = pattern2.Invert,
+					Path = patternTexture.Path,
+					Transformation = patternTexture.Transformation,
+					Brightness = patternTexture.Brightness,
+					Invert = patternTexture.Invert,
 					IsHeightMap = true,
-					Amount = pattern2Amount * 0.5,
+					Amount = patternAmount * 0.5,
 				};
 			}
 
@@ -133,12 +133,12 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
 			ApplyTintToAlbedo(appearanceData, tint);
 
-			SetNormalMap(appearanceData, pattern2Texture ?? bump);
+			SetNormalMap(appearanceData, patternNormalMap ?? bump);
 
 			if (CeramicProperties.TryGetValue((type, application), out var ceramicProperties))
 			{
-				appearanceData.Roughness = 1 - ceramicProperties.InverseRefractiveIndex;
-				SetReflectivity(appearanceData, ceramicProperties.Reflectance, ceramicProperties.Roughness);
+				appearanceData.Roughness = 1 - ceramicProperties.Glossiness;
+				SetReflectivity(appearanceData, ceramicProperties.Reflectance, ceramicProperties.ReflectivityAt90Deg);
 			}
 
 			if (type == CeramicType.Porcelain)
@@ -221,7 +221,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			if (hasProperties)
 			{
 				appearanceData.Roughness = 1 - concreteProperties.Glossiness;
-				SetReflectivity(appearanceData, concreteProperties.Reflectance, concreteProperties.Roughness);
+				SetReflectivity(appearanceData, concreteProperties.Reflectance, concreteProperties.ReflectivityAt90Deg);
 			}
 
 			if (brightness == ConcreteBrightmodeType.Custom)
@@ -415,8 +415,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 			{
 				if (appearance.Get(property.PropertyName) != null)
 				{
-					schemaName = property.SchemaName;
-					return schemaName;
+					return property.SchemaName;
 				}
 			}
 

@@ -4,7 +4,6 @@ using LiveSyncNET;
 using System.Drawing;
 using System.IO;
 using System.Numerics;
-using RA = Autodesk.Revit.DB.Visual.Asset;
 
 
 
@@ -12,7 +11,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 {
     public partial class MaterialExporter
     {
-        private MaterialData ImportFromAssetHardwood(RA appearance)
+        private MaterialData ImportFromAssetHardwood(Asset appearance)
         {
             var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
             var materialAppearance = materialData.Appearance;
@@ -43,8 +42,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             if (HardwoodProperties.TryGetValue(finishType, out var properties))
             {
-                materialAppearance.Roughness = 1 - properties.Item3;
-                SetReflectivity(materialAppearance, properties.Item1, properties.Item2);
+                materialAppearance.Roughness = 1 - properties.Glossiness;
+                SetReflectivity(materialAppearance, properties.Reflectance, properties.ReflectivityAt90Deg);
             }
             switch (imperf)
             {
@@ -93,7 +92,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
             return materialData;
         }
 
-        private MaterialData ImportFromAssetMasonry(RA appearance)
+        private MaterialData ImportFromAssetMasonry(Asset appearance)
         {
             var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
             var materialAppearance = materialData.Appearance;
@@ -125,8 +124,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             if (MasonryProperties.TryGetValue((type, application), out var properties))
             {
-                materialAppearance.Roughness = 1 - properties.Item2;
-                SetReflectivity(materialAppearance, properties.Item1, 0.5);
+                materialAppearance.Roughness = 1 - properties.Glossiness;
+                SetReflectivity(materialAppearance, properties.Reflectance, 0.5);
             }
 
             if (type == MasonryCMUType.Cmu)
@@ -151,7 +150,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
         }
             
 
-        private MaterialData ImportFromAssetMetal(RA appearance)
+        private MaterialData ImportFromAssetMetal(Asset appearance)
         {
             var materialData = ImportFromRenderMaterial(appearance, out var appearanceTint);
             var materialAppearance = materialData.Appearance;
@@ -181,13 +180,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             if (MetalColors.TryGetValue(metalType, out var colors))
             {
-                if (colors.Item2.HasValue)
+                if (colors.PatinaColor.HasValue)
                 {
-                    materialAppearance.AlbedoColor = colors.Item1 * (float)(1 - metalPatina) + colors.Item2.Value * (float)metalPatina;
+                    materialAppearance.AlbedoColor = colors.Color * (float)(1 - metalPatina) + colors.PatinaColor.Value * (float)metalPatina;
                 }
                 else
                 {
-                    materialAppearance.AlbedoColor = colors.Item1;
+                    materialAppearance.AlbedoColor = colors.Color;
                 }
             }
             else if (metalType == MetalType.GalvanizedAlu)
@@ -206,8 +205,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
 
             if (MetalProperties.TryGetValue((metalType, metalFinish), out var props))
             {
-                materialAppearance.Roughness = 1 - props.Item2;
-                SetReflectivity(materialAppearance, props.Item1, 1.0);
+                materialAppearance.Roughness = 1 - props.Glossiness;
+                SetReflectivity(materialAppearance, props.Reflectance, 1.0);
             }
 
             switch (pattern)

@@ -48,7 +48,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 return null;
             }
 
-            foreach (Asset propAsset in property.GetAllConnectedProperties().OfType<Asset>())
+            foreach (var propAsset in property.GetAllConnectedProperties().OfType<Asset>())
             {
                 return GetTexture(propAsset);
             }
@@ -253,7 +253,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
         private MaterialData ImportFromAssetGeneric(Asset appearance)
         {
             var colorByObject = appearance.Get(Generic.ColorByObject)?.AsBoolean();
-            var diffuse = GetColorAndTexture(appearance.Get(Generic.GenericDiffuse)) ?? (new Vector3(0.315f * 1), null);
+            var diffuse = GetColorAndTexture(appearance.Get(Generic.GenericDiffuse)) ?? (new Vector3(0.315f), null);
             var diffuseImageFade = appearance.Get(Generic.GenericDiffuseImageFade)?.AsDouble() ?? 1;
             var reflectivityAt0deg = GetDoubleOrTexture(appearance.Get(Generic.GenericReflectivityAt0deg)) ?? (0, null);
             var reflectivityAt90deg = GetDoubleOrTexture(appearance.Get(Generic.GenericReflectivityAt90deg)) ?? (0, null);

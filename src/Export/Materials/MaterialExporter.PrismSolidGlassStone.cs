@@ -11,38 +11,19 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromPrismOpaque(Asset appearance) {
             MaterialData result = ImportFromPrismCommon(appearance);
             var material = result.Appearance;
-            Vector3 albedoColor;
-            TextureData albedoMap;
-            var colorOrTexAlbedo = GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueAlbedo));
-            (albedoColor, albedoMap) =
-                colorOrTexAlbedo != null ? colorOrTexAlbedo.Value : (Vector3.One, null);
-            double reflectiveness;
-            TextureData reflectivityMap;
-            var doubleOrTexReflectiveness = GetDoubleOrTexture(appearance.Get(AdvancedOpaque.OpaqueF0));
-            (reflectiveness, reflectivityMap) = doubleOrTexReflectiveness != null
-                                                    ? doubleOrTexReflectiveness.Value
-                                                    : (0.02, null);
+            var (albedoColor, albedoMap) = GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueAlbedo)) ?? (Vector3.One, null);
+            var (reflectiveness, reflectivityMap) = GetDoubleOrTexture(appearance.Get(AdvancedOpaque.OpaqueF0)) ?? (0.02, null);
 
             var translucent =
                 appearance.Get(AdvancedOpaque.OpaqueTranslucency)?.AsBoolean() ?? false;
             var transmissionDistance = appearance.Get(AdvancedOpaque.OpaqueMfp)?.AsDistance() ?? 0.0;
-            Vector3 subsurfaceAlbedo;
-            TextureData subsurfaceAlbedoMap;
-            var colorOrTexMfpModifier = GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueMfpModifier));
-            (subsurfaceAlbedo, subsurfaceAlbedoMap) =
-                colorOrTexMfpModifier != null ? colorOrTexMfpModifier.Value : (Vector3.One, null);
+            var (subsurfaceAlbedo, subsurfaceAlbedoMap) = GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueMfpModifier)) ?? (Vector3.One, null);
 
-            bool emissiveness =
+            bool emissionEnabled =
                 appearance.Get(AdvancedOpaque.OpaqueEmission)?.AsBoolean() ?? false;
-            double emission =
+            double luminance =
                 appearance.Get(AdvancedOpaque.OpaqueLuminance)?.AsDouble() ?? 0.0;
-            Vector3 emissiveColor;
-            TextureData emissiveMap;
-            var colorOrTexLuminanceModifier =
-                GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueLuminanceModifier));
-            (emissiveColor, emissiveMap) = colorOrTexLuminanceModifier != null
-                                               ? colorOrTexLuminanceModifier.Value
-                                               : (Vector3.One, null);
+            var (emissiveColor, emissiveMap) = GetColorOrTexture(appearance.Get(AdvancedOpaque.OpaqueLuminanceModifier)) ?? (Vector3.One, null);
 
             if (albedoMap != null) {
                 material.AlbedoMap = ToTextureDeclaration(albedoMap, false);
@@ -52,8 +33,8 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 material.AlbedoColor = albedoColor;
             }
 
-            if (emissiveness) {
-                material.Emissiveness = emission / 1000.0;
+            if (emissionEnabled) {
+                material.Emissiveness = luminance / 1000.0;
                 if (emissiveMap != null) {
                     material.EmissiveMap = ToTextureDeclaration(emissiveMap, false);
                 } else {
@@ -75,21 +56,13 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
         MaterialData ImportFromPrismTransparent(Asset appearance) {
             MaterialData result = ImportFromPrismCommon(appearance);
             var material = result.Appearance;
-            Vector3 albedo;
-            TextureData albedoMap;
-            var colorOrTexTransparentColor =
-                GetColorOrTexture(appearance.Get(AdvancedTransparent.TransparentColor));
-            (albedo, albedoMap) =
-                colorOrTexTransparentColor != null ? colorOrTexTransparentColor.Value : (Vector3.One, null);
+            var (albedo, albedoMap) = GetColorOrTexture(appearance.Get(AdvancedTransparent.TransparentColor)) ?? (Vector3.One, null);
 
             var ior = appearance.Get(AdvancedTransparent.TransparentIor)?.AsDouble() ?? 1.5;
             var transparentDistance =
                 appearance.Get(AdvancedTransparent.TransparentDistance)?.AsDistance() ?? 0.0;
 
-            var colorOrTexRoughness =
-                GetDoubleOrTexture(appearance.Get(AdvancedTransparent.SurfaceRoughness));
-            (double roughness, TextureData roughnessMap) =
-                colorOrTexRoughness != null ? colorOrTexRoughness.Value : (0.2, null);
+            var (roughness, roughnessMap) = GetDoubleOrTexture(appearance.Get(AdvancedTransparent.SurfaceRoughness)) ?? (0.2, null);
 
             double alpha;
             if (roughnessMap != null) {
@@ -140,19 +113,9 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             bool colorByObject =
                 appearance.Get(SolidGlass.SolidglassColorByObject)?.AsBoolean() ?? false;
 
-            var transColorDiscreteProperty = appearance.Get(SolidGlass.SolidglassTransmittance);
-            SolidglassTransmittanceType transmittance = transColorDiscreteProperty != null
-                                                            ? transColorDiscreteProperty.AsEnum<
-                                                                SolidglassTransmittanceType>()
-                                                            : default;
+            SolidglassTransmittanceType transmittance = appearance.Get(SolidGlass.SolidglassTransmittance)?.AsEnum<SolidglassTransmittanceType>() ?? default;
 
-            Vector3 transColor;
-            TextureData transTexture;
-            var colorOrTexSolidglassTransmittanceCustomColor =
-                GetColorOrTexture(appearance.Get(SolidGlass.SolidglassTransmittanceCustomColor));
-            (transColor, transTexture) = colorOrTexSolidglassTransmittanceCustomColor != null
-                                             ? colorOrTexSolidglassTransmittanceCustomColor.Value
-                                             : (new Vector3(0.865f, 0.91f, 0.866f), null);
+            var (transColor, transTexture) = GetColorOrTexture(appearance.Get(SolidGlass.SolidglassTransmittanceCustomColor)) ?? (new Vector3(0.865f, 0.91f, 0.866f), null);
 
             double reflectance =
                 appearance.Get(SolidGlass.SolidglassReflectance)?.AsDouble() ?? 0.15;
@@ -164,11 +127,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             double glossiness =
                 appearance.Get(SolidGlass.SolidglassGlossiness)?.AsDouble() ?? 0.0;
 
-            var bumpEnable = appearance.Get(SolidGlass.SolidglassBumpEnable);
-            SolidglassBumpEnableType bumpEnableType = bumpEnable != null
-                                                          ? bumpEnable.AsEnum<
-                                                              SolidglassBumpEnableType>()
-                                                          : default;
+            SolidglassBumpEnableType bumpEnableType = appearance.Get(SolidGlass.SolidglassBumpEnable)?.AsEnum<SolidglassBumpEnableType>() ?? default;
             double bumpAmount =
                 appearance.Get(SolidGlass.SolidglassBumpAmount)?.AsDouble() ?? 0.3;
             var bumpAssetProperty = appearance.Get(SolidGlass.SolidglassBumpMap);
@@ -237,30 +196,16 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
 
             var material = result.Appearance;
 
-            Vector3 color;
-            TextureData colorMap;
-            var colorOrTex = GetColorOrTexture(appearance.Get(Stone.StoneColor));
-            (color, colorMap) = colorOrTex != null ? colorOrTex.Value : (Vector3.One, null);
+            var (color, colorMap) = GetColorOrTexture(appearance.Get(Stone.StoneColor)) ?? (Vector3.One, null);
 
-            var stoneApplication = appearance.Get(Stone.StoneApplication);
-            StoneApplicationType stoneApplicationType = stoneApplication != null
-                                                            ? stoneApplication.AsEnum<
-                                                                StoneApplicationType>()
-                                                            : default;
+            StoneApplicationType stoneApplicationType = appearance.Get(Stone.StoneApplication)?.AsEnum<StoneApplicationType>() ?? default;
 
-            var bumpType = appearance.Get(Stone.StoneBump);
-            StoneBumpType stoneBumpType = bumpType != null
-                                              ? bumpType.AsEnum<StoneBumpType>()
-                                              : default;
+            StoneBumpType stoneBumpType = appearance.Get(Stone.StoneBump)?.AsEnum<StoneBumpType>() ?? default;
             var bumpAmount = appearance.Get(Stone.StoneBumpAmount)?.AsDouble() ?? 0.05;
             var bumpAssetProperty = appearance.Get(Stone.StoneBumpMap);
             NormalTextureData stoneNormalMap = GetHeightTexture(bumpAssetProperty, bumpAmount);
 
-            var stonePatternType = appearance.Get(Stone.StonePattern);
-            StonePatternType pattern = stonePatternType != null
-                                           ? stonePatternType.AsEnum<
-                                               StonePatternType>()
-                                           : default;
+            StonePatternType pattern = appearance.Get(Stone.StonePattern)?.AsEnum<StonePatternType>() ?? default;
             var amount = appearance.Get(Stone.StonePatternAmount)?.AsDouble() ?? 0.15;
             var patternMap = appearance.Get(Stone.StonePatternMap);
             NormalTextureData patternTexture =
@@ -374,7 +319,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
             asset.Get(UnifiedBitmap.TextureVRepeat, "unifiedbitmap_VRepeat")?.AsBoolean();
 
             string fixedPath = fileFinder.FixTexturePath(pathStr);
-            var td = new TextureData {
+            return new TextureData {
                 Path = fixedPath,
                 Transformation = new TextureTransformation {
                     ScaleU = 1.0 / realWorldScale1,
@@ -386,7 +331,6 @@ namespace ElraLor.LiveSync.Revit.Export.Materials {
                 Brightness = brightness,
                 Invert = invert
             };
-            return td;
         }
     }
 }

@@ -9,7 +9,7 @@ public partial class MaterialExporter
     private static NormalTextureData? MakeMasonryNormalMapData(
         string? filename,
         double nativeSize,
-        ref (double patternScale, double patternHeight) a)
+        ref (double patternScale, double patternHeight) pattern)
     {
         if (filename is null or "") return null;
 
@@ -20,11 +20,11 @@ public partial class MaterialExporter
             Path = filename,
             Transformation = new TextureTransformation
             {
-                ScaleU = a.patternScale * 12 / nativeSize,
-                ScaleV = -1 * a.patternScale * 12 / nativeSize
+                ScaleU = pattern.patternScale * 12 / nativeSize,
+                ScaleV = -1 * pattern.patternScale * 12 / nativeSize
             },
             IsHeightMap = true,
-            Amount = a.patternHeight / 2
+            Amount = pattern.patternHeight / 2
         };
     }
 

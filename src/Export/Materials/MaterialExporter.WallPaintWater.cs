@@ -38,8 +38,8 @@ public partial class MaterialExporter
 
 		if (WallPaintProperties.TryGetValue((finishType, application), out var wallPaintInfo))
 		{
-			data.Roughness = 1.0 - wallPaintInfo.Item3;
-			SetReflectivity(data, wallPaintInfo.Item1, wallPaintInfo.Item2);
+			data.Roughness = 1.0 - wallPaintInfo.Glossiness;
+			SetReflectivity(data, wallPaintInfo.Reflectance, wallPaintInfo.ReflectivityAt90Deg);
 		}
 
 		switch (application)
@@ -109,7 +109,7 @@ public partial class MaterialExporter
 
 		var type = appearance.Get(Water.WaterType)?.AsEnum<WaterType>() ?? WaterType.SwimmingPool;
 		var isColorByObject = appearance.Get(Water.WaterColorByObject)?.AsBoolean() ?? false;
-		var isTintEnabled = appearance.Get(Water.WaterTintEnable)?.AsEnum<WaterTintEnableType>() ?? WaterTintEnableType.Tropical;
+		var tintType = appearance.Get(Water.WaterTintEnable)?.AsEnum<WaterTintEnableType>() ?? WaterTintEnableType.Tropical;
 		var (tintColor, tintTexture) = GetColorOrTexture(appearance.Get(Water.WaterTintColor)) ?? (new Vector3(0.865f, 0.91f, 0.866f), null);
 		var bumpAmount = appearance.Get(Water.WaterBumpAmount)?.AsDouble() ?? 0.2;
 
@@ -125,11 +125,11 @@ public partial class MaterialExporter
 		{
 			data.AlbedoColor = WaterColors[WaterTintEnableType.ReflectingPool];
 		}
-		else if (WaterColors.TryGetValue(isTintEnabled, out var color))
+		else if (WaterColors.TryGetValue(tintType, out var color))
 		{
 			data.AlbedoColor = color;
 		}
-		else if (isTintEnabled == WaterTintEnableType.Custom)
+		else if (tintType == WaterTintEnableType.Custom)
 		{
 			if (tintTexture != null)
 			{

@@ -10,7 +10,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
     {
         private static readonly Dictionary<
             (CeramicType Type, CeramicApplicationType ApplicationType),
-            (double Reflectance, double Roughness, double InverseRefractiveIndex)
+            (double Reflectance, double ReflectivityAt90Deg, double Glossiness)
         > CeramicProperties =
             new()
             {
@@ -42,7 +42,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (ConcreteFinishType finish, ConcreteSealantType sealant),
-            (double Reflectance, double Roughness, double? Tiling, double Glossiness)
+            (double Reflectance, double ReflectivityAt90Deg, double? Tiling, double Glossiness)
         > ConcreteProperties =
             new()
             {
@@ -140,7 +140,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             HardwoodFinishType,
-            (double Reflectance, double Roughness, double InverseRefractiveIndex)
+            (double Reflectance, double ReflectivityAt90Deg, double Glossiness)
         > HardwoodProperties =
             new()
             {
@@ -152,7 +152,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (MasonryCMUType BlockType, MasonryCMUApplicationType ApplicationType),
-            (double Reflectance, double InverseRefractiveIndex)
+            (double Reflectance, double Glossiness)
         > MasonryProperties =
             new()
             {
@@ -173,7 +173,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
                 }
             };
 
-        private static readonly Dictionary<MetalType, (Vector3 color, Vector3? color2)>
+        private static readonly Dictionary<MetalType, (Vector3 Color, Vector3? PatinaColor)>
             MetalColors =
                 new()
                 {
@@ -191,7 +191,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (MetalType metal, MetalFinishType? finish),
-            (double Metalness, double Roughness)
+            (double Reflectance, double Glossiness)
         > MetalProperties =
             new()
             {
@@ -225,7 +225,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             MetallicpaintTopcoatType,
-            (double Ior, double Color, double Lightness)
+            (double Reflectance, double ReflectivityAt90Deg, double Glossiness)
         > MetallicPaintProperties =
             new()
             {
@@ -237,7 +237,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (PlasticvinylType type, PlasticvinylApplicationType application),
-            (double Ior, double Glossiness, double Transparency)
+            (double Reflectance, double Glossiness, double Transparency)
         > PlasticVinylProperties =
             new()
             {
@@ -293,7 +293,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             StoneApplicationType,
-            (double Reflectance, double Roughness)
+            (double Reflectance, double Glossiness)
         > StoneProperties =
             new()
             {
@@ -305,7 +305,7 @@ namespace ElraLor.LiveSync.Revit.Export.Materials;
 
         private static readonly Dictionary<
             (WallpaintFinishType type, WallpaintApplicationType application),
-            (double Reflectance, double Roughness, double InverseRefractiveIndex)
+            (double Reflectance, double ReflectivityAt90Deg, double Glossiness)
         > WallPaintProperties =
             new()
             {
