@@ -65,35 +65,35 @@ namespace ElraLor.LiveSync.Revit
             return GetEnumerator();
         }
 
-        private static int ArrayHash(T[] a)
+        private static int ArrayHash(T[] array)
         {
-            int num = 0;
-            EqualityComparer<T> @default = EqualityComparer<T>.Default;
-            foreach (T val in a)
+            int hash = 0;
+            EqualityComparer<T> comparer = EqualityComparer<T>.Default;
+            foreach (T item in array)
             {
-                int hashCode = ((val == null) ? 0 : @default.GetHashCode(val));
-                num = num * 31 + hashCode;
+                int hashCode = ((item == null) ? 0 : comparer.GetHashCode(item));
+                hash = hash * 31 + hashCode;
             }
 
-            return num;
+            return hash;
         }
 
-        private static bool ArraysEqual(T[] a, T[] b)
+        private static bool ArraysEqual(T[] left, T[] right)
         {
-            if (a == b)
+            if (left == right)
             {
                 return true;
             }
 
-            if (a.Length != b.Length)
+            if (left.Length != right.Length)
             {
                 return false;
             }
 
-            EqualityComparer<T> @default = EqualityComparer<T>.Default;
-            for (int i = 0; i < a.Length; i++)
+            EqualityComparer<T> comparer = EqualityComparer<T>.Default;
+            for (int i = 0; i < left.Length; i++)
             {
-                if (!@default.Equals(a[i], b[i]))
+                if (!comparer.Equals(left[i], right[i]))
                 {
                     return false;
                 }

@@ -150,9 +150,9 @@ namespace ElraLor.LiveSync.Revit
             };
         }
 
-        private void Log(string str)
+        private void Log(string message)
         {
-            logger.LogTrace(str);
+            logger.LogTrace(message);
         }
 
         private string ColorReset => hasConsoleColors ? "\x1b[0m" : "";

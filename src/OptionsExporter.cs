@@ -35,14 +35,14 @@ namespace ElraLor.LiveSync.Revit
                     if (key != null)
                     {
                         InsertionPoint = Convert.ToInt32(key.GetValue("InsertionPoint", 0), CultureInfo.InvariantCulture);
-                        SkipInteriorDetails = Convert.ToBoolean(key.GetValue("SkipInteriorDetails", (int)0), CultureInfo.InvariantCulture);
-                        ExportNodes = Convert.ToBoolean(key.GetValue("ExportNodes", (int)1), CultureInfo.InvariantCulture);
-                        ExportLights = Convert.ToBoolean(key.GetValue("ExportLights", (int)1), CultureInfo.InvariantCulture);
-                        ExportFaces = Convert.ToBoolean(key.GetValue("ExportFaces", (int)1), CultureInfo.InvariantCulture);
-                        ExportEdges = Convert.ToBoolean(key.GetValue("ExportEdges", (int)0), CultureInfo.InvariantCulture);
-                        CollectTextures = Convert.ToBoolean(key.GetValue("CollectTextures", (int)1), CultureInfo.InvariantCulture);
-                        EmbedTextures = Convert.ToBoolean(key.GetValue("EmbedTextures", (int)0), CultureInfo.InvariantCulture);
-                        StrictMode = Convert.ToBoolean(key.GetValue("StrictMode", (int)0), CultureInfo.InvariantCulture);
+                        SkipInteriorDetails = Convert.ToBoolean(key.GetValue("SkipInteriorDetails", 0), CultureInfo.InvariantCulture);
+                        ExportNodes = Convert.ToBoolean(key.GetValue("ExportNodes", 1), CultureInfo.InvariantCulture);
+                        ExportLights = Convert.ToBoolean(key.GetValue("ExportLights", 1), CultureInfo.InvariantCulture);
+                        ExportFaces = Convert.ToBoolean(key.GetValue("ExportFaces", 1), CultureInfo.InvariantCulture);
+                        ExportEdges = Convert.ToBoolean(key.GetValue("ExportEdges", 0), CultureInfo.InvariantCulture);
+                        CollectTextures = Convert.ToBoolean(key.GetValue("CollectTextures", 1), CultureInfo.InvariantCulture);
+                        EmbedTextures = Convert.ToBoolean(key.GetValue("EmbedTextures", 0), CultureInfo.InvariantCulture);
+                        StrictMode = Convert.ToBoolean(key.GetValue("StrictMode", 0), CultureInfo.InvariantCulture);
                     }
                 }
             }

@@ -26,11 +26,11 @@ namespace ElraLor.LiveSync.Revit
                     if (key != null)
                     {
                         InsertionPoint = Convert.ToInt32(key.GetValue("InsertionPointLive", 0), CultureInfo.InvariantCulture);
-                        ExportNodes = Convert.ToBoolean(key.GetValue("ExportNodesLive", (int)1), CultureInfo.InvariantCulture);
-                        ExportLights = Convert.ToBoolean(key.GetValue("ExportLightsLive", (int)1), CultureInfo.InvariantCulture);
-                        ExportFaces = Convert.ToBoolean(key.GetValue("ExportFacesLive", (int)1), CultureInfo.InvariantCulture);
-                        ExportEdges = Convert.ToBoolean(key.GetValue("ExportEdgesLive", (int)0), CultureInfo.InvariantCulture);
-                        CameraSyncOnStart = Convert.ToBoolean(key.GetValue("CameraSyncOnStart", (int)1), CultureInfo.InvariantCulture);
+                        ExportNodes = Convert.ToBoolean(key.GetValue("ExportNodesLive", 1), CultureInfo.InvariantCulture);
+                        ExportLights = Convert.ToBoolean(key.GetValue("ExportLightsLive", 1), CultureInfo.InvariantCulture);
+                        ExportFaces = Convert.ToBoolean(key.GetValue("ExportFacesLive", 1), CultureInfo.InvariantCulture);
+                        ExportEdges = Convert.ToBoolean(key.GetValue("ExportEdgesLive", 0), CultureInfo.InvariantCulture);
+                        CameraSyncOnStart = Convert.ToBoolean(key.GetValue("CameraSyncOnStart", 1), CultureInfo.InvariantCulture);
                     }
                 }
             }

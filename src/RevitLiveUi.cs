@@ -141,7 +141,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
 
     public void OnShutdown(UIControlledApplication revitApp)
     {
-        RevitPolyfills.remove_ThemeChanged(revitApp, this.CheckTheme);
+        RevitPolyfills.RemoveThemeChangedHandler(revitApp, this.CheckTheme);
     }
 
     public void ShowConnectionExist(string fileName)
@@ -254,7 +254,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
 
     public ISpinnerWindow ShowSpinnerWindow()
     {
-        var window = new SpinnerWindow((ulong)(long)(IntPtr)revitMainWindow.MainWindowHandle);
+        var window = new SpinnerWindow((ulong)(long)revitMainWindow.MainWindowHandle);
         window.Show();
         return new SpinnerWindowImpl(window);
     }
@@ -268,39 +268,39 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
         ButtonSetImage(this.buttonStartLumionView, IconType.PlayLumionView);
     }
 
-    private void UpdateCameraButton(PushButton? buttonCameraSync)
+    private void UpdateCameraButton(PushButton? button)
     {
-        if (buttonCameraSync is null) return;
+        if (button is null) return;
 
-        buttonCameraSync.SetEnabled(this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram &&
+        button.SetEnabled(this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram &&
                                          this.state.CameraSyncAvailable);
 
         if (this.state.CameraSyncAvailable)
         {
-            if (this.state.CameraSyncEnabled && buttonCameraSync.Enabled)
+            if (this.state.CameraSyncEnabled && button.Enabled)
             {
-                ButtonSetImage(buttonCameraSync, IconType.CameraStop);
-                ButtonSetToolTip(buttonCameraSync, "Stop camera synchronization",
+                ButtonSetImage(button, IconType.CameraStop);
+                ButtonSetToolTip(button, "Stop camera synchronization",
                     GetCameraStopString(), Resources.TTContentCameraStopEx);
             }
             else
             {
-                ButtonSetImage(buttonCameraSync, IconType.CameraSync);
-                ButtonSetToolTip(buttonCameraSync, "Start camera synchronization",
+                ButtonSetImage(button, IconType.CameraSync);
+                ButtonSetToolTip(button, "Start camera synchronization",
                     GetCameraStartString(), Resources.TTContentCameraStartEx);
             }
         }
         else
         {
-            ButtonSetImage(buttonCameraSync, IconType.CameraIdle);
+            ButtonSetImage(button, IconType.CameraIdle);
             if (this.state.State is LiveSyncState.Play or LiveSyncState.PlayAxogram)
             {
-                ButtonSetToolTip(buttonCameraSync, "Camera cannot be synchronized in a non-perspective view",
+                ButtonSetToolTip(button, "Camera cannot be synchronized in a non-perspective view",
                     Resources.TTContentCameraIddle, Resources.TTContentCameraIddleEx);
             }
             else
             {
-                ButtonSetToolTip(buttonCameraSync, "Start camera synchronization",
+                ButtonSetToolTip(button, "Start camera synchronization",
                     GetCameraStartString(), Resources.TTContentCameraStartEx);
             }
         }
@@ -624,7 +624,7 @@ public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
     private void ApplyTheme(UIControlledApplication revitApp)
     {
         this.currentTheme = UIThemeManager.CurrentTheme;
-        RevitPolyfills.add_ThemeChanged(revitApp, this.CheckTheme);
+        RevitPolyfills.AddThemeChangedHandler(revitApp, this.CheckTheme);
     }
 
     private void CheckTheme(object? sender, RevitAPIEventArgs args)

@@ -12,16 +12,16 @@ namespace ElraLor.LiveSync.Revit
 {
     public static class RevitPolyfills
     {
-        private static readonly EventInfo? ThemeChanged = typeof(UIControlledApplication).GetEvent("ThemeChanged");
+        private static readonly EventInfo? ThemeChangedEvent = typeof(UIControlledApplication).GetEvent("ThemeChanged");
 
         public static long Value(this ElementId id) => id.IntegerValue;
 
         public static void SetEnabled(this RibbonItem item, bool enabled) => item.Enabled = enabled;
 
-        public static void add_ThemeChanged(UIControlledApplication app, EventHandler<RevitAPIEventArgs> handler) =>
-            ThemeChanged?.AddEventHandler(app, Delegate.CreateDelegate(ThemeChanged.EventHandlerType, handler.Target, handler.Method));
+        public static void AddThemeChangedHandler(UIControlledApplication app, EventHandler<RevitAPIEventArgs> handler) =>
+            ThemeChangedEvent?.AddEventHandler(app, Delegate.CreateDelegate(ThemeChangedEvent.EventHandlerType, handler.Target, handler.Method));
 
-        public static void remove_ThemeChanged(UIControlledApplication app, EventHandler<RevitAPIEventArgs> handler) =>
-            ThemeChanged?.RemoveEventHandler(app, Delegate.CreateDelegate(ThemeChanged.EventHandlerType, handler.Target, handler.Method));
+        public static void RemoveThemeChangedHandler(UIControlledApplication app, EventHandler<RevitAPIEventArgs> handler) =>
+            ThemeChangedEvent?.RemoveEventHandler(app, Delegate.CreateDelegate(ThemeChangedEvent.EventHandlerType, handler.Target, handler.Method));
     }
 }

@@ -22,7 +22,7 @@ public class CommandExport : IExternalCommandHandler
     public Result Execute()
     {
         var doc = _uiApplication.ActiveUIDocument;
-        bool isControlDown = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
-        return _colladaExport.ExportAsCollada(doc?.Document, isControlDown);
+        bool isShiftDown = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
+        return _colladaExport.ExportAsCollada(doc?.Document, isShiftDown);
     }
 }

@@ -23,13 +23,13 @@ namespace ElraLor.LiveSync.Revit.Commands
         {
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                DialogOptionsLiveEx ex = new DialogOptionsLiveEx(this.registryProvider, this.liveSyncManager, this.configuration);
-                ex.InitializeAndShow();
+                DialogOptionsLiveEx advancedDialog = new DialogOptionsLiveEx(this.registryProvider, this.liveSyncManager, this.configuration);
+                advancedDialog.InitializeAndShow();
             }
             else
             {
-                DialogOptionsLive diloptions = new DialogOptionsLive(this.registryProvider, this.liveSyncManager, this.configuration);
-                diloptions.InitializeAndShow();
+                DialogOptionsLive dialog = new DialogOptionsLive(this.registryProvider, this.liveSyncManager, this.configuration);
+                dialog.InitializeAndShow();
             }
 
             return Result.Succeeded;

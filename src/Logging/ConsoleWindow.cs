@@ -22,34 +22,34 @@ namespace ElraLor.LiveSync.Revit.Logging
 			PInvoke.AllocConsole();
 
 			// force non-null console loggers
-			var consoleOut = typeof(Console).GetField("_out", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			var outWriterField = typeof(Console).GetField("_out", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			// Clearing the cached writer makes Console build a new one on next use, bound to the
 			// console just allocated.
-			consoleOut?.SetValue(null, null);
+			outWriterField?.SetValue(null, null);
 
-			var errOut = typeof(Console).GetField("_error", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			errOut?.SetValue(null, null);
+			var errorWriterField = typeof(Console).GetField("_error", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			errorWriterField?.SetValue(null, null);
 		}
 
 		public static void EnableColors()
 		{
-			using var std = PInvoke.GetStdHandle_SafeHandle(STD_HANDLE.STD_OUTPUT_HANDLE);
+			using var stdOutput = PInvoke.GetStdHandle_SafeHandle(STD_HANDLE.STD_OUTPUT_HANDLE);
 			// Existing mode bits are kept and one is added; if the mode can't be read, nothing
 			// changes.
-			if (PInvoke.GetConsoleMode(std, out var consoleMode)) {
-				PInvoke.SetConsoleMode(std, consoleMode | CONSOLE_MODE.ENABLE_ECHO_INPUT);
+			if (PInvoke.GetConsoleMode(stdOutput, out var consoleMode)) {
+				PInvoke.SetConsoleMode(stdOutput, consoleMode | CONSOLE_MODE.ENABLE_VIRTUAL_TERMINAL_PROCESSING);
 			}
 		}
 
 		public static bool HasColorsEnabled()
 		{
-			using var std = PInvoke.GetStdHandle_SafeHandle(STD_HANDLE.STD_OUTPUT_HANDLE);
+			using var stdOutput = PInvoke.GetStdHandle_SafeHandle(STD_HANDLE.STD_OUTPUT_HANDLE);
 			// No console, or an unreadable mode, counts as disabled.
-			if (!PInvoke.GetConsoleMode(std, out var consoleMode)) {
+			if (!PInvoke.GetConsoleMode(stdOutput, out var consoleMode)) {
 				return false;
 			}
 
-			return (consoleMode & CONSOLE_MODE.ENABLE_ECHO_INPUT) is not 0;
+			return (consoleMode & CONSOLE_MODE.ENABLE_VIRTUAL_TERMINAL_PROCESSING) is not 0;
 		}
 	}
 }
