@@ -216,36 +216,36 @@ namespace ElraLor.LiveSync.Revit.Export.Materials
                 Appearance = new MaterialAppearance()
             };
             var materialAppearance = result.Appearance;
-            var decal_diffuse = GetTexture(appearance.Get("decApp_diffuse"));
-            var decal_reflectivity_at_0deg = appearance.Get("decApp_reflectivity_at_0deg")?.AsDouble() ?? 0.0;
-            var decal_reflectivity_at_90deg = appearance.Get("decApp_reflectivity_at_90deg")?.AsDouble() ?? 0.0;
-            var decal_transparency = appearance.Get("decApp_transparency")?.AsDouble() ?? 0.0;
-            var decal_glossiness = appearance.Get("decApp_glossiness")?.AsDouble() ?? 0.0;
-            var decal_self_illum_color_temperature = appearance.Get("decApp_self_illum_color_temperature")?.AsDouble() ?? 6500;
-            var decal_self_illum_filter_map = appearance.Get("decApp_self_illum_filter_map")?.AsColor() ?? Vector3.One;
-            var self_illum_luminance = appearance.Get("decApp_self_illum_luminance")?.AsDouble() ?? 0;
-            var cutOut_Opacity = GetTexture(appearance.Get("decApp_cutout_opacity"));
+            var diffuse = GetTexture(appearance.Get("decApp_diffuse"));
+            var reflectivityAt0Deg = appearance.Get("decApp_reflectivity_at_0deg")?.AsDouble() ?? 0.0;
+            var reflectivityAt90Deg = appearance.Get("decApp_reflectivity_at_90deg")?.AsDouble() ?? 0.0;
+            var transparency = appearance.Get("decApp_transparency")?.AsDouble() ?? 0.0;
+            var glossiness = appearance.Get("decApp_glossiness")?.AsDouble() ?? 0.0;
+            var selfIllumColorTemperature = appearance.Get("decApp_self_illum_color_temperature")?.AsDouble() ?? 6500;
+            var selfIllumFilterColor = appearance.Get("decApp_self_illum_filter_map")?.AsColor() ?? Vector3.One;
+            var selfIllumLuminance = appearance.Get("decApp_self_illum_luminance")?.AsDouble() ?? 0;
+            var cutoutOpacity = GetTexture(appearance.Get("decApp_cutout_opacity"));
             var bumpAmount = appearance.Get("decApp_bump_amount")?.AsDouble() ?? 0;
             var bumpMap = GetHeightTexture(appearance.Get("decApp_bump_map"), bumpAmount);
-            if (decal_diffuse != null)
+            if (diffuse != null)
             {
-                materialAppearance.AlbedoMap = ToTextureDeclaration(decal_diffuse);
+                materialAppearance.AlbedoMap = ToTextureDeclaration(diffuse);
             }
             else
             {
                 materialAppearance.AlbedoColor = Vector3.One;
             }
 
-            SetReflectivity(materialAppearance, decal_reflectivity_at_0deg, decal_reflectivity_at_90deg);
-            materialAppearance.Alpha = 1 - decal_transparency;
-            materialAppearance.Roughness = 1 - decal_glossiness;
-            if (self_illum_luminance > 0)
+            SetReflectivity(materialAppearance, reflectivityAt0Deg, reflectivityAt90Deg);
+            materialAppearance.Alpha = 1 - transparency;
+            materialAppearance.Roughness = 1 - glossiness;
+            if (selfIllumLuminance > 0)
             {
-                materialAppearance.Emissiveness = self_illum_luminance / 1000;
-                var color = ColorTools.ConvertColorTemperatureToRgb(decal_self_illum_color_temperature);
-                materialAppearance.EmissiveColor = decal_self_illum_filter_map * color;
+                materialAppearance.Emissiveness = selfIllumLuminance / 1000;
+                var color = ColorTools.ConvertColorTemperatureToRgb(selfIllumColorTemperature);
+                materialAppearance.EmissiveColor = selfIllumFilterColor * color;
             }
-            materialAppearance.AlphaMap = ToTextureDeclaration(cutOut_Opacity);
+            materialAppearance.AlphaMap = ToTextureDeclaration(cutoutOpacity);
             SetNormalMap(materialAppearance, bumpMap);
             return result;
         }
